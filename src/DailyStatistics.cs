@@ -313,7 +313,7 @@ namespace DalleRex.Reporting
 							{
 								// Adds the rate in litres per second times the interval: 2 L/s
 								// over a 900 s interval adds 1800. Sample readings add no volume.
-								m_dVolume += DataUnitsType.ConvertUnits(dblReading, duDefault, DataUnitsEnum.LitresPerSecond) *
+								m_dVolume += DataUnitsType.ConvertUnits(dblReading, duDefault, DataUnitsEnum.litres_per_second) *
 									a_LoggingFunction.DataInterval.TotalSeconds;
 							}
 

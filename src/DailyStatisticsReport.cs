@@ -336,7 +336,7 @@ namespace DalleRex.Reporting
 					{
 						// The post-increment gives each form its own ID: the first is 0, then 1,
 						// and so on.
-						m_objHost.CreatePlugInForm(this, m_iReportCount++, repInfo, PlugInFormFlags.NONE);
+						m_objHost.CreatePlugInForm(this, m_iReportCount++, repInfo, PlugInFormFlags.None);
 					}
 					else
 					{

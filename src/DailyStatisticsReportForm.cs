@@ -735,8 +735,8 @@ namespace DalleRex.Reporting
 				switch (a_objReadingInfo.CurrentLoggingFunction.ReadingsType.ReadingsTypeEnum)
 				{
 					case ReadingsTypeEnum.Channel:
-					case ReadingsTypeEnum.Min:
-					case ReadingsTypeEnum.Max:
+					case ReadingsTypeEnum.Minimum:
+					case ReadingsTypeEnum.Maximum:
 						dutMinMax = a_objReadingInfo.DataUnits;
 						break;
 					case ReadingsTypeEnum.Meter:
@@ -766,7 +766,7 @@ namespace DalleRex.Reporting
 		private bool CheckRecordedValues(ReportDataInfo objReportInfo, DailyStatistics a_dsCurrent, DateTime dtCurrent, ArrayList arReadingInfo, double a_dLastMeterReading)
 		{
 			bool blnFound = false;
-			ReadingInfo objReadingInfo = GetReadingInfo(arReadingInfo, ReadingsTypeEnum.Min);
+			ReadingInfo objReadingInfo = GetReadingInfo(arReadingInfo, ReadingsTypeEnum.Minimum);
 			if (objReadingInfo != null)
 			{
 				DataUnitsEnum enUnits = DataUnitsType.GetDefaultUnits(objReadingInfo.CurrentLoggingFunction);
@@ -777,7 +777,7 @@ namespace DalleRex.Reporting
 				GetValues(objReadingInfo, dtCurrent, objReportInfo.EndDate);
 				blnFound = true;
 			}
-			objReadingInfo = GetReadingInfo(arReadingInfo, ReadingsTypeEnum.Max);
+			objReadingInfo = GetReadingInfo(arReadingInfo, ReadingsTypeEnum.Maximum);
 			if (objReadingInfo != null)
 			{
 				DataUnitsEnum enUnits = DataUnitsType.GetDefaultUnits(objReadingInfo.CurrentLoggingFunction);
@@ -842,8 +842,8 @@ namespace DalleRex.Reporting
 				LoggingFunction objLF = objReadingInfo.CurrentLoggingFunction;
 				DailyStatistics objDailyStats = new DailyStatistics(dtCurrent, DataUnitsEnum.HundredCubicFeet);
 				objDailyStats.GetLoggingFunctionStatistics(objLF, m_objConfigFile);
-				// Velocity functions also supply the average when none was recorded.
-				if (objLF.Type == LoggingFunctionEnum.Velocity && a_dsCurrent.Average == LoggingFunction.NO_VALUE)
+				// Flow functions also supply the average when none was recorded.
+				if (objLF.Type == LoggingFunctionEnum.Flow && a_dsCurrent.Average == LoggingFunction.NO_VALUE)
 				{
 					a_dsCurrent.Average = objDailyStats.Average;
 				}
@@ -851,7 +851,7 @@ namespace DalleRex.Reporting
 				// on this day, and only where the recorded values left NO_VALUE.
 				if (objDailyStats.MinDate >= dtCurrent && objDailyStats.MinDate < dtCurrent.AddDays(1))
 				{
-					if (objLF.Type == LoggingFunctionEnum.Velocity && a_dsCurrent.Volume == LoggingFunction.NO_VALUE)
+					if (objLF.Type == LoggingFunctionEnum.Flow && a_dsCurrent.Volume == LoggingFunction.NO_VALUE)
 					{
 						a_dsCurrent.Volume = objDailyStats.Volume;
 					}
@@ -873,7 +873,7 @@ namespace DalleRex.Reporting
 			}
 			else
 			{
-				// Without a Channel function, a Volume function of type Velocity can still supply
+				// Without a Channel function, a Volume function of type Flow can still supply
 				// the average.
 				objReadingInfo = GetReadingInfo(arReadingInfo, ReadingsTypeEnum.Volume);
 				if (objReadingInfo != null)
@@ -883,7 +883,7 @@ namespace DalleRex.Reporting
 					{
 						DailyStatistics objDailyStats = new DailyStatistics(dtCurrent, DataUnitsEnum.HundredCubicFeet);
 						objDailyStats.GetLoggingFunctionStatistics(objLF, m_objConfigFile);
-						if (objLF.Type == LoggingFunctionEnum.Velocity && a_dsCurrent.Average == LoggingFunction.NO_VALUE)
+						if (objLF.Type == LoggingFunctionEnum.Flow && a_dsCurrent.Average == LoggingFunction.NO_VALUE)
 						{
 							a_dsCurrent.Average = objDailyStats.Average;
 						}
@@ -896,18 +896,18 @@ namespace DalleRex.Reporting
 			}
 			//
 			// Volume and meter calcs
-			//  Only do this if a velocity object was found
+			//  Only do this if a flow object was found
 			//
 			bool blnCalcRequired = false;
 			foreach (ReadingInfo a_objReadingInfo in arReadingInfo)
 			{
-				if (a_objReadingInfo.CurrentLoggingFunction.Type.LoggingFunctionEnum == LoggingFunctionEnum.Velocity)
+				if (a_objReadingInfo.CurrentLoggingFunction.Type.LoggingFunctionEnum == LoggingFunctionEnum.Flow)
 				{
 					blnCalcRequired = true;
 					break;
 				}
 			}
-			// Derivation runs only when some function on the channel is Velocity. Meter is filled
+			// Derivation runs only when some function on the channel is Flow. Meter is filled
 			// first: last 1200 plus volume 50 gives 1250, and the second test then fails because
 			// volume is set. With only a meter value, the second test gives volume = meter - last.
 			if (blnCalcRequired)

@@ -138,7 +138,7 @@ namespace DalleRex.Reporting
 		
 		ObjectType DalleRex.PlugIn.IPlugInReport.DefaultTypes
 		{
-			get { return ObjectType.CHANNEL; }
+			get { return ObjectType.Channel; }
 		}
 
 		bool DalleRex.PlugIn.IPlugInReport.ContainsData(BasePWObject a_objPWObject)
@@ -148,7 +148,7 @@ namespace DalleRex.Reporting
 			if(a_objPWObject is PWObject)
 				return this.m_objDatabase.RecurseObjects(new DBL.RecurseObjectsHandler(this.HasData),(PWObject)a_objPWObject,null) != null;
 			else if(a_objPWObject is RemotePWObject)
-				if(a_objPWObject.DataObjectType == ObjectType.SITE || a_objPWObject.DataObjectType == ObjectType.CHANNEL)
+				if(a_objPWObject.DataObjectType == ObjectType.Site || a_objPWObject.DataObjectType == ObjectType.Channel)
 					return ((RemotePWObject)a_objPWObject).ContainsData(DataTypes.Event);
 				
 			return false;
@@ -161,7 +161,7 @@ namespace DalleRex.Reporting
 		{
 			// Returning the channel gives RecurseObjects a non-null result, which ContainsData
 			// reads as "has data".
-			if(a_objPWObject.DataObjectType == ObjectType.CHANNEL)
+			if(a_objPWObject.DataObjectType == ObjectType.Channel)
 				return this.m_objDatabase.GetEventData(a_objPWObject,0) != null ? a_objPWObject : null;
 			else
 				return null;
@@ -169,7 +169,7 @@ namespace DalleRex.Reporting
 
 		private PWObject AddEvent(PWObject a_objPWObject,object a_objReportInfo,bool bPWObjectStart)
 		{
-			if(a_objPWObject.DataObjectType == ObjectType.CHANNEL)
+			if(a_objPWObject.DataObjectType == ObjectType.Channel)
 			{
 				ReportInfo objReportInfo = (ReportInfo)a_objReportInfo;
 				// The cast requires every channel reached here to carry an "EventDataType" custom

@@ -697,7 +697,7 @@ namespace DalleRex.Reporting
 				// full width of a row.
 				this.Height = Height - lsvReport.Height + objLastItem.Bounds.Bottom + 4;
 				this.Width = lsvReport.Items[0].GetBounds(ItemBoundsPortion.Entire).Width + (Bounds.Width - ClientSize.Width)
-					+ Win32API.GetSystemMetrics(SystemMetrics.SmVscroll) + 4;
+					+ Win32API.GetSystemMetrics(SystemMetrics.SM_CXVSCROLL) + 4;
 			}
 		}
 

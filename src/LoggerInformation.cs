@@ -159,11 +159,11 @@ namespace DalleRex.Reporting
 		txtNew.ReadOnly = true;
 		txtNew.Size = objReference.Size;
 		txtNew.TabIndex = objReference.TabIndex + m_arCustomTextBoxes.Count;
-		// Only this field is converted from FLOW to TOTALFLOW units, so its value must parse as a
+		// Only this field is converted from Pulse to Gallon units, so its value must parse as a
 		// double.
 		if(txtNew.Name.ToLower()=="txtflowtotalindex")
 		{
-			strValue = Convert.ToString(DataUnitsType.ConvertUnits(Convert.ToDouble(strValue),DataUnitsEnum.FLOW,DataUnitsEnum.TOTALFLOW));
+			strValue = Convert.ToString(DataUnitsType.ConvertUnits(Convert.ToDouble(strValue),DataUnitsEnum.Pulse,DataUnitsEnum.Gallon));
 		}
 		txtNew.Text = strValue;
 

@@ -933,14 +933,14 @@ namespace DalleRex.Reporting
 
 			this.cboTimeInterval.Items.Clear();
 			ReadingInterval selectedInterval = null;
-			foreach( ReadingIntervalEnum readingInterval in ReadingInterval.GetAvailableReadingIntervals( ReadingIntervalEnum.day ) )
+			foreach( ReadingIntervalEnum readingInterval in ReadingInterval.GetAvailableReadingIntervals( ReadingIntervalEnum.Minutes1440 ) )
 			{
 				// Only intervals above _30_seconds are listed, and the first day entry is
 				// preselected.
-				if( (int)readingInterval > (int)ReadingIntervalEnum._30_seconds )
+				if( (int)readingInterval > (int)ReadingIntervalEnum.Seconds30 )
 				{
 					int iIndex = cboTimeInterval.Items.Add( new ReadingInterval( readingInterval ) );
-					if( selectedInterval == null && (int)readingInterval == (int)ReadingIntervalEnum.day )
+					if( selectedInterval == null && (int)readingInterval == (int)ReadingIntervalEnum.Minutes1440 )
 					{
 						selectedInterval = (ReadingInterval)this.cboTimeInterval.Items[iIndex];
 					}

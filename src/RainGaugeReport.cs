@@ -127,7 +127,7 @@ namespace DalleRex.Reporting
 			else if (a_objPWObject is RemotePWObject)
 			{
 				RemotePWObject rpw = a_objPWObject as RemotePWObject;
-				return rpw.ContainsData(DataTypes.event_data);
+				return rpw.ContainsData(DataTypes.Event);
 			}
 			return false;
 		}
@@ -187,7 +187,7 @@ namespace DalleRex.Reporting
 							// skipped.
 							foreach (EventEntry entry in block.EventDataEntries)
 							{
-								if (entry.EventType == EventType.ChangeOfState)
+								if (entry.EventType == EventType.ChangeOfStateEvent)
 								{
 									string strChannel2 = (entry as ChangeOfStateEventEntry).Channel;
 									foreach (object objChannel in aryChannels)
@@ -215,7 +215,7 @@ namespace DalleRex.Reporting
 									// The post-increment gives every report window its own form ID
 									// and also counts the windows opened during this request.
 									m_objHost.CreatePlugInForm(this, m_iReportCount++, objReportInfo, 
-										PlugInFormFlags.none);
+										PlugInFormFlags.None);
 								}
 							}
 						}
@@ -227,7 +227,7 @@ namespace DalleRex.Reporting
 
 		private void AddEvents(RemotePWObject rpw)
 		{
-			EventData objEventData = rpw.Data(DataTypes.event_data) as EventData;
+			EventData objEventData = rpw.Data(DataTypes.Event) as EventData;
 			if (objEventData == null)
 				return;
 			ArrayList aryChannels = new ArrayList();
@@ -248,7 +248,7 @@ namespace DalleRex.Reporting
 						bool bFound = false;
 						foreach (EventEntry entry in block.EventDataEntries)
 						{
-							if (entry.EventType == EventType.ChangeOfState)
+							if (entry.EventType == EventType.ChangeOfStateEvent)
 							{
 								string strChannel2 = (entry as ChangeOfStateEventEntry).Channel;
 								foreach (object objChannel in aryChannels)
@@ -276,7 +276,7 @@ namespace DalleRex.Reporting
 					// Every window shares the whole event data; its Channel field selects the
 					// channel the report shows.
 					m_objHost.CreatePlugInForm(this, m_iReportCount++, objReportInfo, 
-						PlugInFormFlags.none);
+						PlugInFormFlags.None);
 				}
 			}
 		}

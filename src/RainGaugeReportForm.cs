@@ -97,14 +97,14 @@ namespace DalleRex.Reporting
 
 			this.cboTimeInterval.Items.Clear();
 			ReadingInterval preferredReadingInterval = null;
-			foreach (ReadingIntervalEnum interval in ReadingInterval.GetAvailableReadingIntervals(ReadingIntervalEnum._24_Hours))
+			foreach (ReadingIntervalEnum interval in ReadingInterval.GetAvailableReadingIntervals(ReadingIntervalEnum.Minutes1440))
 			{
 				// Only intervals longer than 30 seconds are offered.
-				if (interval > ReadingIntervalEnum._30_Secs)
+				if (interval > ReadingIntervalEnum.Seconds30)
 				{
 					int index = cboTimeInterval.Items.Add(new ReadingInterval(interval));
 					if ((preferredReadingInterval == null) 
-						&& (interval == ReadingIntervalEnum._24_Hours))
+						&& (interval == ReadingIntervalEnum.Minutes1440))
 					{
 						preferredReadingInterval = this.cboTimeInterval.Items[index] as ReadingInterval;
 					}

@@ -370,7 +370,7 @@ namespace DalleRex.Reporting
 					new PlugCmd(
 					((IPlugInForm)this).SourcePlugIn,
 					plugBI.PlugID,
-					"ReportData",
+					"reportdata",
 					objArgIn
 					));
 				// This is reached only if the host's Execute returned without throwing.
