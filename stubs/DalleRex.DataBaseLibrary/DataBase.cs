@@ -183,10 +183,15 @@ namespace DalleRex.DataBaseLibrary
 				objParent ?? Root, null);
 		}
 
-		/// <summary>A new logging function holding the readings stored with the object, or null when it has none.</summary>
+		/// <summary>
+		/// A new logging function holding the readings stored with the object, or else with its
+		/// first Function child (a channel's readings are kept with its function); null when
+		/// there are none.
+		/// </summary>
 		public LoggingFunction GetLoggedData(PWObject objObject)
 		{
-			XmlElement xmlFunction = (XmlElement)m_dictElements[objObject].SelectSingleNode("function");
+			XmlElement xmlObject = m_dictElements[objObject];
+			XmlElement xmlFunction = (XmlElement)(xmlObject.SelectSingleNode("function") ?? xmlObject.SelectSingleNode("object[@type='Function']/function"));
 			return xmlFunction == null ? null : ReadFunction(xmlFunction, objObject);
 		}
 
