@@ -1,0 +1,256 @@
+// Stand-in for the host program (the program a user starts): its side of the plug-in contract.
+// It loads the plug-ins, owns the database, shows the plug-ins' forms and passes their commands.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using DalleRex.CommonData;
+using DalleRex.CommonLib;
+using DalleRex.DataBaseLibrary;
+using DalleRex.PlugIn;
+
+namespace DalleRex.Host
+{
+	/// <summary>
+	/// The host as the plug-ins see it, without a main window: it opens the database file,
+	/// creates every public IPlugBI class of the plug-in assembly, sets Host and calls Init.
+	/// Commands with target "Host" or "" are answered here (ShowError, getreportplugins,
+	/// saveeventparameters); any other target names the plug-in whose PlugID it is.
+	/// </summary>
+	public class PlugInHost : IHostBI, IAppInfo
+	{
+		public const string PLUGIN_FILE = "DalleRex.Reporting.dll";
+
+		private readonly List<IPlugBI> m_lstPlugIns = new List<IPlugBI>();
+		private readonly Dictionary<KeyValuePair<IPlugBI, int>, Form> m_dictForms = new Dictionary<KeyValuePair<IPlugBI, int>, Form>();
+		private readonly List<Form> m_lstActivated = new List<Form>();
+
+		/// <summary>Opens the database and loads the plug-ins from DalleRex.Reporting.dll beside this program.</summary>
+		public PlugInHost(string strDataBaseFile)
+		{
+			Database = new DataBase(strDataBaseFile);
+			foreach (Type objType in Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PLUGIN_FILE)).GetExportedTypes())
+			{
+				if (typeof(IPlugBI).IsAssignableFrom(objType) && objType.IsClass && !objType.IsAbstract)
+				{
+					IPlugBI objPlugIn = (IPlugBI)Activator.CreateInstance(objType);
+					objPlugIn.Host = this;
+					m_lstPlugIns.Add(objPlugIn);
+				}
+			}
+			foreach (IPlugBI objPlugIn in m_lstPlugIns)
+			{
+				objPlugIn.Init();
+			}
+		}
+
+		public DataBase Database { get; }
+		public IList<IPlugBI> PlugIns { get { return m_lstPlugIns.AsReadOnly(); } }
+
+		/// <summary>The open plug-in form created or activated last, or null.</summary>
+		public Form ActiveForm
+		{
+			get { return m_lstActivated.Count > 0 ? m_lstActivated[m_lstActivated.Count - 1] : null; }
+		}
+
+		IDataBase IAppInfo.Database { get { return Database; } }
+
+		public IAppInfo GetAppInfo()
+		{
+			return this;
+		}
+
+		/// <summary>Closes the plug-in forms still open, then calls every plug-in's Term.</summary>
+		public void Term()
+		{
+			foreach (Form frmOpen in new List<Form>(m_dictForms.Values))
+			{
+				frmOpen.Close();
+			}
+			foreach (IPlugBI objPlugIn in m_lstPlugIns)
+			{
+				objPlugIn.Term();
+			}
+		}
+
+		public IPlugInForm GetPlugInForm(IPlugBI plugIn, int iFormID)
+		{
+			Form frmOpen;
+			return m_dictForms.TryGetValue(new KeyValuePair<IPlugBI, int>(plugIn, iFormID), out frmOpen) ? (IPlugInForm)frmOpen : null;
+		}
+
+		/// <summary>
+		/// Creates the plug-in's form, adds its toolbars and status bar panels (read before it is
+		/// shown) and shows it whatever the flags; it stays registered until it closes.
+		/// </summary>
+		public IPlugInForm CreatePlugInForm(IPlugBI plugIn, int iFormID, object objData, PlugInFormFlags eFlags = PlugInFormFlags.None)
+		{
+			IPlugInForm objPlugInForm = plugIn.CreateForm(iFormID, objData);
+			if (objPlugInForm == null)
+			{
+				return null;
+			}
+			Form frmPlugIn = (Form)objPlugInForm;
+			AddBars(frmPlugIn, objPlugInForm.ToolBars, objPlugInForm.StatusBarPanels);
+			KeyValuePair<IPlugBI, int> objKey = new KeyValuePair<IPlugBI, int>(plugIn, iFormID);
+			m_dictForms[objKey] = frmPlugIn;
+			m_lstActivated.Add(frmPlugIn);
+			frmPlugIn.Activated += (sender, e) =>
+			{
+				m_lstActivated.Remove(frmPlugIn);
+				m_lstActivated.Add(frmPlugIn);
+			};
+			frmPlugIn.FormClosed += (sender, e) =>
+			{
+				m_dictForms.Remove(objKey);
+				m_lstActivated.Remove(frmPlugIn);
+			};
+			if ((eFlags & PlugInFormFlags.Maximized) != 0)
+			{
+				frmPlugIn.WindowState = FormWindowState.Maximized;
+			}
+			frmPlugIn.Show();
+			if (objPlugInForm.CloseAfterCreate)
+			{
+				frmPlugIn.Close();
+			}
+			return objPlugInForm;
+		}
+
+		/// <summary>
+		/// The host is not MDI, so a form's toolbars are docked at its top and its panels shown in
+		/// a status bar at its bottom. The form's own controls move into a panel of the old client
+		/// size, and the form grows by the bars.
+		/// </summary>
+		private static void AddBars(Form frmPlugIn, PWToolBar[] arToolBars, PWStatusBarPanel[] arPanels)
+		{
+			arToolBars = arToolBars ?? new PWToolBar[0];
+			if (arToolBars.Length == 0 && (arPanels == null || arPanels.Length == 0))
+			{
+				return;
+			}
+			frmPlugIn.SuspendLayout();
+			Size szClient = frmPlugIn.ClientSize;
+			Panel pnlContent = new Panel { Size = szClient };
+			Control[] arControls = new Control[frmPlugIn.Controls.Count];
+			frmPlugIn.Controls.CopyTo(arControls, 0);
+			pnlContent.Controls.AddRange(arControls);
+			pnlContent.Dock = DockStyle.Fill;
+			frmPlugIn.Controls.Add(pnlContent);
+			int iExtra = 0;
+			// The later a docked control is added, the nearer the edge it goes.
+			for (int i = arToolBars.Length - 1; i >= 0; i--)
+			{
+				arToolBars[i].Dock = DockStyle.Top;
+				frmPlugIn.Controls.Add(arToolBars[i]);
+				iExtra += arToolBars[i].Height;
+			}
+			if (arPanels != null && arPanels.Length > 0)
+			{
+				StatusBar sbrPanels = new StatusBar { ShowPanels = true, Dock = DockStyle.Bottom };
+				sbrPanels.Panels.AddRange(arPanels);
+				frmPlugIn.Controls.Add(sbrPanels);
+				iExtra += sbrPanels.Height;
+			}
+			frmPlugIn.ClientSize = new Size(szClient.Width, szClient.Height + iExtra);
+			frmPlugIn.ResumeLayout();
+		}
+
+		public bool Execute(PlugCmd cmd)
+		{
+			ArrayList arResults;
+			return ExecuteReturn(cmd, out arResults);
+		}
+
+		/// <summary>
+		/// Routes the command and returns it in arResults (never null) once it has been handled,
+		/// with its ArgOut. Exceptions from a plug-in's Exec reach the caller.
+		/// </summary>
+		public bool ExecuteReturn(PlugCmd cmd, out ArrayList arResults)
+		{
+			arResults = new ArrayList();
+			bool bResult;
+			if (cmd.PlugID == "" || string.Equals(cmd.PlugID, "Host", StringComparison.OrdinalIgnoreCase))
+			{
+				bResult = ExecHost(cmd);
+			}
+			else
+			{
+				IPlugBI objTarget = m_lstPlugIns.Find(p => p.PlugID == cmd.PlugID);
+				bResult = objTarget != null && objTarget.Exec(cmd);
+			}
+			if (bResult)
+			{
+				arResults.Add(cmd);
+			}
+			return bResult;
+		}
+
+		private bool ExecHost(PlugCmd cmd)
+		{
+			switch (cmd.Cmd.ToLowerInvariant())
+			{
+				case "showerror":
+					ShowError(cmd.ArgIn);
+					return true;
+				case "getreportplugins":
+					cmd.ArgOut = new ArrayList(m_lstPlugIns.FindAll(p => p is IPlugInReport));
+					return true;
+				case "saveeventparameters":
+					Database.SaveEventParameters((EventData)cmd.ArgIn);
+					return true;
+			}
+			return false;
+		}
+
+		/// <summary>Shows an exception's message (or any other argument as text); never throws.</summary>
+		public static void ShowError(object objError)
+		{
+			try
+			{
+				Exception objException = objError as Exception;
+				ModelessMessageBox.Show(objException != null ? objException.Message : Convert.ToString(objError), "Error",
+					MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+			catch (Exception objException)
+			{
+				Console.Error.WriteLine(objException);
+			}
+		}
+
+		/// <summary>
+		/// Whether a context menu item is offered for the object. In an item's ObjectTypes,
+		/// PWObject stands for any object of the local database, PWGroup for the group kinds
+		/// (Database, Group, SubGroup) and Base for any object; otherwise the object's own type
+		/// must be one of them.
+		/// </summary>
+		public static bool Offers(PWContextMenuItem objItem, BasePWObject objObject)
+		{
+			ObjectType eGroups = ObjectType.Database | ObjectType.Group | ObjectType.SubGroup;
+			return (objItem.ObjectTypes & (ObjectType.Base | objObject.DataObjectType)) != 0 ||
+				(objObject is PWObject && (objItem.ObjectTypes & ObjectType.PWObject) != 0) ||
+				((objObject.DataObjectType & eGroups) != 0 && (objItem.ObjectTypes & ObjectType.PWGroup) != 0);
+		}
+
+		/// <summary>The plug-ins' context menu items offered for the object.</summary>
+		public List<PWContextMenuItem> ContextMenuItems(BasePWObject objObject)
+		{
+			List<PWContextMenuItem> lstItems = new List<PWContextMenuItem>();
+			foreach (IPlugBI objPlugIn in m_lstPlugIns)
+			{
+				PWContextMenuItem[] arItems = objPlugIn.ContextMenuItems("", objObject as PWObject);
+				lstItems.AddRange(Array.FindAll(arItems ?? new PWContextMenuItem[0], i => Offers(i, objObject)));
+			}
+			return lstItems;
+		}
+
+		/// <summary>What choosing a context menu item does: sends the object to the item's plug-in.</summary>
+		public bool SendObject(PWContextMenuItem objItem, BasePWObject objObject)
+		{
+			return Execute(new PlugCmd(null, objItem.Owner.PlugID, "sentpwobject", objObject));
+		}
+	}
+}
