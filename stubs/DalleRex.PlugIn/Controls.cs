@@ -30,12 +30,10 @@ namespace DalleRex.PlugIn
 	public class PWMenuItem : ToolStripMenuItem
 	{
 		public readonly string ParentMenuText;
-		public readonly IPlugBI Owner;
 
 		public PWMenuItem(string strParentMenuText, string strText, IPlugBI owner) : base(strText)
 		{
 			ParentMenuText = strParentMenuText;
-			Owner = owner;
 		}
 	}
 
