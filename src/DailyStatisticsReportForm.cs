@@ -864,11 +864,11 @@ namespace DalleRex.Reporting
 						a_dsCurrent.SetMax(objDailyStats.Max, objDailyStats.MaxDate);
 					}
 				}
-				// The Channel reading is moved on here only when no recorded function was found.
-				// It is passed its own date plus one day.
+				// The Channel reading is moved on here only when no recorded function was found,
+				// to the first reading from the next midnight.
 				if (!a_blnRecordedFound)
 				{
-					objReadingInfo.GetNextReading(objReadingInfo.ReadingDate.AddDays(1));
+					objReadingInfo.GetFirstReading(dtCurrent.AddDays(1));
 				}
 			}
 			else
@@ -991,7 +991,7 @@ namespace DalleRex.Reporting
 					// Days start at midnight, so each day covers midnight up to the next midnight.
 					DateTime dtCurrent = new DateTime(objReportInfo.StartDate.Year, objReportInfo.StartDate.Month, objReportInfo.StartDate.Day, 0, 0, 0, 0);
 					// Reset for each channel, so volumes never carry across channels.
-					double dLastMeterReading = 0;
+					double dLastMeterReading = LoggingFunction.NO_VALUE;
 					// EndDate keeps its time part while dtCurrent is at midnight, so the day of
 					// EndDate is always included.
 					while (dtCurrent <= objReportInfo.EndDate)

@@ -28,9 +28,10 @@ namespace DalleRex.Reporting
 
 			DataUnitsEnum duUnits = DataUnitsEnum.Unknown;
 
-			// Average, minimum and maximum functions are read in the function's default units.
-			// Other types keep their logged units.
-			if (m_lfCurrent.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Average ||
+			// Channel, average, minimum and maximum functions are read in the function's default
+			// units, the units of the statistics shown. Other types keep their logged units.
+			if (m_lfCurrent.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Channel ||
+				m_lfCurrent.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Average ||
 				m_lfCurrent.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Minimum ||
 				m_lfCurrent.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Maximum)
 			{

@@ -1,0 +1,110 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Threading;
+using System.Windows.Forms;
+using DalleRex.CommonData;
+using DalleRex.PlugIn;
+using DalleRex.Reporting;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>The Daily Statistics report over the sample database's "Riverside Works" and "Hilltop Tank".</summary>
+	public class DailyStatisticsReportTests : HostTestBase, IDisposable
+	{
+		private static readonly ResourceManager s_objLanguage = new ResourceManager("DalleRex.Reporting.Language", typeof(ReportForm).Assembly);
+		private readonly CultureInfo m_objCulture = Thread.CurrentThread.CurrentCulture;
+
+		public DailyStatisticsReportTests()
+		{
+			// Dates and numbers are written in the current culture.
+			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+			OpenHost(null);
+		}
+
+		void IDisposable.Dispose()
+		{
+			Dispose();
+			Thread.CurrentThread.CurrentCulture = m_objCulture;
+		}
+
+		/// <summary>Sends reportdata for the objects through the host, as Generate does; the report window, or null.</summary>
+		private Form Generate(params object[] arObjects)
+		{
+			IPlugBI objPlugIn = PlugIn("DailyStatisticsReport");
+			ArrayList arRanges = new ArrayList(arObjects.Select(o => o as BasePWObject ?? Host.Database.FindObject((string)o, ObjectType.Site, null, false)).ToArray());
+			Assert.True(Host.Execute(new PlugCmd(null, objPlugIn.PlugID, "reportdata", new ReportNativeArg("DailyStatistics", arRanges))));
+			return (Form)Host.GetPlugInForm(objPlugIn, 0);
+		}
+
+		/// <summary>Raises a control's event through its protected On... method, as the control does on a click.</summary>
+		private static void Invoke(Control objControl, string strMethod, EventArgs objArgs)
+		{
+			objControl.GetType().GetMethod(strMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(objControl, new object[] { objArgs });
+		}
+
+		private static string[] Column(ListView lsvList, int iColumn)
+		{
+			return lsvList.Items.Cast<ListViewItem>().Select(i => i.SubItems[iColumn].Text).ToArray();
+		}
+
+		[Fact]
+		public void ASiteGivesARowPerChannelAndDayWithItsStatisticsAndCopyPutsThemOnTheClipboard()
+		{
+			Form frmReport = Generate("Riverside Works");
+			// A click on Copy, as the toolbar reports it (Mono's PerformClick does not raise ItemClicked).
+			ToolStrip tlbReport = ((IPlugInForm)frmReport).ToolBars.Single();
+			Invoke(tlbReport, "OnItemClicked", new ToolStripItemClickedEventArgs(tlbReport.Items[0]));
+
+			// Flow: average from the six-hourly readings, recorded minimum and maximum, the meter
+			// in HCF, the first day's volume from the flow (no earlier meter reading) and then the
+			// meter's rise. Inflow: m3/h shown in l/s, volume from its Volume function. Level:
+			// read once a day, so every day has its own row.
+			Assert.Equal("Site name\tDate\tChannel\tAverage\tMin value\tMin time\tMax value\tMax time\tMeter reading\tVolume (HCF)\n" +
+				"Riverside Works\t03/04/2024 00:00:00\tFlow\t4.00\t1.80\t03:15\t6.40\t13:20\t353\t122.05\n" +
+				"Riverside Works\t03/04/2024 00:00:00\tInflow\t2.00\t1.00\t00:00\t3.00\t12:00\t\t61.02\n" +
+				"Riverside Works\t03/04/2024 00:00:00\tLevel\t\t1.20\t08:00\t1.20\t08:00\t\t\n" +
+				"Riverside Works\t03/05/2024 00:00:00\tFlow\t5.00\t2.70\t04:30\t7.30\t12:40\t506\t152.56\n" +
+				"Riverside Works\t03/05/2024 00:00:00\tInflow\t3.00\t2.00\t00:00\t4.00\t12:00\t\t91.54\n" +
+				"Riverside Works\t03/05/2024 00:00:00\tLevel\t\t1.35\t08:00\t1.35\t08:00\t\t\n" +
+				"Riverside Works\t03/06/2024 00:00:00\tFlow\t3.00\t0.90\t02:45\t5.20\t14:10\t597\t91.54\n" +
+				"Riverside Works\t03/06/2024 00:00:00\tLevel\t\t1.10\t08:00\t1.10\t08:00\t\t\n", Clipboard.GetText());
+
+			// The legend gives the units the statistics are shown in.
+			ListView lsvLegend = Find<ListView>(frmReport, "lsvLegend");
+			Assert.Equal(new[] { "Flow", "Inflow", "Level" }, Column(lsvLegend, 1));
+			Assert.Equal(new[] { "l/s", "l/s", "" }, Column(lsvLegend, 2));
+		}
+
+		[Fact]
+		public void TheListOpensByDateAndAHeaderClickSortsByItsColumnASecondClickReversing()
+		{
+			ListView lsvReport = Find<ListView>(Generate("Riverside Works"), "lsvReport");
+			Assert.Equal(Column(lsvReport, 1).OrderBy(d => DateTime.Parse(d)), Column(lsvReport, 1));
+
+			Invoke(lsvReport, "OnColumnClick", new ColumnClickEventArgs(2));
+			string[] arFirst = Column(lsvReport, 2);
+			Invoke(lsvReport, "OnColumnClick", new ColumnClickEventArgs(2));
+
+			string[] arSorted = { "Flow", "Flow", "Flow", "Inflow", "Inflow", "Level", "Level", "Level" };
+			Assert.True(arFirst.SequenceEqual(arSorted) || arFirst.SequenceEqual(Enumerable.Reverse(arSorted)));
+			Assert.Equal(Enumerable.Reverse(arFirst), Column(lsvReport, 2));
+		}
+
+		[Fact]
+		public void ARangeAboveSiteIsRefusedAndRangesWithoutChannelDataFindNoData()
+		{
+			BasePWObject objFunction = Host.Database.FindObject("Flow", ObjectType.Function, Host.Database.FindObject("Riverside Works", ObjectType.Site, null, false), false);
+
+			Assert.Null(Generate("Riverside Works", objFunction));
+			Assert.Equal(new[] { s_objLanguage.GetString("srUnableToPerformDailyStatsReportOnLoggingFunctions") }, Messages());
+
+			Assert.Null(Generate("Hilltop Tank"));
+			Assert.Equal(new[] { s_objLanguage.GetString("srUnableToPerformDailyStatsReportOnLoggingFunctions"), s_objLanguage.GetString("srNoDataFound") }, Messages());
+		}
+	}
+}
