@@ -39,7 +39,7 @@ namespace DalleRex.CommonData
 		{
 			{ DataUnitsEnum.Unknown, new UnitInfo { Dimension = Dimension.None, ToBase = 1, Label = "" } },
 			{ DataUnitsEnum.Pulse, new UnitInfo { Dimension = Dimension.Volume, ToBase = 1, Label = "pulses" } },
-			{ DataUnitsEnum.Gallon, new UnitInfo { Dimension = Dimension.Volume, ToBase = 4.54609, Label = "gal" } },
+			{ DataUnitsEnum.Gallon, new UnitInfo { Dimension = Dimension.Volume, ToBase = 3.785411784, Label = "gal" } },
 			{ DataUnitsEnum.HundredCubicFeet, new UnitInfo { Dimension = Dimension.Volume, ToBase = 2831.6846592, Label = "HCF" } },
 			{ DataUnitsEnum.litres_per_second, new UnitInfo { Dimension = Dimension.Flow, ToBase = 1, Label = "l/s" } },
 			{ DataUnitsEnum.litres_per_minute, new UnitInfo { Dimension = Dimension.Flow, ToBase = 1.0 / 60, Label = "l/min" } },
