@@ -336,6 +336,7 @@ namespace DalleRex.Reporting
 				o.Filter = string.Format("{0}|*{1}|{2}|*.*", string.Format(resourceManager.GetString("srSiteConfigFiles"), "*" + strExt), strExt, resourceManager.GetString("srAllFiles"));
 				o.FilterIndex = 1;
 				o.DefaultExt = strExt;
+				o.SupportMultiDottedExtensions = true;
 				// Suggests the site name as the file name; DefaultExt adds the extension when the
 				// user types none.
 				o.FileName = m_objLoggerConfig.SiteName;

@@ -16,6 +16,7 @@ namespace DalleRex.CommonLib
 		private readonly Panel m_pnlPage = new Panel();
 		private readonly ArrayList m_arPages = new ArrayList();
 		private Control m_objSelectedPage;
+		private bool m_bDockFillPages;
 
 		public PropertiesControl()
 		{
@@ -28,8 +29,16 @@ namespace DalleRex.CommonLib
 			Controls.Add(m_tvCategories);
 		}
 
-		/// <summary>Pages are docked to fill the page area when true.</summary>
-		public bool DockFillPages { get; set; }
+		/// <summary>Pages, the one shown included, are docked to fill the page area when true.</summary>
+		public bool DockFillPages
+		{
+			get { return m_bDockFillPages; }
+			set
+			{
+				m_bDockFillPages = value;
+				SelectedPage = m_objSelectedPage;
+			}
+		}
 
 		public int TreeWidth
 		{
