@@ -614,9 +614,9 @@ namespace DalleRex.Reporting
 					Rectangle rcText = new Rectangle( x, rcReport.Top + iRowHeight * ( y + HEADER_ROWS ), colInfo.Width, iRowHeight );
 					x += colInfo.Width;
 
-					// Left (0) casts to Near (0). Those cells get a 5-pixel inset from the column
-					// line.
-					objText.Alignment = (StringAlignment)colInfo.Alignment;
+					// Left maps to Near, Right to Far. Near cells get a 5-pixel inset from the
+					// column line.
+					objText.Alignment = colInfo.Alignment == HorizontalAlignment.Right ? StringAlignment.Far : colInfo.Alignment == HorizontalAlignment.Center ? StringAlignment.Center : StringAlignment.Near;
 					if( objText.Alignment == StringAlignment.Near)
 					{
 						rcText.X +=5;
@@ -669,7 +669,7 @@ namespace DalleRex.Reporting
 					// show in the display area of the listview control.
 					for( int j = objListView.TopItem.Index; j < objListView.Items.Count; j++ )
 					{
-						if( objListView.Bounds.Contains( objListView.Items[j].GetBounds( ItemBoundsPortion.Label ) ) )
+						if( objListView.ClientRectangle.Contains( objListView.Items[j].GetBounds( ItemBoundsPortion.Label ) ) )
 						{
 							ListViewItem.ListViewSubItem objListViewSubItem = objListView.Items[j].SubItems[i];
 							if (objListViewSubItem != null)
@@ -762,16 +762,18 @@ namespace DalleRex.Reporting
 
 						// incremental and non-incremental this is an instant value that we want to average over the reporting interval
 						// so we divide by the amount of readings/intervals per hour
+						// The reading is in l/s, and 1 l/s is 3.6 m3/h, so this is the volume in m3
+						// that the volume column and the total convert to litres.
 						double flowRatePerHour = (double)(d / (3600.0 / timeSpan.TotalSeconds));
-						flowRatePerHour *= 1000.0;
+						flowRatePerHour *= 3.6;
 
 						flowVolume = flowVolume + flowRatePerHour;
 
 						// Run time is the period's mean flow times the interval length, divided by
 						// the pump's flow rate. For example, a reading of 2 over 3600 s at a flow
-						// rate of 8 gives 900 s, shown as 00:15:00. The seconds are truncated to
-						// int before the TimeSpan is built.
-						TimeSpan reportRunTime = new TimeSpan(0, 0, (int)((d * timeSpan.TotalSeconds) / m_dFlowRate));
+						// rate of 8 gives 900 s, shown as 00:15:00. The seconds are rounded to
+						// whole seconds before the TimeSpan is built.
+						TimeSpan reportRunTime = new TimeSpan(0, 0, (int)Math.Round((d * timeSpan.TotalSeconds) / m_dFlowRate));
 						totalRunTime = totalRunTime + reportRunTime; // add to running total
 
 
@@ -1053,6 +1055,9 @@ namespace DalleRex.Reporting
 		{
 			if (m_bInitialising == false)
 			{
+				m_objEventDataBlock.ExtraParameters["activeHigh"] = (this.cboActive.SelectedIndex != 1).ToString();
+				this.m_objReportInfo.EventData.SetEventDataBlock( m_objEventDataBlock );
+				((IPlugInForm)this).SourcePlugIn.Host.Execute( new PlugCmd( ((IPlugInForm)this).SourcePlugIn, "", "saveeventparameters", this.m_objReportInfo.EventData ) );
 				PopulateReportList( this.m_objReportInfo, false, m_strChannel );
 			}
 		}

@@ -12,10 +12,18 @@ namespace Valmebex.Utilities
 			get { return CultureInfo.GetCultureInfo("en-GB").NumberFormat; }
 		}
 
-		/// <summary>Parses a number typed with either a point or a comma as decimal separator; throws FormatException otherwise.</summary>
+		/// <summary>
+		/// Parses a number typed with either a point or a comma as decimal separator; throws
+		/// FormatException otherwise, and for "NaN" and "Infinity", which are no typed number.
+		/// </summary>
 		public static double NumberSeparatorDouble(string strValue)
 		{
-			return double.Parse(strValue.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
+			double dValue = double.Parse(strValue.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
+			if (double.IsNaN(dValue) || double.IsInfinity(dValue))
+			{
+				throw new FormatException(string.Format("\"{0}\" is not a number.", strValue));
+			}
+			return dValue;
 		}
 	}
 }
