@@ -177,7 +177,7 @@ namespace DalleRex.Reporting
 				EventData objEventData = m_objDatabase.GetEventData(a_objPWObject,(EventDataBlockTypes)a_objPWObject.CustomValues["EventDataType"]);
 				if(objEventData != null && !objEventData.IsEmpty)
 				{
-					if(a_objPWObject.SelectedDataStart <= objEventData.EndDate || 
+					if(a_objPWObject.SelectedDataStart <= objEventData.EndDate && 
 						a_objPWObject.SelectedDataEnd >= objEventData.StartDate)
 					{
 						// This edits objEventData's block list in place. Event blocks and blocks

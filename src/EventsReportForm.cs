@@ -542,10 +542,10 @@ namespace DalleRex.Reporting
 					int iMaxSize = (int)objListView.CreateGraphics().MeasureString(objListView.Columns[iColumn].Text ,objListView.Font).Width;
 					
 					// This starts at the first visible row. With bOnlyCheckVisibleColumns, it
-					// stops at the first row whose label is not inside the control's bounds.
+					// stops at the first row whose label is not inside the control's client area.
 					for (int iRow = objListView.TopItem.Index; iRow < objListView.Items.Count; iRow++)
 					{
-						if (objListView.Bounds.Contains(objListView.Items[iRow].GetBounds(ItemBoundsPortion.Label)))
+						if (objListView.ClientRectangle.Contains(objListView.Items[iRow].GetBounds(ItemBoundsPortion.Label)))
 						{
 							ListViewItem.ListViewSubItem objSubItem = objListView.Items[iRow].SubItems[iColumn];
 							
