@@ -230,10 +230,9 @@ namespace DalleRex.Reporting
                 if (lf.DataInterval.TotalMilliseconds > repInfo.ReadingInterval.GetTimeSpan().TotalMilliseconds)
                     repInfo.ReadingInterval = (ReadingInterval)(ReadingIntervalEnum)(int)lf.DataInterval.TotalSeconds;
 
-                // Each call overwrites the dates, so MinDate and MaxDate hold the selection of the
-                // last function loaded, not the span of all of them.
-                repInfo.MinDate = start;
-                repInfo.MaxDate = end;
+                // MinDate and MaxDate widen to the span of the selections of all functions loaded.
+                repInfo.MinDate = start < repInfo.MinDate ? start : repInfo.MinDate;
+                repInfo.MaxDate = end > repInfo.MaxDate ? end : repInfo.MaxDate;
             }
         }
 
