@@ -215,7 +215,7 @@ namespace DalleRex.Reporting
 			foreach (string strChannel in data.Channels)
 				{
 				ReportInfo info	= new ReportInfo(rpw, data, strChannel);
-				info.SetSiteName(rpw, m_objDatabase);
+				info.SetSiteName(rpw, null);
 				// The post-increment gives every form a new ID and also lets ReportData count how
 				// many forms were made.
 				m_objHost.CreatePlugInForm(this, m_iReportCount++, info, PlugInFormFlags.Maximized);
@@ -318,8 +318,8 @@ namespace DalleRex.Reporting
 		/// <returns></returns>
 		static public EventData []CreateEventDataObjects (EventData a_objEventData,EventDataBlock a_objEventDataBlock)
 		{
-			// The array has one log for each LoggerFullChannelNotLogging entry, and never fewer
-			// than one.
+			// The array has one log for each LoggerFullChannelNotLogging entry, one more when a
+			// LoggerFullChannelLogging entry comes first, and never fewer than one.
 			EventData [] objEventData  = new EventData[GetNumberOfLoggerProgrammedEvents(a_objEventDataBlock)];
 			EventDataBlock objEventDataBlock = null;
 
@@ -352,7 +352,7 @@ namespace DalleRex.Reporting
 			int iCount = 0;
 
 			foreach(EventEntry objEventEntry in a_objEventDataBlock.EventDataEntries)
-				if(objEventEntry.EventType == EventType.SystemEvent && ((SystemEventEntry)objEventEntry).EventState == SystemEventState.LoggerFullChannelNotLogging)
+				if(objEventEntry.EventType == EventType.SystemEvent && (((SystemEventEntry)objEventEntry).EventState == SystemEventState.LoggerFullChannelNotLogging || (iCount == 0 && ((SystemEventEntry)objEventEntry).EventState == SystemEventState.LoggerFullChannelLogging)))
 					iCount++;
 			// Ensures at least one log exists when the block has no such events, so callers never
 			// get an empty array.

@@ -702,7 +702,7 @@ namespace DalleRex.Reporting
 				else
 				{
 					// display a message when there is no data
-					string msg= string.Format("{0} {1}",resourceManager.GetString("srNoDataToDisplay"),((EventDataBlock)objReportInfo.EventData.EventDataBlocks[0]).ExtraParameters["Channel"]);
+					string msg= string.Format("{0} {1}",resourceManager.GetString("srNoDataToDisplay"),m_strChannel);
 					
 					ModelessMessageBox.Show(msg);
 					this.m_blnNoData = true;

@@ -212,7 +212,10 @@ namespace DalleRex.CommonData
 			return null;
 		}
 
-		/// <summary>Replaces the block of the same type and channel, or adds it.</summary>
+		/// <summary>
+		/// Replaces the block of the same type and channel, or adds it. A block of the log itself,
+		/// changed in place, leaves the block list as it is (a report may be walking it).
+		/// </summary>
 		public void SetEventDataBlock(EventDataBlock objBlock)
 		{
 			EventDataBlock objOld = GetEventDataBlock(objBlock.Type, objBlock.Channel);
@@ -220,7 +223,7 @@ namespace DalleRex.CommonData
 			{
 				EventDataBlocks.Add(objBlock);
 			}
-			else
+			else if (objOld != objBlock)
 			{
 				EventDataBlocks[EventDataBlocks.IndexOf(objOld)] = objBlock;
 			}
@@ -284,12 +287,13 @@ namespace DalleRex.CommonData
 				dFlowRate = double.Parse(objBlock.ExtraParameters["FlowRate"], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
 			}
 
-			bool bActive = false;
+			// Before its first change the input was in the other state, from the log's start on.
+			bool bActive = lstEntries.Count > 0 && !objBlock.IsActive(lstEntries[0]);
 			int iNext = 0;
 			DateTime dtStart = new DateTime(StartDate.Ticks - StartDate.Ticks % tsInterval.Ticks);
 			for (DateTime dtFrom = dtStart; dtFrom <= EndDate; dtFrom += tsInterval)
 			{
-				DateTime dtTo = dtFrom + tsInterval, dtLast = dtFrom;
+				DateTime dtTo = dtFrom + tsInterval, dtLast = dtFrom < StartDate ? StartDate : dtFrom;
 				double dActiveSeconds = 0;
 				long lStarts = 0;
 				for (; iNext < lstEntries.Count && lstEntries[iNext].EventTime < dtTo; iNext++)

@@ -62,7 +62,7 @@ namespace DalleRex.CommonData
 			return lstIntervals.ToArray();
 		}
 
-		/// <summary>"30 Seconds", "15 Minutes", "1 Hour", "24 Hours".</summary>
+		/// <summary>"30 Seconds", "1 Minute", "15 Minutes", "1 Hour", "24 Hours".</summary>
 		public override string ToString()
 		{
 			if (m_tsInterval.TotalSeconds < 60)
@@ -71,7 +71,7 @@ namespace DalleRex.CommonData
 			}
 			if (m_tsInterval.TotalMinutes < 60 || m_tsInterval.TotalMinutes % 60 != 0)
 			{
-				return string.Format("{0} Minutes", m_tsInterval.TotalMinutes);
+				return string.Format(m_tsInterval.TotalMinutes == 1 ? "{0} Minute" : "{0} Minutes", m_tsInterval.TotalMinutes);
 			}
 			return string.Format(m_tsInterval.TotalHours == 1 ? "{0} Hour" : "{0} Hours", m_tsInterval.TotalHours);
 		}

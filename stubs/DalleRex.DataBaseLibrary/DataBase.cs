@@ -108,11 +108,19 @@ namespace DalleRex.DataBaseLibrary
 			return xmlValue.InnerText;
 		}
 
-		/// <summary>The span of the readings and event logs at or under the object; its selected range starts as that span.</summary>
+		/// <summary>
+		/// The span of the readings and event logs at or under the object, or else of the event log
+		/// it belongs to (see GetEventData); its selected range starts as that span.
+		/// </summary>
 		private static void SetDataSpan(BasePWObject objObject, XmlElement xmlObject)
 		{
 			DateTime dtStart = DateTime.MaxValue, dtEnd = DateTime.MinValue;
-			foreach (XmlNode xmlTime in xmlObject.SelectNodes(".//function/r/@t | .//events/@start | .//events/@end"))
+			XmlNodeList xmlTimes = xmlObject.SelectNodes(".//function/r/@t | .//events/@start | .//events/@end");
+			if (xmlTimes.Count == 0)
+			{
+				xmlTimes = xmlObject.SelectNodes("ancestor::object[events][1]/events/@start | ancestor::object[events][1]/events/@end");
+			}
+			foreach (XmlNode xmlTime in xmlTimes)
 			{
 				DateTime dtTime = ReadDate(xmlTime.Value);
 				dtStart = dtTime < dtStart ? dtTime : dtStart;

@@ -56,7 +56,8 @@ namespace DalleRex.PlugIn
 	}
 
 	/// <summary>
-	/// Progress shown in a status bar panel: the caption followed by the percentage done.
+	/// Progress shown in a status bar panel: the caption, followed by the percentage done once
+	/// there is progress (the forms size the panel for the caption).
 	/// </summary>
 	public class PWStatusBarProgressBar
 	{
@@ -90,12 +91,12 @@ namespace DalleRex.PlugIn
 			m_objPanel.Text = "";
 		}
 
-		/// <summary>An empty or inverted range shows 0 %.</summary>
+		/// <summary>An empty or inverted range shows no progress.</summary>
 		private void Refresh()
 		{
 			int iPercent = m_iMaximum <= m_iMinimum ? 0 :
 				(int)(100.0 * Math.Max(0, Math.Min(m_iMaximum - m_iMinimum, m_iValue - m_iMinimum)) / (m_iMaximum - m_iMinimum));
-			m_objPanel.Text = string.Format("{0} {1}%", m_strText, iPercent);
+			m_objPanel.Text = iPercent > 0 ? string.Format("{0} {1}%", m_strText, iPercent) : m_strText;
 		}
 	}
 }
