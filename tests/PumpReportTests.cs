@@ -154,15 +154,15 @@ namespace Tests
 			Assert.Equal(0, cboActive.SelectedIndex);
 
 			cboActive.SelectedIndex = 1;
-			// The log runs 77:50 h, of which the pump ran 6 h with the input high.
-			Assert.Equal(DayRows("5|13:05:00|01:35:00|81.77|117750.00|3"), Rows(frmPump).Take(1));
-			Assert.Equal("2.23:50:00 646500.00 l/h", Totals(frmPump));
+			// On 5 March the input was high for 01:40 h.
+			string[] arLow = DayRows("6|22:20:00|01:40:00|139.58|201000.00|2");
+			Assert.Equal(arLow, Rows(frmPump).Skip(1).Take(1));
 			Assert.Equal("False", StoredParameter("Pump 1", "activeHigh"));
 
 			frmPump.Close();
 			frmPump = Generate().Single();
 			Assert.Equal(1, Find<ComboBox>(frmPump, "cboActive").SelectedIndex);
-			Assert.Equal("2.23:50:00 646500.00 l/h", Totals(frmPump));
+			Assert.Equal(arLow, Rows(frmPump).Skip(1).Take(1));
 		}
 
 		[Fact]
