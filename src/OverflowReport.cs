@@ -214,6 +214,7 @@ namespace DalleRex.Reporting
 			{ 
 			foreach (string strChannel in data.Channels)
 				{
+				if (data.GetEventDataBlock(EventDataBlockTypes.LoggerProgrammedChannel, strChannel) == null) continue;
 				ReportInfo info	= new ReportInfo(rpw, data, strChannel);
 				info.SetSiteName(rpw, null);
 				// The post-increment gives every form a new ID and also lets ReportData count how

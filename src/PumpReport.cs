@@ -275,10 +275,11 @@ namespace DalleRex.Reporting
 			EventData objEventData = rpw.Data(DataTypes.Event) as EventData;
 			if(objEventData != null)
 			{
-				// A remote object gets one report window per channel listed in its event data, all
-				// sharing the same EventData.
+				// A remote object gets one report window per channel listed in its event data that
+				// has a pump block, all sharing the same EventData.
 				foreach(string strChannel in objEventData.Channels)
 				{
+					if(objEventData.GetEventDataBlock(EventDataBlockTypes.Pump, strChannel) == null) continue;
 					ReportInfo ri = new ReportInfo(rpw, objEventData, strChannel);
 					ri.SetSiteName(rpw, null);
 					((IPlugBI)this).Host.CreatePlugInForm(this, m_iReportCount++, ri);

@@ -272,7 +272,7 @@ namespace DalleRex.Reporting
 				foreach (string strChannel in aryChannels)
 				{
 					ReportInfo objReportInfo = new ReportInfo(rpw, objEventData, strChannel);
-					objReportInfo.SetSiteName(rpw, m_objDatabase);
+					objReportInfo.SetSiteName(rpw, null);
 					// Every window shares the whole event data; its Channel field selects the
 					// channel the report shows.
 					m_objHost.CreatePlugInForm(this, m_iReportCount++, objReportInfo, 

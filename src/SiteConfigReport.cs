@@ -163,9 +163,12 @@ namespace DalleRex.Reporting
 			if(objReportNativeArg.FileSelectInfoFormat == "SiteConfig" && objReportNativeArg.Ranges.Count > 0)
 			{
 				SiteConfigReport.ReportInfo objReportInfo = new SiteConfigReport.ReportInfo();
-				foreach(PWObject objPWObject in objReportNativeArg.Ranges)
+				foreach(BasePWObject objPWObject in objReportNativeArg.Ranges)
 				{
-					this.m_objDatabase.RecurseObjects(new RecurseObjectsHandler(AddSite), objPWObject, objReportInfo);
+					if(objPWObject is PWObject)
+						this.m_objDatabase.RecurseObjects(new RecurseObjectsHandler(AddSite), (PWObject)objPWObject, objReportInfo);
+					else if(((RemotePWObject)objPWObject).ContainsData(DataTypes.Config))
+						objReportInfo.Sites.Add(((RemotePWObject)objPWObject).Data(DataTypes.Config));
 				}
 
 				if(objReportInfo.Sites.Count > 0)

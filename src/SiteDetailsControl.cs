@@ -57,8 +57,9 @@ namespace DalleRex.Reporting
 			this.txtNotes.Text = objLoggerConfig.Notes;
 			// Walks up from the site until the parent is the database, filling group and subgroup
 			// from the ancestors found. If several ancestors share a type, the outermost one wins
-			// because it is written last; a missing level leaves its box empty.
-			while(objPWObject.Parent != null && objPWObject.Parent.DataObjectType != ObjectType.Database)
+			// because it is written last; a missing level leaves its box empty, and so does a remote
+			// site, which the database does not hold (null).
+			while(objPWObject != null && objPWObject.Parent != null && objPWObject.Parent.DataObjectType != ObjectType.Database)
 			{
 				objPWObject = objPWObject.Parent as PWObject;
 				switch(objPWObject.DataObjectType)

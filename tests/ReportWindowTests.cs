@@ -57,7 +57,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ReportIsOfferedForEveryLocalObjectButNotForARemoteOne()
+		public void ReportIsOfferedForEveryObjectLocalOrRemote()
 		{
 			OpenHost(DATABASE);
 			List<BasePWObject> lstObjects = new List<BasePWObject>();
@@ -65,7 +65,7 @@ namespace Tests
 
 			foreach (BasePWObject objObject in lstObjects)
 			{
-				Assert.Equal(objObject is PWObject ? 1 : 0, Host.ContextMenuItems(objObject).Count(i => i.Owner.PlugID == "Report"));
+				Assert.Equal(1, Host.ContextMenuItems(objObject).Count(i => i.Owner.PlugID == "Report"));
 			}
 			Assert.Contains(lstObjects, o => o is RemotePWObject);
 		}
