@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
 using System.Globalization;
 using System.IO;
 using System.Xml;
@@ -38,11 +40,12 @@ namespace DalleRex.DataBaseLibrary
 	{
 		private readonly XmlDocument m_objDocument = new XmlDocument();
 		private readonly Dictionary<BasePWObject, XmlElement> m_dictElements = new Dictionary<BasePWObject, XmlElement>();
-		private readonly Dictionary<EventData, XmlElement> m_dictEventLogs = new Dictionary<EventData, XmlElement>();
+		private readonly ConditionalWeakTable<EventData, XmlElement> m_cwtEventLogs = new ConditionalWeakTable<EventData, XmlElement>();
 
 		public DataBase(string strFileName)
 		{
 			FileName = Path.GetFullPath(strFileName);
+			m_objDocument.PreserveWhitespace = true;
 			m_objDocument.Load(FileName);
 			Root = (PWObject)LoadObject(m_objDocument.DocumentElement, null);
 			Manager = new PWObjectManager(this);
@@ -281,7 +284,7 @@ namespace DalleRex.DataBaseLibrary
 				}
 				objEventData.EventDataBlocks.Add(objBlock);
 			}
-			m_dictEventLogs[objEventData] = xmlEvents;
+			m_cwtEventLogs.Add(objEventData, xmlEvents);
 			return objEventData;
 		}
 
@@ -322,7 +325,7 @@ namespace DalleRex.DataBaseLibrary
 		public void SaveEventParameters(EventData objEventData)
 		{
 			XmlElement xmlEvents;
-			if (!m_dictEventLogs.TryGetValue(objEventData, out xmlEvents))
+			if (!m_cwtEventLogs.TryGetValue(objEventData, out xmlEvents))
 			{
 				return;
 			}
@@ -339,7 +342,10 @@ namespace DalleRex.DataBaseLibrary
 					}
 				}
 			}
-			m_objDocument.Save(FileName);
+			using (XmlWriter objWriter = XmlWriter.Create(FileName, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+			{
+				m_objDocument.Save(objWriter);
+			}
 		}
 
 		private static void WriteParameters(XmlElement xmlBlock, EventDataBlock objBlock)
