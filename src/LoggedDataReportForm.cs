@@ -395,17 +395,14 @@ namespace DalleRex.Reporting
 		{
 			// The first page holds fewer readings because the legend takes part of it. For
 			// example, with 48 readings on page one, 72 on later pages and 200 rows: 1 + (152 / 72
-			// = 2) + 1 = 4 pages.
+			// rounded up = 3) = 4 pages.
 			int iNumReadingsOnFirstPage = GetBlocksPerPage(objGraphics, rcBounds, true) * NUM_READINGS_PER_BLOCK ;
 			int iNumPages = 1;
 			if (m_DataTable.Rows.Count > iNumReadingsOnFirstPage)
 			{
 				int iNumReadingsPerPage = GetBlocksPerPage(objGraphics, rcBounds, false) * NUM_READINGS_PER_BLOCK;
 
-				iNumPages = iNumPages + ((m_DataTable.Rows.Count - iNumReadingsOnFirstPage) / iNumReadingsPerPage);
-				
-				// Add last page for partial page
-				iNumPages++;
+				iNumPages = iNumPages + ((m_DataTable.Rows.Count - iNumReadingsOnFirstPage + iNumReadingsPerPage - 1) / iNumReadingsPerPage);
 			}
 			return iNumPages;
 		}
@@ -494,16 +491,16 @@ namespace DalleRex.Reporting
 			//    Blocks Per Line, Lines Per Page and Blocks Per Page
             int iBlockWidth = this.GetBlockWidth(objGraphics, rcBounds);
             int iBlockHeight = this.GetBlockHeight();
-			int iBlocksPerLine = rcBounds.Width / iBlockWidth;			
-			int iLinesPerPage = rcBounds.Height / iBlockHeight;
+			int iBlocksPerLine = (rcBounds.Width + BLOCK_GAP_X) / iBlockWidth;			
+			int iLinesPerPage = (rcBounds.Height + BLOCK_GAP_Y) / iBlockHeight;
 
-            // This value is a count of readings per page. Room for the legend is reserved only
-            // while StartItemIndex is 0.
-            int iBlocksPerPage = GetBlocksPerPage(objGraphics, rcBounds, m_objPrintHelpers.StartItemIndex == 0) * NUM_READINGS_PER_BLOCK;
+            // This value is a count of readings per page. On page one rcBounds already leaves
+            // room for the legend.
+            int iBlocksPerPage = GetBlocksPerPage(objGraphics, rcBounds, false) * NUM_READINGS_PER_BLOCK;
 
-			// The first reading on the current page is (CurrentPage - 1) * iBlocksPerPage. For
-			// example, page 3 with 72 per page starts at 144.
-			int iCurrentItemIndex = (m_objPrintHelpers.CurrentPage * iBlocksPerPage) - iBlocksPerPage;
+			// The first reading on the current page is the first one the pages before it left.
+			// For example, page 3 after pages of 48 and 72 readings starts at 120.
+			int iCurrentItemIndex = m_objPrintHelpers.StartItemIndex;
 
 			// Paginate Blocks
 			Point pointAdjust = new Point((rcBounds.Width + BLOCK_GAP_X - iBlockWidth * iBlocksPerLine) / 2, (rcBounds.Height + BLOCK_GAP_Y -

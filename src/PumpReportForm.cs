@@ -633,7 +633,7 @@ namespace DalleRex.Reporting
 				objGraphics.DrawLine( m_objPrintHelpers.PrintLine, rcReport.Left, iBottomY, rcReport.Right, iBottomY );
 
 				// If this is a last item, print total information
-				if (m_objPrintHelpers.StartItemIndex + iNumItemsToDraw == lsvReport.Items.Count)
+				if (m_objPrintHelpers.StartItemIndex + y + 1 == lsvReport.Items.Count)
 				{
 					string strTotalRunTime = string.Format("{0}\t{1}",this.lblTotalRunTime.Text, this.txtTotalRunTime.Text);
 					string strTotalVolume = string.Format("{0}\t{1}",this.lblTotalVolume.Text, this.txtTotalVolume.Text);

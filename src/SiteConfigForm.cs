@@ -298,11 +298,21 @@ namespace DalleRex.Reporting
 
 		private int GetNumberOfPages(Rectangle rcReport)
 		{
-			// The measure-only pass never breaks at a page end, so it returns the bottom of the
-			// whole report laid out as one tall page, top margin included. For example, Top 100,
-			// content ending at 2600 and a page height of 1000 gives 2600 / 1000 + 1 = 3 pages.
-			// The count ignores the space lost where a channel box is pushed to the next page.
-			return (PrintReport(null,rcReport,true) / rcReport.Height) + 1;
+			// The pages are laid out as they print, on a page that is thrown away, so the count
+			// includes the space lost where a channel box is pushed to the next page. Every page
+			// takes at least one channel. StartItemIndex is set back for the print.
+			int iNumPages = 0;
+			using (Bitmap objPage = new Bitmap(1, 1))
+			using (Graphics objGraphics = Graphics.FromImage(objPage))
+			{
+				do
+				{
+					PrintReport(objGraphics,rcReport,false);
+					iNumPages++;
+				} while (m_objPrintHelpers.StartItemIndex + 1 < propertiesControl1.GetCategories().Count);
+			}
+			m_objPrintHelpers.StartItemIndex = 0;
+			return iNumPages;
 		}
 
 		private int PrintReport(Graphics objGraphics, Rectangle rcReport,bool bSizeOnly)

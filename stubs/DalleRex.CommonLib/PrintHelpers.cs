@@ -2,6 +2,7 @@
 // report forms, on System.Drawing.Printing.
 using System;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Drawing.Printing;
 using System.Globalization;
 using System.Windows.Forms;
@@ -10,9 +11,10 @@ using Valmebex.Utilities;
 namespace DalleRex.CommonLib
 {
 	/// <summary>
-	/// Prints or previews a report. Each job raises PageSetupEvent once, then PrintReportEvent
-	/// once per page in order, with MeasureOnly set for pages outside the chosen range. Every
-	/// page gets the title at the top and FooterLeftText and "Page n of N" at the bottom.
+	/// Prints or previews a report. Each job starts from the report font the form set, raises
+	/// PageSetupEvent once and then PrintReportEvent once per page in order; pages before the
+	/// chosen range are raised with MeasureOnly set and drawn nowhere. Every page gets the title
+	/// at the top, and FooterLeftText and "Page n of N" at the bottom.
 	/// </summary>
 	public class PrintHelpers
 	{
@@ -36,14 +38,15 @@ namespace DalleRex.CommonLib
 		public event PageSetupEventHandler PageSetupEvent;
 		public event PrintReportEventHandler PrintReportEvent;
 
-		private const float DEFAULT_FONT_SIZE = 10f;
+		private Font m_objReportFont;
+		private Font m_objJobFont;
 		private int m_iNumPages;
 		private Rectangle m_rcReport;
 
 		public PrintHelpers(string strTitle)
 		{
 			Title = strTitle;
-			ReportFont = new Font("Arial", DEFAULT_FONT_SIZE);
+			ReportFont = new Font("Arial", 10f);
 			HeaderFont = new Font("Arial", 12f, FontStyle.Bold);
 		}
 
@@ -53,7 +56,12 @@ namespace DalleRex.CommonLib
 		public string FooterLeftText { get; set; } = "";
 		/// <summary>Lets the print dialog offer a page range.</summary>
 		public bool AllowSomePagesPrint { get; set; }
-		public Font ReportFont { get; set; }
+		/// <summary>The font of the report; ShrinkReportFont makes it smaller for the job in hand, and every job starts again from the font set here.</summary>
+		public Font ReportFont
+		{
+			get { return m_objJobFont; }
+			set { m_objReportFont = m_objJobFont = value; }
+		}
 		public Font HeaderFont { get; set; }
 		public Brush PrintBrush { get; } = Brushes.Black;
 		public Pen PrintLine { get; } = Pens.Black;
@@ -70,15 +78,16 @@ namespace DalleRex.CommonLib
 			return ReportFont.Height + 4;
 		}
 
-		/// <summary>Makes ReportFont a tenth smaller; there is no lower limit.</summary>
+		/// <summary>Makes ReportFont a tenth smaller for this job; there is no lower limit.</summary>
 		public void ShrinkReportFont()
 		{
-			ReportFont = new Font(ReportFont.FontFamily, ReportFont.SizeInPoints * 0.9f, ReportFont.Style);
+			m_objJobFont = new Font(m_objJobFont.FontFamily, m_objJobFont.SizeInPoints * 0.9f, m_objJobFont.Style);
 		}
 
 		/// <summary>
-		/// Shows a print preview, or the print dialog and then prints. Returns the page settings
-		/// used by a print, otherwise the settings given.
+		/// Shows a print preview, or the print dialog (printer, page range, copies) and then the
+		/// page setup dialog (paper, orientation, margins) and prints. Returns the page settings a
+		/// print used, otherwise the settings given.
 		/// </summary>
 		public PageSettings PrintReport(PageSettings objSettings, bool bPreview, Icon objIcon)
 		{
@@ -88,14 +97,16 @@ namespace DalleRex.CommonLib
 				{
 					objDocument.DefaultPageSettings = (PageSettings)objSettings.Clone();
 				}
-				objDocument.DocumentName = Title.Replace("\r\n", " ");
+				objDocument.DocumentName = (Title ?? "").Replace("\r\n", " ");
 				objDocument.BeginPrint += BeginPrint;
 				objDocument.PrintPage += PrintPage;
 				if (bPreview)
 				{
+					TurnLandscapePaper(objDocument);
 					using (PrintPreviewDialog objDialog = new PrintPreviewDialog())
 					{
 						objDialog.Document = objDocument;
+						objDialog.Text = objDocument.DocumentName;
 						if (objIcon != null)
 						{
 							objDialog.Icon = objIcon;
@@ -104,6 +115,9 @@ namespace DalleRex.CommonLib
 					}
 					return objSettings;
 				}
+				objDocument.PrinterSettings.MinimumPage = 1;
+				objDocument.PrinterSettings.FromPage = 1;
+				objDocument.PrinterSettings.ToPage = 1;
 				using (PrintDialog objDialog = new PrintDialog())
 				{
 					objDialog.Document = objDocument;
@@ -113,9 +127,40 @@ namespace DalleRex.CommonLib
 					{
 						return objSettings;
 					}
-					objDocument.Print();
-					return objDocument.DefaultPageSettings;
 				}
+				// The print dialog offers no page settings under Mono; they are chosen here, for
+				// the printer just chosen.
+				objDocument.DefaultPageSettings.PrinterSettings = objDocument.PrinterSettings;
+				using (PageSetupDialog objDialog = new PageSetupDialog())
+				{
+					objDialog.Document = objDocument;
+					if (objDialog.ShowDialog() != DialogResult.OK)
+					{
+						return objSettings;
+					}
+				}
+				PageSettings objChosen = objDocument.DefaultPageSettings;
+				TurnLandscapePaper(objDocument);
+				objDocument.Print();
+				return objChosen;
+			}
+		}
+
+		/// <summary>
+		/// Mono draws a landscape page on a preview page of the paper's upright size, and hands
+		/// CUPS a page already turned while asking it to turn the page as well, so pages come out
+		/// cut or sideways. Under Mono a landscape page is printed as an upright page of paper
+		/// turned on its side, with the same margins.
+		/// </summary>
+		private static void TurnLandscapePaper(PrintDocument objDocument)
+		{
+			PageSettings objSettings = objDocument.DefaultPageSettings;
+			if (Type.GetType("Mono.Runtime") != null && objSettings.Landscape)
+			{
+				PageSettings objTurned = (PageSettings)objSettings.Clone();
+				objTurned.Landscape = false;
+				objTurned.PaperSize = new PaperSize(objSettings.PaperSize.PaperName, objSettings.PaperSize.Height, objSettings.PaperSize.Width);
+				objDocument.DefaultPageSettings = objTurned;
 			}
 		}
 
@@ -124,43 +169,50 @@ namespace DalleRex.CommonLib
 			StartItemIndex = 0;
 			CurrentPage = 0;
 			m_iNumPages = -1;
+			m_objJobFont = m_objReportFont;
 		}
 
 		private void PrintPage(object sender, PrintPageEventArgs e)
 		{
 			PrinterSettings objPrinter = ((PrintDocument)sender).PrinterSettings;
 			bool bRange = objPrinter.PrintRange == PrintRange.SomePages;
+			if (Type.GetType("Mono.Runtime") != null && !((PrintDocument)sender).PrintController.IsPreview)
+			{
+				// Mono's printer page is in points, and its text ignores the page unit: a page
+				// unit of points scaled to hundredths of an inch puts text and lines where a
+				// preview page (a bitmap of hundredths of an inch) puts them.
+				e.Graphics.ResetTransform();
+				e.Graphics.PageUnit = GraphicsUnit.Point;
+				e.Graphics.ScaleTransform(0.72f, 0.72f);
+			}
 			PrintBounds = e.MarginBounds;
 			if (m_iNumPages < 0)
 			{
-				ReportFont = new Font(ReportFont.FontFamily, DEFAULT_FONT_SIZE, ReportFont.Style);
-				int iTitleHeight = TitleHeight(e.Graphics);
-				int iFooterHeight = ReportFont.Height * 2;
 				PageSetupEventArgs objSetup = new PageSetupEventArgs
 				{
 					Graphics = e.Graphics,
-					Bounds = Rectangle.FromLTRB(e.MarginBounds.Left, e.MarginBounds.Top + iTitleHeight, e.MarginBounds.Right, e.MarginBounds.Bottom - iFooterHeight),
+					Bounds = Rectangle.FromLTRB(e.MarginBounds.Left, e.MarginBounds.Top + TitleHeight(e.Graphics), e.MarginBounds.Right, e.MarginBounds.Bottom - FooterHeight()),
 					NumPages = 0
 				};
 				PageSetupEvent?.Invoke(this, ref objSetup);
 				m_iNumPages = Math.Max(1, objSetup.NumPages);
 				m_rcReport = objSetup.Bounds;
-				// Pages before the range are measured only, so the forms' item index moves on.
+				// Pages before the range are laid out with nothing drawn, so the forms' item
+				// index moves on to the first page printed.
+				GraphicsState objState = e.Graphics.Save();
+				e.Graphics.SetClip(Rectangle.Empty);
 				while (bRange && CurrentPage + 1 < objPrinter.FromPage && CurrentPage + 1 < m_iNumPages)
 				{
 					CurrentPage++;
 					RaisePrintReport(e.Graphics, true);
 				}
+				e.Graphics.Restore(objState);
 			}
 			CurrentPage++;
 			DrawPageFrame(e.Graphics, e.MarginBounds);
 			RaisePrintReport(e.Graphics, false);
 			int iLastPage = bRange ? Math.Min(objPrinter.ToPage, m_iNumPages) : m_iNumPages;
 			e.HasMorePages = CurrentPage < iLastPage;
-			if (!e.HasMorePages)
-			{
-				m_iNumPages = -1;
-			}
 		}
 
 		private void RaisePrintReport(Graphics objGraphics, bool bMeasureOnly)
@@ -168,22 +220,29 @@ namespace DalleRex.CommonLib
 			PrintReportEvent?.Invoke(this, new PrintReportEventArgs { Graphics = objGraphics, Bounds = m_rcReport, MeasureOnly = bMeasureOnly });
 		}
 
+		/// <summary>The title's lines and a gap of one line below them.</summary>
 		private int TitleHeight(Graphics objGraphics)
 		{
 			return (int)Math.Ceiling(objGraphics.MeasureString(Title ?? "", HeaderFont).Height) + HeaderFont.Height;
+		}
+
+		/// <summary>A gap of one line, the rule and the footer line, in the job's starting font.</summary>
+		private int FooterHeight()
+		{
+			return m_objReportFont.Height * 2;
 		}
 
 		private void DrawPageFrame(Graphics objGraphics, Rectangle rcMargins)
 		{
 			StringFormat objCentre = new StringFormat { Alignment = StringAlignment.Center };
 			objGraphics.DrawString(Title ?? "", HeaderFont, PrintBrush, new RectangleF(rcMargins.Left, rcMargins.Top, rcMargins.Width, TitleHeight(objGraphics)), objCentre);
-			int iFooterTop = rcMargins.Bottom - ReportFont.Height;
+			int iFooterTop = rcMargins.Bottom - m_objReportFont.Height;
 			objGraphics.DrawLine(PrintLine, rcMargins.Left, iFooterTop - 4, rcMargins.Right, iFooterTop - 4);
 			StringFormat objFooter = new StringFormat();
 			objFooter.SetTabStops(0, new float[] { 120 });
-			objGraphics.DrawString(FooterLeftText ?? "", ReportFont, PrintBrush, rcMargins.Left, iFooterTop, objFooter);
+			objGraphics.DrawString(FooterLeftText ?? "", m_objReportFont, PrintBrush, rcMargins.Left, iFooterTop, objFooter);
 			string strPage = string.Format("Page {0} of {1}", CurrentPage, m_iNumPages);
-			objGraphics.DrawString(strPage, ReportFont, PrintBrush, new RectangleF(rcMargins.Left, iFooterTop, rcMargins.Width, ReportFont.Height), new StringFormat { Alignment = StringAlignment.Far });
+			objGraphics.DrawString(strPage, m_objReportFont, PrintBrush, new RectangleF(rcMargins.Left, iFooterTop, rcMargins.Width, m_objReportFont.Height), new StringFormat { Alignment = StringAlignment.Far });
 		}
 
 		/// <summary>Loads the page settings saved under the report name into the settings, creating them when null.</summary>
@@ -205,8 +264,17 @@ namespace DalleRex.CommonLib
 			string strPaper = objConfig.GetString(strSection, "Paper", null);
 			if (strPaper != null)
 			{
+				// The printer's own paper of that name and size, else a custom one.
 				string[] arPaper = strPaper.Split(',');
-				objSettings.PaperSize = new PaperSize(arPaper[0], int.Parse(arPaper[1]), int.Parse(arPaper[2]));
+				PaperSize objPaper = new PaperSize(arPaper[0], int.Parse(arPaper[1]), int.Parse(arPaper[2]));
+				foreach (PaperSize objKnown in objSettings.PrinterSettings.PaperSizes)
+				{
+					if (objKnown.PaperName == objPaper.PaperName && objKnown.Width == objPaper.Width && objKnown.Height == objPaper.Height)
+					{
+						objPaper = objKnown;
+					}
+				}
+				objSettings.PaperSize = objPaper;
 			}
 		}
 
