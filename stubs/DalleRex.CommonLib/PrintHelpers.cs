@@ -122,6 +122,8 @@ namespace DalleRex.CommonLib
 				{
 					objDialog.Document = objDocument;
 					objDialog.AllowSomePages = AllowSomePagesPrint;
+					// Mono's dialog asks for no file name to print to.
+					objDialog.AllowPrintToFile = false;
 					objDialog.UseEXDialog = true;
 					if (objDialog.ShowDialog() != DialogResult.OK)
 					{
