@@ -74,7 +74,7 @@ namespace Tests
 			Assert.Equal("24 Hours", Find<ComboBox>(frmReport, "cboTimeInterval").Text);
 			Assert.Equal("Active High", Find<ComboBox>(frmReport, "cboActive").Text);
 			Assert.Equal(CHANNEL_1_DAYS, Rows(frmReport));
-			Assert.Equal("", frmReport.Controls.OfType<StatusBar>().Single().Panels[0].Text);
+			Assert.Equal("", Host.StatusBarPanelsOf(frmReport).Single().Text);
 
 			// A click on the Date/Time header, which the list is sorted on, reverses the order.
 			Raise(Find<ListView>(frmReport, "lsvReport"), "OnColumnClick", new ColumnClickEventArgs(0));

@@ -9,9 +9,11 @@ using DalleRex.PlugIn;
 namespace DalleRex.Host
 {
 	/// <summary>
-	/// The database objects in a tree; File > Print, Print Preview and Exit; each plug-in menu
-	/// item under the top-level menu its ParentMenuText names. Right-click on an object offers the
-	/// plug-ins' context items for it; an object can also be dragged onto a plug-in form.
+	/// The database objects in a tree beside the area where the plug-in forms open as MDI
+	/// children; File > Print, Print Preview and Exit; each plug-in menu item under the top-level
+	/// menu its ParentMenuText names; the active plug-in form's toolbars below the menu and its
+	/// status bar panels in the status bar. Right-click on an object offers the plug-ins' context
+	/// items for it; an object can also be dragged onto a plug-in form.
 	/// </summary>
 	public class MainForm : Form
 	{
@@ -20,13 +22,19 @@ namespace DalleRex.Host
 		private readonly ToolStripMenuItem m_mnuPrint = new ToolStripMenuItem("&Print");
 		private readonly ToolStripMenuItem m_mnuPrintPreview = new ToolStripMenuItem("Print Pre&view");
 		private readonly TreeView m_tvwObjects = new TreeView();
+		private readonly StatusBar m_sbrMain = new StatusBar { ShowPanels = true, Dock = DockStyle.Bottom };
+		private PWToolBar[] m_arShownToolBars = new PWToolBar[0];
 		private TreeNode m_objPressedNode;
 
 		public MainForm(PlugInHost objHost)
 		{
 			m_objHost = objHost;
 			Text = "DalleRex host stand-in - " + Path.GetFileName(objHost.Database.FileName);
-			ClientSize = new System.Drawing.Size(360, 480);
+			ClientSize = new System.Drawing.Size(1200, 800);
+			IsMdiContainer = true;
+			m_objHost.MdiParent = this;
+			// A closing child is still the active one here, so the bars are changed afterwards.
+			MdiChildActivate += (sender, e) => BeginInvoke((Action)(() => ShowBars(ActiveMdiChild)));
 
 			ToolStripMenuItem mnuFile = new ToolStripMenuItem("&File");
 			mnuFile.DropDownItems.AddRange(new ToolStripItem[] { m_mnuPrint, m_mnuPrintPreview, new ToolStripSeparator(),
@@ -43,14 +51,17 @@ namespace DalleRex.Host
 				}
 			}
 
-			m_tvwObjects.Dock = DockStyle.Fill;
+			m_tvwObjects.Dock = DockStyle.Left;
+			m_tvwObjects.Width = 300;
 			m_tvwObjects.Nodes.Add(CreateNode(m_objHost.Database.Root));
 			m_tvwObjects.ExpandAll();
 			m_tvwObjects.NodeMouseClick += ShowContextMenu;
 			// The node pressed is dragged (Mono names the node under the mouse when the drag starts).
 			m_tvwObjects.MouseDown += (sender, e) => m_objPressedNode = m_tvwObjects.GetNodeAt(e.Location);
 			m_tvwObjects.ItemDrag += (sender, e) => m_tvwObjects.DoDragDrop((m_objPressedNode ?? (TreeNode)e.Item).Tag, DragDropEffects.Copy);
+			Controls.Add(new Splitter { Dock = DockStyle.Left });
 			Controls.Add(m_tvwObjects);
+			Controls.Add(m_sbrMain);
 			Controls.Add(m_mnuMain);
 			MainMenuStrip = m_mnuMain;
 			FormClosed += (sender, e) => m_objHost.Term();
@@ -79,6 +90,27 @@ namespace DalleRex.Host
 				objNode.Nodes.Add(CreateNode(objChild));
 			}
 			return objNode;
+		}
+
+		/// <summary>Shows the toolbars and status bar panels of the active plug-in form in place of the last ones.</summary>
+		private void ShowBars(Form frmActive)
+		{
+			SuspendLayout();
+			foreach (PWToolBar tlbShown in m_arShownToolBars)
+			{
+				Controls.Remove(tlbShown);
+			}
+			m_sbrMain.Panels.Clear();
+			m_arShownToolBars = m_objHost.ToolBarsOf(frmActive);
+			foreach (PWToolBar tlbNew in m_arShownToolBars)
+			{
+				tlbNew.Dock = DockStyle.Top;
+				Controls.Add(tlbNew);
+			}
+			m_sbrMain.Panels.AddRange(m_objHost.StatusBarPanelsOf(frmActive));
+			// The menu is docked first, so it stays above the toolbars.
+			m_mnuMain.SendToBack();
+			ResumeLayout();
 		}
 
 		/// <summary>Print and Print Preview act on the plug-in form activated last, when it allows them.</summary>

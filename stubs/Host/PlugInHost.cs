@@ -27,6 +27,7 @@ namespace DalleRex.Host
 		private readonly List<IPlugBI> m_lstPlugIns = new List<IPlugBI>();
 		private readonly Dictionary<KeyValuePair<IPlugBI, int>, Form> m_dictForms = new Dictionary<KeyValuePair<IPlugBI, int>, Form>();
 		private readonly List<Form> m_lstActivated = new List<Form>();
+		private readonly Dictionary<Form, KeyValuePair<PWToolBar[], PWStatusBarPanel[]>> m_dictBars = new Dictionary<Form, KeyValuePair<PWToolBar[], PWStatusBarPanel[]>>();
 
 		/// <summary>Opens the database and loads the plug-ins from DalleRex.Reporting.dll beside this program.</summary>
 		public PlugInHost(string strDataBaseFile)
@@ -56,6 +57,23 @@ namespace DalleRex.Host
 			get { return m_lstActivated.Count > 0 ? m_lstActivated[m_lstActivated.Count - 1] : null; }
 		}
 
+		/// <summary>The window whose MDI children the plug-in forms become; null shows them on their own.</summary>
+		public Form MdiParent { get; set; }
+
+		/// <summary>The toolbars an open plug-in form asked for when it was created; none for any other form.</summary>
+		public PWToolBar[] ToolBarsOf(Form frmPlugIn)
+		{
+			KeyValuePair<PWToolBar[], PWStatusBarPanel[]> objBars;
+			return frmPlugIn != null && m_dictBars.TryGetValue(frmPlugIn, out objBars) ? objBars.Key : new PWToolBar[0];
+		}
+
+		/// <summary>The status bar panels an open plug-in form asked for when it was created; none for any other form.</summary>
+		public PWStatusBarPanel[] StatusBarPanelsOf(Form frmPlugIn)
+		{
+			KeyValuePair<PWToolBar[], PWStatusBarPanel[]> objBars;
+			return frmPlugIn != null && m_dictBars.TryGetValue(frmPlugIn, out objBars) ? objBars.Value : new PWStatusBarPanel[0];
+		}
+
 		IDataBase IAppInfo.Database { get { return Database; } }
 
 		public IAppInfo GetAppInfo()
@@ -83,8 +101,9 @@ namespace DalleRex.Host
 		}
 
 		/// <summary>
-		/// Creates the plug-in's form, adds its toolbars and status bar panels (read before it is
-		/// shown) and shows it whatever the flags; it stays registered until it closes.
+		/// Creates the plug-in's form, reads its toolbars and status bar panels before it is shown
+		/// (for the main window to show while it is active), and shows it whatever the flags, as
+		/// a child of MdiParent when there is one; it stays registered until it closes.
 		/// </summary>
 		public IPlugInForm CreatePlugInForm(IPlugBI plugIn, int iFormID, object objData, PlugInFormFlags eFlags = PlugInFormFlags.None)
 		{
@@ -94,7 +113,9 @@ namespace DalleRex.Host
 				return null;
 			}
 			Form frmPlugIn = (Form)objPlugInForm;
-			AddBars(frmPlugIn, objPlugInForm.ToolBars, objPlugInForm.StatusBarPanels);
+			m_dictBars[frmPlugIn] = new KeyValuePair<PWToolBar[], PWStatusBarPanel[]>(
+				objPlugInForm.ToolBars ?? new PWToolBar[0], objPlugInForm.StatusBarPanels ?? new PWStatusBarPanel[0]);
+			frmPlugIn.MdiParent = MdiParent;
 			KeyValuePair<IPlugBI, int> objKey = new KeyValuePair<IPlugBI, int>(plugIn, iFormID);
 			m_dictForms[objKey] = frmPlugIn;
 			m_lstActivated.Add(frmPlugIn);
@@ -106,6 +127,7 @@ namespace DalleRex.Host
 			frmPlugIn.FormClosed += (sender, e) =>
 			{
 				m_dictForms.Remove(objKey);
+				m_dictBars.Remove(frmPlugIn);
 				m_lstActivated.Remove(frmPlugIn);
 			};
 			if ((eFlags & PlugInFormFlags.Maximized) != 0)
@@ -113,50 +135,16 @@ namespace DalleRex.Host
 				frmPlugIn.WindowState = FormWindowState.Maximized;
 			}
 			frmPlugIn.Show();
+			// Mono paints the column headers of a list measured before its form was shown only
+			// after a change of size.
+			Size szShown = frmPlugIn.Size;
+			frmPlugIn.Size = szShown + new Size(1, 0);
+			frmPlugIn.Size = szShown;
 			if (objPlugInForm.CloseAfterCreate)
 			{
 				frmPlugIn.Close();
 			}
 			return objPlugInForm;
-		}
-
-		/// <summary>
-		/// The host is not MDI, so a form's toolbars are docked at its top and its panels shown in
-		/// a status bar at its bottom. The form's own controls move into a panel of the old client
-		/// size, and the form grows by the bars.
-		/// </summary>
-		private static void AddBars(Form frmPlugIn, PWToolBar[] arToolBars, PWStatusBarPanel[] arPanels)
-		{
-			arToolBars = arToolBars ?? new PWToolBar[0];
-			if (arToolBars.Length == 0 && (arPanels == null || arPanels.Length == 0))
-			{
-				return;
-			}
-			frmPlugIn.SuspendLayout();
-			Size szClient = frmPlugIn.ClientSize;
-			Panel pnlContent = new Panel { Size = szClient };
-			Control[] arControls = new Control[frmPlugIn.Controls.Count];
-			frmPlugIn.Controls.CopyTo(arControls, 0);
-			pnlContent.Controls.AddRange(arControls);
-			pnlContent.Dock = DockStyle.Fill;
-			frmPlugIn.Controls.Add(pnlContent);
-			int iExtra = 0;
-			// The later a docked control is added, the nearer the edge it goes.
-			for (int i = arToolBars.Length - 1; i >= 0; i--)
-			{
-				arToolBars[i].Dock = DockStyle.Top;
-				frmPlugIn.Controls.Add(arToolBars[i]);
-				iExtra += arToolBars[i].Height;
-			}
-			if (arPanels != null && arPanels.Length > 0)
-			{
-				StatusBar sbrPanels = new StatusBar { ShowPanels = true, Dock = DockStyle.Bottom };
-				sbrPanels.Panels.AddRange(arPanels);
-				frmPlugIn.Controls.Add(sbrPanels);
-				iExtra += sbrPanels.Height;
-			}
-			frmPlugIn.ClientSize = new Size(szClient.Width, szClient.Height + iExtra);
-			frmPlugIn.ResumeLayout();
 		}
 
 		public bool Execute(PlugCmd cmd)
