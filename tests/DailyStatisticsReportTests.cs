@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
-using System.Resources;
 using System.Threading;
 using System.Windows.Forms;
 using DalleRex.CommonData;
@@ -16,7 +14,6 @@ namespace Tests
 	/// <summary>The Daily Statistics report over the sample database's "Riverside Works" and "Hilltop Tank".</summary>
 	public class DailyStatisticsReportTests : HostTestBase, IDisposable
 	{
-		private static readonly ResourceManager s_objLanguage = new ResourceManager("DalleRex.Reporting.Language", typeof(ReportForm).Assembly);
 		private readonly CultureInfo m_objCulture = Thread.CurrentThread.CurrentCulture;
 
 		public DailyStatisticsReportTests()
@@ -41,12 +38,6 @@ namespace Tests
 			return (Form)Host.GetPlugInForm(objPlugIn, 0);
 		}
 
-		/// <summary>Raises a control's event through its protected On... method, as the control does on a click.</summary>
-		private static void Invoke(Control objControl, string strMethod, EventArgs objArgs)
-		{
-			objControl.GetType().GetMethod(strMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(objControl, new object[] { objArgs });
-		}
-
 		private static string[] Column(ListView lsvList, int iColumn)
 		{
 			return lsvList.Items.Cast<ListViewItem>().Select(i => i.SubItems[iColumn].Text).ToArray();
@@ -58,7 +49,7 @@ namespace Tests
 			Form frmReport = Generate("Riverside Works");
 			// A click on Copy, as the toolbar reports it (Mono's PerformClick does not raise ItemClicked).
 			ToolStrip tlbReport = ((IPlugInForm)frmReport).ToolBars.Single();
-			Invoke(tlbReport, "OnItemClicked", new ToolStripItemClickedEventArgs(tlbReport.Items[0]));
+			Raise(tlbReport, "OnItemClicked", new ToolStripItemClickedEventArgs(tlbReport.Items[0]));
 
 			// Flow: average from the six-hourly readings, recorded minimum and maximum, the meter
 			// in HCF, the first day's volume from the flow (no earlier meter reading) and then the
@@ -86,9 +77,9 @@ namespace Tests
 			ListView lsvReport = Find<ListView>(Generate("Riverside Works"), "lsvReport");
 			Assert.Equal(Column(lsvReport, 1).OrderBy(d => DateTime.Parse(d)), Column(lsvReport, 1));
 
-			Invoke(lsvReport, "OnColumnClick", new ColumnClickEventArgs(2));
+			Raise(lsvReport, "OnColumnClick", new ColumnClickEventArgs(2));
 			string[] arFirst = Column(lsvReport, 2);
-			Invoke(lsvReport, "OnColumnClick", new ColumnClickEventArgs(2));
+			Raise(lsvReport, "OnColumnClick", new ColumnClickEventArgs(2));
 
 			string[] arSorted = { "Flow", "Flow", "Flow", "Inflow", "Inflow", "Level", "Level", "Level" };
 			Assert.True(arFirst.SequenceEqual(arSorted) || arFirst.SequenceEqual(Enumerable.Reverse(arSorted)));

@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
-using System.Resources;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.PlugIn;
@@ -16,7 +14,6 @@ namespace Tests
 	/// <summary>The Events report, generated from the Report window of the host stand-in.</summary>
 	public class EventsReportTests : HostTestBase
 	{
-		private static readonly ResourceManager s_objLanguage = new ResourceManager("DalleRex.Reporting.Language", typeof(ReportForm).Assembly);
 
 		/// <summary>
 		/// "Farm": a logger log over the turn of the year with an Event block, a block of the
@@ -74,9 +71,7 @@ namespace Tests
 		/// </summary>
 		private EventsReportForm Generate(params BasePWObject[] arObjects)
 		{
-			IPlugBI objReport = PlugIn("Report");
-			objReport.MenuItems.Single().PerformClick();
-			ReportForm frmReport = (ReportForm)Host.GetPlugInForm(objReport, 0);
+			ReportForm frmReport = OpenReportWindow();
 			Find<SampleGridControl>(frmReport, "sampleGridControl1").Clear();
 			foreach (BasePWObject objObject in arObjects)
 			{
@@ -156,8 +151,7 @@ namespace Tests
 
 			// A click on Copy, as the toolbar raises it (Mono's PerformClick does not reach ItemClicked).
 			ToolStrip objToolBar = ((IPlugInForm)frmEvents).ToolBars.Single();
-			typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(objToolBar, new object[] { new ToolStripItemClickedEventArgs(objToolBar.Items[0]) });
+			Raise(objToolBar, "OnItemClicked", new ToolStripItemClickedEventArgs(objToolBar.Items[0]));
 
 			string strCopied = "Site\tDate/Time\tEvent\tChannel\tThreshold\tValue\n" + string.Concat(arExpected.Select(r =>
 				string.Join("\t", r[0], Time(r[1]).ToShortDateString() + " " + Time(r[1]).ToLongTimeString(), r[2], r[3], r[4], r[5]) + "\n"));
@@ -201,8 +195,7 @@ namespace Tests
 		{
 			OpenHost(EVENTS);
 			EventsReportForm frmEvents = Generate(Object("Farm", "Farm\\Level"));
-			MethodInfo objClick = typeof(ListView).GetMethod("OnColumnClick", BindingFlags.NonPublic | BindingFlags.Instance);
-			Action<int> Click = iColumn => objClick.Invoke(List(frmEvents), new object[] { new ColumnClickEventArgs(iColumn) });
+			Action<int> Click = iColumn => Raise(List(frmEvents), "OnColumnClick", new ColumnClickEventArgs(iColumn));
 
 			Click(2);
 			string[] arDescriptions = Column(frmEvents, 2);

@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Windows.Forms;
 using DalleRex.CommonLib;
 using DalleRex.DataBaseLibrary;
 using DalleRex.Host;
 using DalleRex.PlugIn;
+using DalleRex.Reporting;
 using Xunit;
 
 // The tests show forms, which want one test at a time.
@@ -77,6 +80,25 @@ namespace Tests
 		protected static T Find<T>(Control objParent, string strName) where T : Control
 		{
 			return (T)objParent.Controls.Find(strName, true).Single();
+		}
+
+		protected static readonly ResourceManager s_objLanguage = new ResourceManager("DalleRex.Reporting.Language", typeof(ReportForm).Assembly);
+
+		/// <summary>Reporting > Report, as the host's menu item is clicked; the window is reused while open.</summary>
+		protected ReportForm OpenReportWindow()
+		{
+			IPlugBI objReport = PlugIn("Report");
+			objReport.MenuItems.Single().PerformClick();
+			return (ReportForm)Host.GetPlugInForm(objReport, 0);
+		}
+
+		/// <summary>
+		/// Raises a control's event through its protected On... method, as the control does for
+		/// the user's input (Mono's PerformClick does not raise a toolbar's ItemClicked).
+		/// </summary>
+		protected static void Raise(Control objControl, string strMethod, EventArgs objArgs)
+		{
+			objControl.GetType().GetMethod(strMethod, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { objArgs.GetType() }, null).Invoke(objControl, new object[] { objArgs });
 		}
 
 		protected static string[] Messages()

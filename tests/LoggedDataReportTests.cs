@@ -3,7 +3,6 @@ using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DalleRex.CommonData;
@@ -38,9 +37,7 @@ namespace Tests
 		/// <summary>Sends the objects to the Report window, chooses Logged Data and presses Generate; the report window, or null.</summary>
 		private Form Generate(params PWObject[] arObjects)
 		{
-			IPlugBI objReport = PlugIn("Report");
-			objReport.MenuItems.Single().PerformClick();
-			ReportForm frmReport = (ReportForm)Host.GetPlugInForm(objReport, 0);
+			ReportForm frmReport = OpenReportWindow();
 			foreach (PWObject objObject in arObjects)
 			{
 				Assert.True(Host.SendObject(Host.ContextMenuItems(objObject).Single(), objObject));
@@ -103,8 +100,7 @@ namespace Tests
 
 			// A click on Copy, as the toolbar reports it (Mono's PerformClick does not raise ItemClicked).
 			ToolStrip tlbLogged = ((IPlugInForm)frmLogged).ToolBars.Single();
-			tlbLogged.GetType().GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
-				.Invoke(tlbLogged, new object[] { new ToolStripItemClickedEventArgs(tlbLogged.Items[0]) });
+			Raise(tlbLogged, "OnItemClicked", new ToolStripItemClickedEventArgs(tlbLogged.Items[0]));
 			string[] arLines = Clipboard.GetText().Split('\n');
 			Assert.Equal(27, arLines.Length);
 			Assert.Equal("Time\tElm Park (1)\tElm Park (2)\tFern Hill", arLines[0]);

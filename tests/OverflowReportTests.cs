@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
@@ -25,18 +24,10 @@ namespace Tests
 			"03/05/2024 00:00:00|02:20:00|14:10:00|2",
 		};
 
-		/// <summary>Reporting > Report, as the host's menu item is clicked.</summary>
-		private ReportForm ReportWindow()
-		{
-			IPlugBI objReport = PlugIn("Report");
-			objReport.MenuItems.Single().PerformClick();
-			return (ReportForm)Host.GetPlugInForm(objReport, 0);
-		}
-
 		/// <summary>The object is sent to the Report window (its range starting at dtStart if given), Overflow chosen and Generate pressed.</summary>
 		private OverflowReportForm[] Generate(string strName, ObjectType eType, DateTime? dtStart = null)
 		{
-			ReportForm frmReport = ReportWindow();
+			ReportForm frmReport = OpenReportWindow();
 			PWObject objObject = Host.Database.FindObject(strName, eType, null, false);
 			Assert.True(Host.SendObject(Host.ContextMenuItems(objObject).Single(), objObject));
 			objObject.SelectedDataStart = dtStart ?? objObject.SelectedDataStart;
@@ -50,11 +41,6 @@ namespace Tests
 		{
 			return Find<ListView>(frmReport, "lsvReport").Items.Cast<ListViewItem>()
 				.Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray();
-		}
-
-		private static void Raise(Control ctlSource, string strMethod, EventArgs objArgs)
-		{
-			ctlSource.GetType().GetMethod(strMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ctlSource, new object[] { objArgs });
 		}
 
 		private static void Choose(ComboBox cboChoice, string strText)
@@ -133,7 +119,7 @@ namespace Tests
 			Assert.Equal("False", objEventData.GetEventDataBlock(EventDataBlockTypes.Overflow, "2").ExtraParameters["activeHigh"]);
 			Assert.Null(objEventData.GetEventDataBlock(EventDataBlockTypes.Overflow, "1").ExtraParameters["activeHigh"]);
 
-			Find<Button>(ReportWindow(), "btnGenerate").PerformClick();
+			Find<Button>(OpenReportWindow(), "btnGenerate").PerformClick();
 			OverflowReportForm frmAgain = Application.OpenForms.OfType<OverflowReportForm>().Last();
 			Assert.NotSame(frmReport, frmAgain);
 			Assert.Equal("Active Low", Find<ComboBox>(frmAgain, "cboActive").Text);

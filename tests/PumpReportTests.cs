@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
@@ -29,9 +28,7 @@ namespace Tests
 		/// <summary>Sends the objects to the Report window, as the host's context menu does, and generates the Pump format.</summary>
 		private PumpReportForm[] Generate(params string[] arNames)
 		{
-			IPlugBI objReport = PlugIn("Report");
-			objReport.MenuItems.Single().PerformClick();
-			ReportForm frmReport = (ReportForm)Host.GetPlugInForm(objReport, 0);
+			ReportForm frmReport = OpenReportWindow();
 			foreach (string strName in arNames)
 			{
 				PWObject objObject = Host.Database.FindObject(strName, ObjectType.Pump, null, false) ?? Host.Database.FindObject(strName, ObjectType.Channel, null, false);
@@ -61,12 +58,6 @@ namespace Tests
 		private static string Totals(PumpReportForm frmPump)
 		{
 			return Find<TextBox>(frmPump, "txtTotalRunTime").Text + " " + Find<TextBox>(frmPump, "txtTotalVolume").Text;
-		}
-
-		/// <summary>Raises a control's event as a user would (a key press, a column click).</summary>
-		private static void Raise(Control objControl, string strMethod, EventArgs objArgs)
-		{
-			objControl.GetType().GetMethod(strMethod, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { objArgs.GetType() }, null).Invoke(objControl, new object[] { objArgs });
 		}
 
 		private static void TypeRate(PumpReportForm frmPump, string strRate)

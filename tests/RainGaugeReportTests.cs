@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
-using System.Resources;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
@@ -19,7 +17,6 @@ namespace Tests
 	/// </summary>
 	public class RainGaugeReportTests : HostTestBase
 	{
-		private static readonly ResourceManager s_objLanguage = new ResourceManager("DalleRex.Reporting.Language", typeof(ReportForm).Assembly);
 
 		private PWObject Logger { get { return Host.Database.FindObject("Rain Logger", ObjectType.logger, null, false); } }
 
@@ -60,12 +57,6 @@ namespace Tests
 			Rows(Window("Rain 2"), iCount);
 		}
 
-		/// <summary>Raises a protected event method of a control, as Windows Forms does for the user's input.</summary>
-		private static void Raise(Control objControl, string strMethod, EventArgs e)
-		{
-			objControl.GetType().GetMethod(strMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(objControl, new object[] { e });
-		}
-
 		private static void SetHeightPerTip(RainGaugeReportForm frmRain, string strValue, bool bEnter)
 		{
 			TextBox txtHeightPerTip = Find<TextBox>(frmRain, "txtHeightPerTip");
@@ -84,9 +75,7 @@ namespace Tests
 		public void TheReportWindowOpensOneWindowPerGaugeWithItsDaysTotalAndCopy()
 		{
 			OpenHost(null);
-			IPlugBI objReport = PlugIn("Report");
-			objReport.MenuItems.Single().PerformClick();
-			ReportForm frmReport = (ReportForm)Host.GetPlugInForm(objReport, 0);
+			ReportForm frmReport = OpenReportWindow();
 			Assert.True(Host.SendObject(Host.ContextMenuItems(Logger).Single(), Logger));
 			Find<ComboBox>(frmReport, "cmbFormat").SelectedItem = PlugIn("RainGaugeReport");
 			Find<Button>(frmReport, "btnGenerate").PerformClick();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Resources;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.PlugIn;
@@ -13,16 +12,6 @@ namespace Tests
 	/// <summary>The Report window job, run through the host stand-in.</summary>
 	public class ReportWindowTests : HostTestBase
 	{
-		private static readonly ResourceManager s_objLanguage = new ResourceManager("DalleRex.Reporting.Language", typeof(ReportForm).Assembly);
-
-		/// <summary>Reporting > Report, as the host's menu item is clicked; the window is reused while open.</summary>
-		private ReportForm OpenReportWindow()
-		{
-			IPlugBI objReport = PlugIn("Report");
-			objReport.MenuItems.Single().PerformClick();
-			return (ReportForm)Host.GetPlugInForm(objReport, 0);
-		}
-
 		/// <summary>Report on a tree object, as the host's context menu item is chosen.</summary>
 		private void SendToReport(string strName, ObjectType eType)
 		{

@@ -16,9 +16,7 @@ namespace Tests
 		/// <summary>Sends the object to the Report window, chooses Site Configuration and presses Generate.</summary>
 		private SiteConfigForm[] Generate(string strName, ObjectType eType)
 		{
-			IPlugBI objReport = PlugIn("Report");
-			objReport.MenuItems.Single().PerformClick();
-			ReportForm frmReport = (ReportForm)Host.GetPlugInForm(objReport, 0);
+			ReportForm frmReport = OpenReportWindow();
 			PWObject objObject = Host.Database.FindObject(strName, eType, null, false);
 			Assert.True(Host.SendObject(Host.ContextMenuItems(objObject).Single(), objObject));
 			ComboBox cmbFormat = Find<ComboBox>(frmReport, "cmbFormat");
