@@ -93,7 +93,7 @@ namespace Tests
 				Assert.True(Host.Execute(new PlugCmd(null, objCase.PlugID, "reportdata", new ReportNativeArg(objCase.Format, new ArrayList { objRemote }))));
 			}
 			Assert.Equal(new[] { "No data found.", "No data found." }, Messages());
-			Assert.Empty(Application.OpenForms.Cast<Form>().Where(f => f is OverflowReportForm || f is PumpReportForm));
+			Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is OverflowReportForm || f is PumpReportForm);
 		}
 	}
 }
