@@ -1,22 +1,17 @@
-using System;
 using System.Linq;
 using DalleRex.PlugIn;
-using DalleRex.Reporting;
 using Xunit;
 
 namespace Tests
 {
-	public class PlugInLoadingTests
+	public class PlugInLoadingTests : HostTestBase
 	{
 		[Fact]
-		public void ReportInterfaceOffersReportUnderReporting()
+		public void ReportInterfaceLoadedByTheHostOffersReportUnderReporting()
 		{
-			IPlugBI objPlugIn = typeof(ReportInterface).Assembly.GetTypes()
-				.Where(t => typeof(IPlugBI).IsAssignableFrom(t) && t.IsPublic && !t.IsAbstract)
-				.Select(t => (IPlugBI)Activator.CreateInstance(t))
-				.Single(p => p.PlugID == "Report");
+			OpenHost(null);
 
-			PWMenuItem objItem = Assert.Single(objPlugIn.MenuItems);
+			PWMenuItem objItem = Assert.Single(Host.PlugIns.SelectMany(p => p.MenuItems ?? new PWMenuItem[0]));
 			Assert.Equal("Reporting", objItem.ParentMenuText);
 			Assert.Equal("Report", objItem.Text);
 		}
