@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
-using System.Globalization;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.PlugIn;
@@ -12,21 +10,11 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>The Daily Statistics report over the sample database's "Riverside Works" and "Hilltop Tank".</summary>
-	public class DailyStatisticsReportTests : HostTestBase, IDisposable
+	public class DailyStatisticsReportTests : HostTestBase
 	{
-		private readonly CultureInfo m_objCulture = Thread.CurrentThread.CurrentCulture;
-
 		public DailyStatisticsReportTests()
 		{
-			// Dates and numbers are written in the current culture.
-			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 			OpenHost(null);
-		}
-
-		void IDisposable.Dispose()
-		{
-			Dispose();
-			Thread.CurrentThread.CurrentCulture = m_objCulture;
 		}
 
 		/// <summary>Sends reportdata for the objects through the host, as Generate does; the report window, or null.</summary>

@@ -1,8 +1,10 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Threading;
 using System.Windows.Forms;
 using DalleRex.CommonLib;
 using DalleRex.DataBaseLibrary;
@@ -49,9 +51,12 @@ namespace Tests
 </database>";
 
 		private readonly string m_strFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		private readonly CultureInfo m_objCulture = Thread.CurrentThread.CurrentCulture;
 
+		/// <summary>The reports write dates and numbers in the current culture: the tests expect the invariant one.</summary>
 		protected HostTestBase()
 		{
+			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 			Directory.CreateDirectory(m_strFolder);
 			Environment.SetEnvironmentVariable("REPORTING_CONFIG", Path.Combine(m_strFolder, "Reporting.ini"));
 		}
@@ -114,6 +119,7 @@ namespace Tests
 				frmOpen.Close();
 			}
 			Directory.Delete(m_strFolder, true);
+			Thread.CurrentThread.CurrentCulture = m_objCulture;
 		}
 	}
 }

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Drawing;
-using System.Globalization;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.PlugIn;
@@ -13,22 +11,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>The Logged Data report, run from the Report window through the host stand-in.</summary>
-	public class LoggedDataReportTests : HostTestBase, IDisposable
+	public class LoggedDataReportTests : HostTestBase
 	{
-		private readonly CultureInfo m_objCulture = Thread.CurrentThread.CurrentCulture;
-
-		public LoggedDataReportTests()
-		{
-			// Times and values are written in the current culture.
-			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-		}
-
-		void IDisposable.Dispose()
-		{
-			Dispose();
-			Thread.CurrentThread.CurrentCulture = m_objCulture;
-		}
-
 		private PWObject Object(string strName)
 		{
 			return Host.Database.RecurseObjects((o, s, b) => o.Name == strName ? o : null, Host.Database.Root, null);

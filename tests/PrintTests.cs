@@ -1,11 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Drawing.Printing;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.PlugIn;
@@ -19,20 +17,11 @@ namespace Tests
 	/// a PostScript file on the installed printer (CUPS with cups-pdf) and read back as text with
 	/// Ghostscript and pdftotext, in the order they were drawn, a page to each form feed.
 	/// </summary>
-	public class PrintTests : HostTestBase, IDisposable
+	public class PrintTests : HostTestBase
 	{
-		private readonly CultureInfo m_objCulture = Thread.CurrentThread.CurrentCulture;
-
 		public PrintTests()
 		{
-			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 			OpenHost(null);
-		}
-
-		void IDisposable.Dispose()
-		{
-			Dispose();
-			Thread.CurrentThread.CurrentCulture = m_objCulture;
 		}
 
 		/// <summary>Sends reportdata for the sample's object (a path of names) through the host; the report window opened last.</summary>
