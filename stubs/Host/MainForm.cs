@@ -2,6 +2,7 @@
 // tree, the File menu and the plug-ins' menus and context menus.
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.PlugIn;
@@ -33,8 +34,10 @@ namespace DalleRex.Host
 			ClientSize = new System.Drawing.Size(1200, 800);
 			IsMdiContainer = true;
 			m_objHost.MdiParent = this;
-			// A closing child is still the active one here, so the bars are changed afterwards.
+			// A closing child is still the active one here, so the bars are changed afterwards,
+			// and once more when it has gone.
 			MdiChildActivate += (sender, e) => BeginInvoke((Action)(() => ShowBars(ActiveMdiChild)));
+			Controls.OfType<MdiClient>().Single().ControlRemoved += (sender, e) => BeginInvoke((Action)(() => ShowBars(ActiveMdiChild)));
 
 			ToolStripMenuItem mnuFile = new ToolStripMenuItem("&File");
 			mnuFile.DropDownItems.AddRange(new ToolStripItem[] { m_mnuPrint, m_mnuPrintPreview, new ToolStripSeparator(),
