@@ -178,6 +178,11 @@ namespace DalleRex.DataBaseLibrary
 		/// <summary>The object itself when it is a site, else its nearest site ancestor; null when there is none.</summary>
 		public static BasePWObject GetAssociatedSite(PWObject objObject)
 		{
+			return SiteOf(objObject);
+		}
+
+		private static BasePWObject SiteOf(BasePWObject objObject)
+		{
 			BasePWObject objSite = objObject;
 			while (objSite != null && objSite.DataObjectType != ObjectType.Site)
 			{
@@ -211,11 +216,7 @@ namespace DalleRex.DataBaseLibrary
 			string strSite = xmlFunction.GetAttribute("site");
 			if (strSite.Length == 0)
 			{
-				BasePWObject objSite = objOwner;
-				while (objSite != null && objSite.DataObjectType != ObjectType.Site)
-				{
-					objSite = objSite.Parent;
-				}
+				BasePWObject objSite = SiteOf(objOwner);
 				strSite = objSite == null ? objOwner.Name : objSite.Name;
 			}
 			LoggingFunction objFunction = new LoggingFunction(strSite, xmlFunction.GetAttribute("name"),
@@ -255,11 +256,7 @@ namespace DalleRex.DataBaseLibrary
 
 		private EventData ReadEventData(XmlElement xmlEvents, BasePWObject objOwner)
 		{
-			BasePWObject objSite = objOwner;
-			while (objSite != null && objSite.DataObjectType != ObjectType.Site)
-			{
-				objSite = objSite.Parent;
-			}
+			BasePWObject objSite = SiteOf(objOwner);
 			EventData objEventData = new EventData
 			{
 				SiteName = objSite == null ? objOwner.Name : objSite.Name,
