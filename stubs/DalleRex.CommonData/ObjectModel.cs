@@ -62,6 +62,21 @@ namespace DalleRex.CommonData
 		public DateTime DataStart { get; set; }
 		public DateTime DataEnd { get; set; }
 
+		/// <summary>
+		/// Whether the object is one of the kinds a mask names: Base stands for any object,
+		/// PWObject for any local object, PWDateRange for any remote object (one that carries its
+		/// own data over its own span), PWGroup for a Database, Group or SubGroup; otherwise the
+		/// object's own type must be in the mask.
+		/// </summary>
+		public bool IsOfTypes(ObjectType eMask)
+		{
+			ObjectType eGroups = ObjectType.Database | ObjectType.Group | ObjectType.SubGroup;
+			return (eMask & (ObjectType.Base | DataObjectType)) != 0 ||
+				(this is PWObject && (eMask & ObjectType.PWObject) != 0) ||
+				(this is RemotePWObject && (eMask & ObjectType.PWDateRange) != 0) ||
+				((DataObjectType & eGroups) != 0 && (eMask & ObjectType.PWGroup) != 0);
+		}
+
 		public void AddChild(BasePWObject objChild)
 		{
 			objChild.Parent = this;

@@ -154,7 +154,7 @@ namespace DalleRex.SamRange
 			OnListCountChanged();
 		}
 
-		/// <summary>The dropped object when its type is one of DataTypes (PWObject stands for any local object, PWDateRange for any remote one), else null.</summary>
+		/// <summary>The dropped object when it is of the DataTypes kinds, else null.</summary>
 		private BasePWObject Dropped(IDataObject objData)
 		{
 			BasePWObject objItem = (objData.GetData(typeof(PWObject)) ?? objData.GetData(typeof(RemotePWObject))) as BasePWObject;
@@ -162,11 +162,7 @@ namespace DalleRex.SamRange
 			{
 				return null;
 			}
-			bool bAllowed = (objItem.DataObjectType & DataTypes) != 0 ||
-				(objItem is PWObject && (DataTypes & ObjectType.PWObject) != 0) ||
-				(objItem is RemotePWObject && (DataTypes & ObjectType.PWDateRange) != 0) ||
-				(DataTypes & ObjectType.Base) != 0;
-			return bAllowed ? objItem : null;
+			return objItem.IsOfTypes(DataTypes) ? objItem : null;
 		}
 
 		private void OnListCountChanged()

@@ -209,20 +209,10 @@ namespace DalleRex.Host
 			}
 		}
 
-		/// <summary>
-		/// Whether a context menu item is offered for the object. In an item's ObjectTypes,
-		/// PWObject stands for any object of the local database, PWDateRange for any remote object
-		/// (it carries its own data over its own span), PWGroup for the group kinds (Database,
-		/// Group, SubGroup) and Base for any object; otherwise the object's own type must be one
-		/// of them.
-		/// </summary>
+		/// <summary>Whether a context menu item is offered for the object: the object is of its ObjectTypes.</summary>
 		public static bool Offers(PWContextMenuItem objItem, BasePWObject objObject)
 		{
-			ObjectType eGroups = ObjectType.Database | ObjectType.Group | ObjectType.SubGroup;
-			return (objItem.ObjectTypes & (ObjectType.Base | objObject.DataObjectType)) != 0 ||
-				(objObject is PWObject && (objItem.ObjectTypes & ObjectType.PWObject) != 0) ||
-				(objObject is RemotePWObject && (objItem.ObjectTypes & ObjectType.PWDateRange) != 0) ||
-				((objObject.DataObjectType & eGroups) != 0 && (objItem.ObjectTypes & ObjectType.PWGroup) != 0);
+			return objObject.IsOfTypes(objItem.ObjectTypes);
 		}
 
 		/// <summary>The plug-ins' context menu items offered for the object.</summary>
