@@ -2,9 +2,11 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
+using DalleRex.Host;
 using DalleRex.PlugIn;
 using DalleRex.Reporting;
 using Xunit;
@@ -110,6 +112,29 @@ namespace Tests
 				string.Format("{0} {1}\t0.60\t0.60\t3\n", dtDay.AddDays(2).ToShortDateString(), dtDay.ToLongTimeString()),
 				Clipboard.GetText());
 			Assert.Empty(Messages());
+		}
+
+		[Fact]
+		public void TheMainToolBarCopiesTheWindowClickedLastAndTheOtherOnceThatCloses()
+		{
+			OpenHost(null);
+			MainForm frmMain = new MainForm(Host);
+			frmMain.Show();
+			Generate(Logger);
+			BothLoaded(3);
+			RainGaugeReportForm frmRain1 = Window("Rain 1");
+
+			// A click on a window behind calls its window manager's Activate (Mono), not MdiChildActivate.
+			object objWindowManager = typeof(Form).GetField("window_manager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frmRain1);
+			objWindowManager.GetType().GetMethod("Activate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(objWindowManager, null);
+			Application.DoEvents();
+			PWToolBar objShown = frmMain.Controls.OfType<PWToolBar>().Single();
+			Raise(objShown, "OnItemClicked", new ToolStripItemClickedEventArgs(objShown.Items[0]));
+			Assert.Contains("\t1.40\t1.40\t7\n", Clipboard.GetText());
+
+			frmRain1.Close();
+			Application.DoEvents();
+			Assert.Same(((IPlugInForm)Window("Rain 2")).ToolBars.Single(), frmMain.Controls.OfType<PWToolBar>().Single());
 		}
 
 		[Fact]

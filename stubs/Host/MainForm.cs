@@ -34,10 +34,12 @@ namespace DalleRex.Host
 			ClientSize = new System.Drawing.Size(1200, 800);
 			IsMdiContainer = true;
 			m_objHost.MdiParent = this;
-			// A closing child is still the active one here, so the bars are changed afterwards,
-			// and once more when it has gone.
-			MdiChildActivate += (sender, e) => BeginInvoke((Action)(() => ShowBars(ActiveMdiChild)));
-			Controls.OfType<MdiClient>().Single().ControlRemoved += (sender, e) => BeginInvoke((Action)(() => ShowBars(ActiveMdiChild)));
+			// The bars are those of the plug-in form activated last, the one File > Print acts on.
+			// A click activates a child without MdiChildActivate, so each child's Activated is
+			// followed, and a closed child's removal; the bars change after the host has noted either.
+			MdiClient objClient = Controls.OfType<MdiClient>().Single();
+			objClient.ControlAdded += (sender, e) => ((Form)e.Control).Activated += (s, a) => BeginInvoke((Action)(() => ShowBars(m_objHost.ActiveForm)));
+			objClient.ControlRemoved += (sender, e) => BeginInvoke((Action)(() => ShowBars(m_objHost.ActiveForm)));
 
 			ToolStripMenuItem mnuFile = new ToolStripMenuItem("&File");
 			mnuFile.DropDownItems.AddRange(new ToolStripItem[] { m_mnuPrint, m_mnuPrintPreview, new ToolStripSeparator(),
@@ -95,7 +97,7 @@ namespace DalleRex.Host
 			return objNode;
 		}
 
-		/// <summary>Shows the toolbars and status bar panels of the active plug-in form in place of the last ones.</summary>
+		/// <summary>Shows the toolbars and status bar panels of the given plug-in form in place of the last ones.</summary>
 		private void ShowBars(Form frmActive)
 		{
 			SuspendLayout();
