@@ -38,8 +38,8 @@ namespace DalleRex.Host
 			// A click activates a child without MdiChildActivate, so each child's Activated is
 			// followed, and a closed child's removal; the bars change after the host has noted either.
 			MdiClient objClient = Controls.OfType<MdiClient>().Single();
-			objClient.ControlAdded += (sender, e) => ((Form)e.Control).Activated += (s, a) => BeginInvoke((Action)(() => ShowBars(m_objHost.ActiveForm)));
-			objClient.ControlRemoved += (sender, e) => BeginInvoke((Action)(() => ShowBars(m_objHost.ActiveForm)));
+			objClient.ControlAdded += (sender, e) => ((Form)e.Control).Activated += (s, a) => BeginInvoke((Action)ShowBars);
+			objClient.ControlRemoved += (sender, e) => BeginInvoke((Action)ShowBars);
 
 			ToolStripMenuItem mnuFile = new ToolStripMenuItem("&File");
 			mnuFile.DropDownItems.AddRange(new ToolStripItem[] { m_mnuPrint, m_mnuPrintPreview, new ToolStripSeparator(),
@@ -97,9 +97,10 @@ namespace DalleRex.Host
 			return objNode;
 		}
 
-		/// <summary>Shows the toolbars and status bar panels of the given plug-in form in place of the last ones.</summary>
-		private void ShowBars(Form frmActive)
+		/// <summary>Shows the toolbars and status bar panels of the plug-in form activated last in place of the last ones.</summary>
+		private void ShowBars()
 		{
+			Form frmActive = m_objHost.ActiveForm;
 			SuspendLayout();
 			foreach (PWToolBar tlbShown in m_arShownToolBars)
 			{
