@@ -290,7 +290,7 @@ namespace DalleRex.Reporting
 				do
 				{
 					// Invalid readings, no-value readings and readings outside the day are
-					// skipped. They are still counted in iReadingCount.
+					// skipped, and only the readings used are counted in iReadingCount.
 					if (blnValidReading &&
 						!LoggingFunction.IsNoValueReading(dblReading) &&
 						dtReading >= dtDayStart && dtReading <= dtDayEnd)
@@ -319,9 +319,9 @@ namespace DalleRex.Reporting
 
 							m_dAverage += dblReading;
 						}
-					}
 
-					iReadingCount++;
+						iReadingCount++;
+					}
 				}
 				while (a_LoggingFunction.GetNextReading(out dblReading, out dtReading, dtDayEnd, ref blnValidReading));
 			}
@@ -336,9 +336,9 @@ namespace DalleRex.Reporting
 				m_dVolume = DataUnitsType.ConvertUnits(m_dVolume, DataUnitsEnum.Pulse, m_duVolume);
 			}
 
-			// The sum is divided by every reading visited, skipped ones included: a sum of 30 over
-			// 3 readings gives 10. A zero sum is reported as NO_VALUE rather than 0.
-			if (!LoggingFunction.IsZeroValue(m_dAverage))
+			// The sum is divided by the readings used: a sum of 30 over 3 readings gives 10. A zero
+			// sum is reported as NO_VALUE rather than 0, and an average never summed stays NO_VALUE.
+			if (!LoggingFunction.IsNoValueReading(m_dAverage) && !LoggingFunction.IsZeroValue(m_dAverage))
 			{
 				m_dAverage /= iReadingCount;
 			}

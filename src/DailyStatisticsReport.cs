@@ -237,9 +237,8 @@ namespace DalleRex.Reporting
 				return;
 			}
 			
-			if ((repInfo.StartDate >= lf.DataStart && 
-				repInfo.StartDate <= repInfo.EndDate) ||
-				(repInfo.EndDate >= lf.DataStart))
+			if (repInfo.StartDate <= lf.DataFinish && 
+				repInfo.EndDate >= lf.DataStart)
 			{
 				ChannelInfo chInfoMatch = null;
 				

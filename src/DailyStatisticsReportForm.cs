@@ -954,7 +954,7 @@ namespace DalleRex.Reporting
 			ListViewItem lvItem = new ListViewItem(a_strSiteName);
 			lvItem.ImageIndex = 1;
 			lvItem.StateImageIndex = 0;
-			lvItem.SubItems.AddRange(new string[] { a_strChannel, a_dutUnits.ShortDescription });
+			lvItem.SubItems.AddRange(new string[] { a_strChannel, a_dutUnits == null ? "" : a_dutUnits.ShortDescription });
 			return lvItem;
 		}
 

@@ -84,6 +84,39 @@ namespace Tests
 
 			Assert.Null(Generate("Hilltop Tank"));
 			Assert.Equal(new[] { s_objLanguage.GetString("srUnableToPerformDailyStatsReportOnLoggingFunctions"), s_objLanguage.GetString("srNoDataFound") }, Messages());
+
+			// A range after the channels' data.
+			PWObject objSite = Host.Database.FindObject("Riverside Works", ObjectType.Site, null, false);
+			objSite.SelectedDataStart = new DateTime(2024, 3, 8);
+			objSite.SelectedDataEnd = new DateTime(2024, 3, 9);
+			Assert.Null(Generate(objSite));
+			Assert.Equal(s_objLanguage.GetString("srNoDataFound"), Messages().Last());
+		}
+
+		[Fact]
+		public void AnInvalidReadingIsLeftOutOfTheAverageAndAChannelWithOnlyAnAverageHasNoLegendUnit()
+		{
+			OpenHost(@"<database name='Db'>
+	<object type='Site' name='Works'>
+		<object type='Channel' name='Flow'>
+			<object type='Function' name='Flow'>
+				<function name='Flow' type='Flow' readings='Channel' units='litres_per_second' interval='21600'>
+					<r t='2024-03-04T00:00' v='2'/><r t='2024-03-04T06:00' v='9' valid='false'/><r t='2024-03-04T12:00' v='6'/>
+				</function>
+			</object>
+		</object>
+		<object type='Channel' name='Pressure'>
+			<object type='Function' name='Pressure'>
+				<function name='Pressure' readings='Average' interval='86400'><r t='2024-03-04T00:00' v='3'/></function>
+			</object>
+		</object>
+	</object>
+</database>");
+			Form frmReport = Generate("Works");
+
+			ListView lsvReport = Find<ListView>(frmReport, "lsvReport");
+			Assert.Equal("4.00", lsvReport.Items.Cast<ListViewItem>().Single(i => i.SubItems[2].Text == "Flow").SubItems[3].Text);
+			Assert.Equal(new[] { "l/s", "" }, Column(Find<ListView>(frmReport, "lsvLegend"), 2));
 		}
 	}
 }
