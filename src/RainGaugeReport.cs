@@ -171,13 +171,10 @@ namespace DalleRex.Reporting
 					EventDataBlock block = objEventData.GetEventDataBlock(EventDataBlockTypes.recorded_events_raw, strChannel);
 					if (block != null && block.EventDataEntries.Count > 0)
 					{
-						// Accepts the data when either its start or its end date falls inside the
-						// selected range. A recording that starts before the range and ends after
-						// it fails both tests, so it opens no report.
-						if (objEventData.StartDate >= a_objPWObject.SelectedDataStart &&
-							objEventData.StartDate <= a_objPWObject.SelectedDataEnd ||
-							objEventData.EndDate >= a_objPWObject.SelectedDataStart &&
-							objEventData.EndDate <= a_objPWObject.SelectedDataEnd)
+						// Accepts the data when its span overlaps the selected range, also a
+						// recording that starts before the range and ends after it.
+						if (objEventData.StartDate <= a_objPWObject.SelectedDataEnd &&
+							objEventData.EndDate >= a_objPWObject.SelectedDataStart)
 						{
 							bool bFound = false;
 							ArrayList aryChannels = new ArrayList();
@@ -240,10 +237,8 @@ namespace DalleRex.Reporting
 				{
 					// Same range test as the logger path, but against the remote object's selected
 					// dates.
-					if (objEventData.StartDate >= rpw.SelectedDataStart &&
-						objEventData.StartDate <= rpw.SelectedDataEnd ||
-						objEventData.EndDate >= rpw.SelectedDataStart &&
-						objEventData.EndDate <= rpw.SelectedDataEnd)
+					if (objEventData.StartDate <= rpw.SelectedDataEnd &&
+						objEventData.EndDate >= rpw.SelectedDataStart)
 					{
 						bool bFound = false;
 						foreach (EventEntry entry in block.EventDataEntries)

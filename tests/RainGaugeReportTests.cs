@@ -218,6 +218,13 @@ namespace Tests
 			Generate(objSite);
 			Assert.Empty(Application.OpenForms.OfType<RainGaugeReportForm>());
 			Assert.Equal(new[] { s_objLanguage.GetString("srNoDataFound") }, Messages());
+
+			// A range inside the log, which starts before it and ends after it.
+			objSite.SelectedDataStart = new DateTime(2024, 3, 5);
+			objSite.SelectedDataEnd = new DateTime(2024, 3, 5, 23, 59, 0);
+			Generate(objSite);
+			BothLoaded(1);
+			Assert.Equal(new[] { new[] { "05 00:00", "2.00", "2.00", "4" } }, Rows(Window("Rain 2"), 1));
 		}
 	}
 }

@@ -69,8 +69,12 @@ namespace Tests
 			cmbFormat.SelectedItem = PlugIn(strPlugID);
 			Find<Button>(frmReport, "btnGenerate").PerformClick();
 
-			// Rain Gauge loads in the background and enables its window when done.
-			Form frmOut = Assert.Single(Application.OpenForms.Cast<Form>(), f => f.GetType() == typForm);
+			Loaded(Assert.Single(Application.OpenForms.Cast<Form>(), f => f.GetType() == typForm), strExpected);
+		}
+
+		/// <summary>Waits for the form to show the row (Rain Gauge loads in the background and enables its window when done).</summary>
+		private static void Loaded(Form frmOut, string strExpected)
+		{
 			Stopwatch objWatch = Stopwatch.StartNew();
 			while (!(frmOut.Enabled && Texts(frmOut).Contains(strExpected)) && objWatch.ElapsedMilliseconds < 10000)
 			{
@@ -79,6 +83,17 @@ namespace Tests
 			}
 			Assert.Empty(Messages());
 			Assert.Contains(strExpected, Texts(frmOut));
+		}
+
+		[Fact]
+		public void ARemoteGaugeLoggerReportsARangeInsideItsLog()
+		{
+			OpenHost(null);
+			RemotePWObject objRemote = Remote("Gauge logger");
+			objRemote.SelectedDataStart = new DateTime(2024, 3, 11, 6, 0, 0);
+			objRemote.SelectedDataEnd = new DateTime(2024, 3, 12, 18, 0, 0);
+			Assert.True(Host.Execute(new PlugCmd(null, "RainGaugeReport", "reportdata", new ReportNativeArg("RainGauge", new ArrayList { objRemote }))));
+			Loaded(Assert.Single(Application.OpenForms.OfType<RainGaugeReportForm>()), "03/12/2024 00:00:00|0.40|0.40|2");
 		}
 
 		[Fact]
