@@ -652,10 +652,11 @@ namespace DalleRex.Reporting
 			// Measuring starts at the first visible item. With bOnlyCheckVisibleColumns set, it
 			// stops at the first item whose label lies outside the control.
 			int iFirstItem = objListView.TopItem != null ? objListView.TopItem.Index : 0;
+			Graphics objGraphics = objListView.CreateGraphics();
 
 			for (int ii = 0; ii < objListView.Columns.Count; ii++)
 			{
-				int iColumnWidth = (int)objListView.CreateGraphics().MeasureString(objListView.Columns[ii].Text, objListView.Font).Width;
+				int iColumnWidth = (int)objGraphics.MeasureString(objListView.Columns[ii].Text, objListView.Font).Width;
 				for (int jj = iFirstItem; jj < objListView.Items.Count; jj++)
 				{
 					if (objListView.Bounds.Contains(objListView.Items[jj].GetBounds(ItemBoundsPortion.Label)))
@@ -663,7 +664,7 @@ namespace DalleRex.Reporting
 						ListViewItem.ListViewSubItem objSubItem = objListView.Items[jj].SubItems[ii];
 						if (objSubItem != null)
 						{
-							iColumnWidth = Math.Max(iColumnWidth, (int)objListView.CreateGraphics().MeasureString(objSubItem.Text, objListView.Font).Width + 3);
+							iColumnWidth = Math.Max(iColumnWidth, (int)objGraphics.MeasureString(objSubItem.Text, objListView.Font).Width + 3);
 						}
 					}
 					else if (bOnlyCheckVisibleColumns)
@@ -679,9 +680,10 @@ namespace DalleRex.Reporting
 				}
 				// Each column also gets the width of "9 " as margin. The sum of the final widths
 				// is returned.
-				objListView.Columns[ii].Width = iColumnWidth + (int)objListView.CreateGraphics().MeasureString("9 ", objListView.Font).Width;
+				objListView.Columns[ii].Width = iColumnWidth + (int)objGraphics.MeasureString("9 ", objListView.Font).Width;
 				iWidth += objListView.Columns[ii].Width;
 			}
+			objGraphics.Dispose();
 			return iWidth;
 		}
 

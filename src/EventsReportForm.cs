@@ -537,9 +537,10 @@ namespace DalleRex.Reporting
 
 			if (objListView.Items.Count > 0)
 			{
+				Graphics objGraphics = objListView.CreateGraphics();
 				for (int iColumn = 0; iColumn < objListView.Columns.Count; iColumn++)
 				{
-					int iMaxSize = (int)objListView.CreateGraphics().MeasureString(objListView.Columns[iColumn].Text ,objListView.Font).Width;
+					int iMaxSize = (int)objGraphics.MeasureString(objListView.Columns[iColumn].Text ,objListView.Font).Width;
 					
 					// This starts at the first visible row. With bOnlyCheckVisibleColumns, it
 					// stops at the first row whose label is not inside the control's client area.
@@ -550,7 +551,7 @@ namespace DalleRex.Reporting
 							ListViewItem.ListViewSubItem objSubItem = objListView.Items[iRow].SubItems[iColumn];
 							
 							if (objSubItem != null)
-								iMaxSize = Math.Max(iMaxSize, (int)objListView.CreateGraphics().MeasureString(objSubItem.Text, objListView.Font).Width);
+								iMaxSize = Math.Max(iMaxSize, (int)objGraphics.MeasureString(objSubItem.Text, objListView.Font).Width);
 						}
 						else if (bOnlyCheckVisibleColumns)
 						{
@@ -563,10 +564,11 @@ namespace DalleRex.Reporting
 						iMaxSize += 20;
 
 					// Add a space to the calculated pixel width
-					objListView.Columns[iColumn].Width = iMaxSize + (int)objListView.CreateGraphics().MeasureString("9 " , objListView.Font).Width ;
+					objListView.Columns[iColumn].Width = iMaxSize + (int)objGraphics.MeasureString("9 " , objListView.Font).Width ;
 
 					iTotal += objListView.Columns[iColumn].Width;
 				}
+				objGraphics.Dispose();
 			}
 
 			return (iTotal);

@@ -515,7 +515,7 @@ namespace DalleRex.Reporting
 					Rectangle rcCurrentBlockBounds = new Rectangle(
 						pointAdjust.X + rcBounds.Left + iBlockWidth * j,
 						pointAdjust.Y + rcBounds.Top + iBlockHeight * i,
-						iBlockWidth - BLOCK_GAP_Y,
+						iBlockWidth - BLOCK_GAP_X,
 						iBlockHeight - BLOCK_GAP_Y);
 
 					// In measure-only mode nothing is drawn, but the reading index still advances

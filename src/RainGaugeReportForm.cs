@@ -324,7 +324,10 @@ namespace DalleRex.Reporting
 				m_objStatusBarPanel			= new PWStatusBarPanel();
 				StatusBar sb				= new StatusBar();
 				// The panel is sized to the progress text, plus one "W" and 4 pixels of padding.
-				m_objStatusBarPanel.Width	= (int)sb.CreateGraphics().MeasureString("W" + resourceManager.GetString("srReportProgress"), sb.Font).Width + 4;
+				Graphics objGraphics		= sb.CreateGraphics();
+				m_objStatusBarPanel.Width	= (int)objGraphics.MeasureString("W" + resourceManager.GetString("srReportProgress"), sb.Font).Width + 4;
+				objGraphics.Dispose();
+				sb.Dispose();
 
 				// Create and initialise the status bar progress bar control
 				this.m_objStatusBarProgressBar = new PWStatusBarProgressBar(this.m_objStatusBarPanel, ref this.m_objPWStatusBarProgressBarProperties);

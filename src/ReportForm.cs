@@ -56,7 +56,10 @@ namespace DalleRex.Reporting
 				StatusBar objSTB = new StatusBar();	
 				this.m_objProgressStatusBarPanel.Text = resourceManager.GetString("srDragDropReport");
 				// The width is the measured text width plus 4 pixels of padding.
-				this.m_objProgressStatusBarPanel.Width = (int)objSTB.CreateGraphics().MeasureString(this.m_objProgressStatusBarPanel.Text, objSTB.Font).Width + 4;
+				Graphics objGraphics = objSTB.CreateGraphics();
+				this.m_objProgressStatusBarPanel.Width = (int)objGraphics.MeasureString(this.m_objProgressStatusBarPanel.Text, objSTB.Font).Width + 4;
+				objGraphics.Dispose();
+				objSTB.Dispose();
 				
 				return (new PWStatusBarPanel[1]{this.m_objProgressStatusBarPanel});
 			}

@@ -554,6 +554,7 @@ namespace DalleRex.Reporting
 				Font objHeadingFont = new Font(m_objPrintHelpers.ReportFont.Name,m_objPrintHelpers.ReportFont.Size * 1.1f);
 
 				objGraphics.DrawString(strChannelDesc,objHeadingFont,m_objPrintHelpers.PrintBrush,iX,iY);
+				objHeadingFont.Dispose();
 				iY += m_objPrintHelpers.ReportFont.Height;
 				iXOffset = iX + objChannelDetailsRect.Width / 3;
 

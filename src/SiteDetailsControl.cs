@@ -353,6 +353,7 @@ namespace DalleRex.Reporting
 								o.FileName, 
 								true);
 				}
+				o.Dispose();
 
 			}
 			else
