@@ -244,9 +244,9 @@ namespace DalleRex.Reporting
 					m_objHost.CreatePlugInForm(this,m_iReportCount++,objReportInfo,PlugInFormFlags.Maximized);
 				}
 			}
-			else
+			else if(objEventData != null)
 			{
-				// For non-channel objects the event data must not be null here. Each
+				// A non-channel object without an event log gives no report. With one, each
 				// programmed-channel block gives its own report.
 				foreach(EventDataBlock objEventDataBlock in objEventData.EventDataBlocks)
 				{

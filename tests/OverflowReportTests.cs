@@ -74,6 +74,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ASiteWithoutAnEventLogSentWithTheLogLeavesTheLogsWindowsAndNoError()
+		{
+			OpenHost(null);
+			OpenReportWindow();
+			PWObject objSpare = Host.Database.FindObject("Spare", ObjectType.Site, null, false);
+			Assert.True(Host.SendObject(Host.ContextMenuItems(objSpare).Single(), objSpare));
+			OverflowReportForm[] arForms = Generate("Overflow log", ObjectType.EventLog);
+
+			Assert.Empty(Messages());
+			Assert.Equal(new[] { "Weir Street 1", "Weir Street 2" }, arForms.Select(f => Find<Label>(f, "lblSiteName").Text));
+		}
+
+		[Fact]
 		public void AnotherIntervalRebuildsTheRowsWithTheFirstAndLastCutToTheLoggingStartAndEnd()
 		{
 			OpenHost(null);
