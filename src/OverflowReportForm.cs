@@ -51,6 +51,7 @@ namespace DalleRex.Reporting
 		string m_strChannel="";
 		bool m_blnNoData =false;
 		TimeSpan m_tsOneDay = new TimeSpan(1,0,0,0);
+		int m_iPopulations = 0;
 
 		#region PrintColumnInfo class
 		private class PrintColumnInfo
@@ -559,6 +560,7 @@ namespace DalleRex.Reporting
 		private void PopulateReportList(OverflowReport.ReportInfo objReportInfo, bool bResizeWindow)
 		{
 			int iCount = 1;
+			int iPopulation = ++m_iPopulations;
 			this.lsvReport.Items.Clear();
 
 			ArrayList objReportItems = new ArrayList();
@@ -637,8 +639,11 @@ namespace DalleRex.Reporting
 
 						objReportItems.Add(lviReadingItem);
 						
-						// Keeps the window responsive while rows are built.
+						// Keeps the window responsive while rows are built. A choice made meanwhile
+						// has filled the list anew, so this older fill stops.
 						Application.DoEvents();
+						if(iPopulation != m_iPopulations)
+							return;
 
 						// Intervals of 28 to 364 days step by whole months, counted as days / 28
 						// with the fraction dropped. So 28 days steps 1 month, 56 days steps 2

@@ -87,6 +87,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AnIntervalChosenWhileTheListIsBuiltGivesOnlyThatIntervalsRows()
+		{
+			OpenHost(null);
+			OverflowReportForm frmReport = Generate("Overflow 1", ObjectType.Channel).Single();
+			ComboBox cboInterval = Find<ComboBox>(frmReport, "cboTimeInterval");
+
+			// The user's next choice waits in the queue and runs while the hourly rows are built.
+			frmReport.BeginInvoke(new Action(() => Choose(cboInterval, "24 Hours")));
+			Choose(cboInterval, "1 Hour");
+			Assert.Equal(CHANNEL_1_DAYS, Rows(frmReport));
+		}
+
+		[Fact]
 		public void AnotherIntervalRebuildsTheRowsWithTheFirstAndLastCutToTheLoggingStartAndEnd()
 		{
 			OpenHost(null);
