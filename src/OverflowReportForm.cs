@@ -157,9 +157,9 @@ namespace DalleRex.Reporting
 			get 
 			{
 				m_objStatusBarPanel = new PWStatusBarPanel();
-				StatusBar objStatusBar = new StatusBar();
-
-				m_objStatusBarPanel.Width = (int)objStatusBar.CreateGraphics().MeasureString("W" + resourceManager.GetString("srReportProgress"), objStatusBar.Font).Width + 4;
+				using(StatusBar objStatusBar = new StatusBar())
+				using(Graphics objGraphics = objStatusBar.CreateGraphics())
+					m_objStatusBarPanel.Width = (int)objGraphics.MeasureString("W" + resourceManager.GetString("srReportProgress"), objStatusBar.Font).Width + 4;
 				m_objStatusBarProgressBar = new PWStatusBarProgressBar(m_objStatusBarPanel, ref m_objPWStatusBarProgressBarProperties);
 
 				return new PWStatusBarPanel[] { m_objStatusBarPanel };
