@@ -498,6 +498,7 @@ namespace DalleRex.Reporting
 				objGraphics.DrawLine(m_objPrintHelpers.PrintLine, left, rcReport.Top, left, rcReport.Bottom);
 				objGraphics.DrawString(objPrintColumnInfo.Title, m_objPrintHelpers.ReportFont, m_objPrintHelpers.PrintBrush, rcColumn, objStringFormat);
 			}
+			objStringFormat.Dispose();
 		}//DrawColumnsAndTable
 		private void DrawReportTable(Graphics objGraphics, Rectangle rcReport, Boolean MeasureOnly)
 		{
@@ -553,6 +554,7 @@ namespace DalleRex.Reporting
 				int Row = rcReport.Top + (intRowHeight * (j + 1));
 				objGraphics.DrawLine(m_objPrintHelpers.PrintLine, rcReport.Left, Row, rcReport.Right, Row);
 			}//for(int j = 0; j < )
+			objStringFormat.Dispose();
 			m_objPrintHelpers.StartItemIndex += intBlanksRequired;
 		}//DrawReportTable
 		#region Populate event log report
