@@ -640,6 +640,7 @@ namespace DalleRex.Reporting
 						}
 
 						objReportItems.Add(lviReadingItem);
+						m_objStatusBarProgressBar.Value = objReportItems.Count;
 						
 						// Keeps the window responsive while rows are built. A choice made meanwhile
 						// has filled the list anew, so this older fill stops.
