@@ -682,14 +682,11 @@ namespace DalleRex.Reporting
 					startDate =startDate.Subtract(tsInterval);
 					CompareTime = (DateTime)objLoggingFunction.CustomValues["LoggingEndTime"];
 					// The last row counts from its interval start (label minus interval) up to the
-					// logging end. The result is shown as clock-time text rather than TimeSpan
-					// text.
+					// logging end, shown as TimeSpan text like the other rows.
 					dtD = CompareTime.Subtract(startDate);
 					tsActive = TimeSpan.Parse(lvi.SubItems[iActive].Text);
 					tsInactive = dtD - tsActive;
-					DateTime dt = new DateTime();
-					dt=dt.Add(tsInactive);
-					lvi.SubItems[iInactive].Text = dt.ToLongTimeString();
+					lvi.SubItems[iInactive].Text = tsInactive.ToString();
 
 					m_objStatusBarProgressBar.Clear();
 					ListViewItem[] lviLogReportItems = new ListViewItem[objReportItems.Count];
