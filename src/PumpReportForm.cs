@@ -64,6 +64,12 @@ namespace DalleRex.Reporting
 		/// </summary>
 		private double m_dOriginalFlowRate = double.NaN;
 		private double m_dFlowRate = double.NaN;
+
+		/// <summary>
+		/// Number of fills started. A fill that finds it changed after DoEvents was overtaken by a
+		/// newer fill and stops.
+		/// </summary>
+		private int m_iFillCount = 0;
 		
 		private PWToolBar m_objToolBar = null;
 		private ToolStripButton m_btnCopy;
@@ -702,6 +708,7 @@ namespace DalleRex.Reporting
 
 		private void PopulateReportList(PumpReport.ReportInfo objReportInfo, bool bResizeWindow, string a_strChannel)
 		{
+			int iFill = ++m_iFillCount;
 			lsvReport.Items.Clear();
 
 			TimeSpan totalRunTime;
@@ -800,8 +807,10 @@ namespace DalleRex.Reporting
 					}
 
 					// This lets queued UI events run during a long fill. Any handler that calls
-					// PopulateReportList can therefore re-enter it mid-loop.
+					// PopulateReportList can therefore re-enter it mid-loop; that newer fill has
+					// filled the list, the totals and the progress bar, so this one stops.
 					System.Windows.Forms.Application.DoEvents();
+					if (iFill != m_iFillCount) return;
 
 					// Spans from 28 to 364 days step by calendar months rather than a fixed span.
 					// The month count is the span divided by 28 days and truncated. For example,

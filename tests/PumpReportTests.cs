@@ -187,6 +187,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AChangeTheUserMakesWhileTheListFillsLeavesOnlyTheRowsOfTheNewSetting()
+		{
+			OpenHost(null);
+			PumpReportForm frmPump = Generate("Pump 1").Single();
+			ComboBox cboInterval = Find<ComboBox>(frmPump, "cboTimeInterval");
+			// The user picks 6 hours while the fill for the new units runs; the fill lets the pick run.
+			frmPump.BeginInvoke((Action)(() => cboInterval.SelectedItem = cboInterval.Items.Cast<ReadingInterval>().Single(i => i.GetTimeSpan() == TimeSpan.FromHours(6))));
+			Find<ComboBox>(frmPump, "cboAverageUnits").SelectedIndex = 0;
+			string[] arRows = Rows(frmPump);
+
+			Raise(cboInterval, "OnSelectedIndexChanged", EventArgs.Empty);
+			Assert.Equal(14, arRows.Length);
+			Assert.Equal(Rows(frmPump), arRows);
+			Assert.Equal("06:00:00 54000.00 l/h", Totals(frmPump));
+		}
+
+		[Fact]
 		public void AnObjectWithoutChannelOpensOneWindowPerPumpBlockAndOneWithoutEventsSaysNoData()
 		{
 			OpenHost(@"<database name='Db'>
