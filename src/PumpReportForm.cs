@@ -779,8 +779,9 @@ namespace DalleRex.Reporting
 						// Run time is the period's mean flow times the interval length, divided by
 						// the pump's flow rate. For example, a reading of 2 over 3600 s at a flow
 						// rate of 8 gives 900 s, shown as 00:15:00. The seconds are rounded to
-						// whole seconds before the TimeSpan is built.
-						TimeSpan reportRunTime = new TimeSpan(0, 0, (int)Math.Round((d * timeSpan.TotalSeconds) / m_dFlowRate));
+						// whole seconds before the TimeSpan is built. A zero rate (none stored)
+						// gives no run time.
+						TimeSpan reportRunTime = new TimeSpan(0, 0, m_dFlowRate == 0.0 ? 0 : (int)Math.Round((d * timeSpan.TotalSeconds) / m_dFlowRate));
 						totalRunTime = totalRunTime + reportRunTime; // add to running total
 
 

@@ -204,6 +204,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void APumpWithoutStoredFlowRateShowsNoRunTime()
+		{
+			OpenHost(@"<database name='Db'>
+	<object type='Site' name='Works'>
+		<object type='Pump' name='Station'>
+			<value name='Channel'>P</value>
+			<events start='2024-03-01' end='2024-03-02'>
+				<block type='Pump'><param name='Channel' value='P'/><state t='2024-03-01T12:00' state='Activate'/><state t='2024-03-01T18:00' state='OffTrue'/></block>
+				<block type='PumpedFlow'><param name='Channel' value='P'/><state t='2024-03-01T12:00' state='Activate'/><state t='2024-03-01T18:00' state='OffTrue'/></block>
+			</events>
+		</object>
+	</object>
+</database>");
+			PumpReportForm frmPump = Generate("Station").Single();
+
+			Assert.Equal("0.00", Find<TextBox>(frmPump, "txtFlowRate").Text);
+			Assert.Equal(new[] { Label(2) + "|00:00:00|1.00:00:00|0.00|0.00|1" }, Rows(frmPump));
+			Assert.Equal("00:00:00 0.00 l/h", Totals(frmPump));
+		}
+
+		[Fact]
 		public void AnObjectWithoutChannelOpensOneWindowPerPumpBlockAndOneWithoutEventsSaysNoData()
 		{
 			OpenHost(@"<database name='Db'>
