@@ -807,6 +807,9 @@ namespace DalleRex.Reporting
 						}
 					}
 
+					// One row per interval, as the maximum counts them.
+					this.m_objStatusBarProgressBar.Value = aryListViewItems.Count;
+
 					// This lets queued UI events run during a long fill. Any handler that calls
 					// PopulateReportList can therefore re-enter it mid-loop; that newer fill has
 					// filled the list, the totals and the progress bar, so this one stops.
