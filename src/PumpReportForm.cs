@@ -665,11 +665,12 @@ namespace DalleRex.Reporting
 			// With no items the widths are left as they are and 0 is returned.
 			if (objListView.Items.Count > 0)
 			{
+				Graphics objGraphics = objListView.CreateGraphics();
 				for (int i = 0; i < objListView.Columns.Count; i++)
 				{
 					// we need to get it for the column header first,
 					// so if there are no items it will still work
-					int iColWidthInPixels = (int)objListView.CreateGraphics().MeasureString(objListView.Columns[i].Text, objListView.Font).Width;
+					int iColWidthInPixels = (int)objGraphics.MeasureString(objListView.Columns[i].Text, objListView.Font).Width;
 
 					// we only need to deal with those items that
 					// show in the display area of the listview control.
@@ -680,7 +681,7 @@ namespace DalleRex.Reporting
 							ListViewItem.ListViewSubItem objListViewSubItem = objListView.Items[j].SubItems[i];
 							if (objListViewSubItem != null)
 							{
-								iColWidthInPixels = Math.Max(iColWidthInPixels, (int)objListView.CreateGraphics().MeasureString(objListViewSubItem.Text, objListView.Font).Width);
+								iColWidthInPixels = Math.Max(iColWidthInPixels, (int)objGraphics.MeasureString(objListViewSubItem.Text, objListView.Font).Width);
 							}
 						}
 						else
@@ -698,9 +699,10 @@ namespace DalleRex.Reporting
 					// because of the padding given to the text in the items
 					// we need to add a little padding ourselves to make 
 					// everything look good
-					objListView.Columns[i].Width =iColWidthInPixels + (int)objListView.CreateGraphics().MeasureString("9 ", objListView.Font).Width;
+					objListView.Columns[i].Width =iColWidthInPixels + (int)objGraphics.MeasureString("9 ", objListView.Font).Width;
 					iTotalWidth += objListView.Columns[i].Width;
 				}
+				objGraphics.Dispose();
 			}
 			return iTotalWidth;
 		}
