@@ -172,10 +172,13 @@ namespace DalleRex.Reporting
 				// Every read of this property replaces the panel and the progress bar that filling
 				// writes to.
 				m_objStatusBarPanel = new PWStatusBarPanel( );
-				StatusBar objFontMeasureStatusBar = new StatusBar( );
 				// A throwaway StatusBar is used only to measure its font. The panel is the width
 				// of "W" plus the progress text, plus 4 pixels.
-				m_objStatusBarPanel.Width = (int)objFontMeasureStatusBar.CreateGraphics().MeasureString( "W" + resourceManager.GetString( "srReportProgress" ), objFontMeasureStatusBar.Font ).Width + (int)4;
+				using( StatusBar objFontMeasureStatusBar = new StatusBar( ) )
+				using( Graphics objGraphics = objFontMeasureStatusBar.CreateGraphics() )
+				{
+					m_objStatusBarPanel.Width = (int)objGraphics.MeasureString( "W" + resourceManager.GetString( "srReportProgress" ), objFontMeasureStatusBar.Font ).Width + (int)4;
+				}
 				m_objStatusBarProgressBar = new PWStatusBarProgressBar( m_objStatusBarPanel, ref this.m_objPWStatusBarProgressBarProperties );
 				return new PWStatusBarPanel[]{m_objStatusBarPanel};
 			}
