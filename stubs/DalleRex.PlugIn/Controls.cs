@@ -91,12 +91,16 @@ namespace DalleRex.PlugIn
 			m_objPanel.Text = "";
 		}
 
-		/// <summary>An empty or inverted range shows no progress.</summary>
+		/// <summary>An empty or inverted range shows no progress. The panel is repainted only when its text changes.</summary>
 		private void Refresh()
 		{
 			int iPercent = m_iMaximum <= m_iMinimum ? 0 :
 				(int)(100.0 * Math.Max(0, Math.Min(m_iMaximum - m_iMinimum, m_iValue - m_iMinimum)) / (m_iMaximum - m_iMinimum));
-			m_objPanel.Text = iPercent > 0 ? string.Format("{0} {1}%", m_strText, iPercent) : m_strText;
+			string strText = iPercent > 0 ? string.Format("{0} {1}%", m_strText, iPercent) : m_strText;
+			if (m_objPanel.Text != strText)
+			{
+				m_objPanel.Text = strText;
+			}
 		}
 	}
 }
