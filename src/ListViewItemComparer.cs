@@ -42,7 +42,7 @@ namespace DalleRex.Reporting
 			else
 				iResult = String.Compare((x as ListViewItem).SubItems[this.Column].Text,(y as ListViewItem).SubItems[this.Column].Text);
 
-			if(this.Ascending)
+			if(!this.Ascending)
 				iResult *= -1;
 
 			return iResult;

@@ -39,19 +39,19 @@ namespace Tests
 			ToolStrip tlbReport = ((IPlugInForm)frmReport).ToolBars.Single();
 			Raise(tlbReport, "OnItemClicked", new ToolStripItemClickedEventArgs(tlbReport.Items[0]));
 
-			// Flow: average from the six-hourly readings, recorded minimum and maximum, the meter
+			// Newest day first. Flow: average from the six-hourly readings, recorded minimum and maximum, the meter
 			// in HCF, the first day's volume from the flow (no earlier meter reading) and then the
 			// meter's rise. Inflow: m3/h shown in l/s, volume from its Volume function. Level:
 			// read once a day, so every day has its own row.
 			Assert.Equal("Site name\tDate\tChannel\tAverage\tMin value\tMin time\tMax value\tMax time\tMeter reading\tVolume (HCF)\n" +
-				"Riverside Works\t03/04/2024 00:00:00\tFlow\t4.00\t1.80\t03:15\t6.40\t13:20\t353\t122.05\n" +
-				"Riverside Works\t03/04/2024 00:00:00\tInflow\t2.00\t1.00\t00:00\t3.00\t12:00\t\t61.02\n" +
-				"Riverside Works\t03/04/2024 00:00:00\tLevel\t\t1.20\t08:00\t1.20\t08:00\t\t\n" +
+				"Riverside Works\t03/06/2024 00:00:00\tFlow\t3.00\t0.90\t02:45\t5.20\t14:10\t597\t91.54\n" +
+				"Riverside Works\t03/06/2024 00:00:00\tLevel\t\t1.10\t08:00\t1.10\t08:00\t\t\n" +
 				"Riverside Works\t03/05/2024 00:00:00\tFlow\t5.00\t2.70\t04:30\t7.30\t12:40\t506\t152.56\n" +
 				"Riverside Works\t03/05/2024 00:00:00\tInflow\t3.00\t2.00\t00:00\t4.00\t12:00\t\t91.54\n" +
 				"Riverside Works\t03/05/2024 00:00:00\tLevel\t\t1.35\t08:00\t1.35\t08:00\t\t\n" +
-				"Riverside Works\t03/06/2024 00:00:00\tFlow\t3.00\t0.90\t02:45\t5.20\t14:10\t597\t91.54\n" +
-				"Riverside Works\t03/06/2024 00:00:00\tLevel\t\t1.10\t08:00\t1.10\t08:00\t\t\n", Clipboard.GetText());
+				"Riverside Works\t03/04/2024 00:00:00\tFlow\t4.00\t1.80\t03:15\t6.40\t13:20\t353\t122.05\n" +
+				"Riverside Works\t03/04/2024 00:00:00\tInflow\t2.00\t1.00\t00:00\t3.00\t12:00\t\t61.02\n" +
+				"Riverside Works\t03/04/2024 00:00:00\tLevel\t\t1.20\t08:00\t1.20\t08:00\t\t\n", Clipboard.GetText());
 
 			// The legend gives the units the statistics are shown in.
 			ListView lsvLegend = Find<ListView>(frmReport, "lsvLegend");
@@ -63,14 +63,14 @@ namespace Tests
 		public void TheListOpensByDateAndAHeaderClickSortsByItsColumnASecondClickReversing()
 		{
 			ListView lsvReport = Find<ListView>(Generate("Riverside Works"), "lsvReport");
-			Assert.Equal(Column(lsvReport, 1).OrderBy(d => DateTime.Parse(d)), Column(lsvReport, 1));
+			Assert.Equal(Column(lsvReport, 1).OrderByDescending(d => DateTime.Parse(d)), Column(lsvReport, 1));
 
 			Raise(lsvReport, "OnColumnClick", new ColumnClickEventArgs(2));
 			string[] arFirst = Column(lsvReport, 2);
 			Raise(lsvReport, "OnColumnClick", new ColumnClickEventArgs(2));
 
 			string[] arSorted = { "Flow", "Flow", "Flow", "Inflow", "Inflow", "Level", "Level", "Level" };
-			Assert.True(arFirst.SequenceEqual(arSorted) || arFirst.SequenceEqual(Enumerable.Reverse(arSorted)));
+			Assert.Equal(arSorted, arFirst);
 			Assert.Equal(Enumerable.Reverse(arFirst), Column(lsvReport, 2));
 		}
 

@@ -121,7 +121,8 @@ namespace Tests
 			EventsReportForm frmEvents = Generate(Host.Database.FindObject("Brook Farm", ObjectType.Site, null, false));
 
 			string strOutput = s_objLanguage.GetString("srOutput") + " 1";
-			string[][] arExpected = {
+			// The list opens newest first.
+			string[][] arExpected = Enumerable.Reverse(new[] {
 				Row("2024-03-05 09:00", "Logging started"),
 				Row("2024-03-05 14:20", "High level alarm", "Level", 1.5, 1.62),
 				Row("2024-03-05 14:20:05", "Output relay on", strOutput),
@@ -134,11 +135,11 @@ namespace Tests
 				Row("2024-03-07 10:20", "Data downloaded"),
 				Row("2024-03-07 21:30", "Low level alarm", "Level", 0.4, 0.35),
 				Row("2024-03-08 06:10", "Low level alarm cleared"),
-				Row("2024-03-08 12:00", "Logging stopped") };
+				Row("2024-03-08 12:00", "Logging stopped") }).ToArray();
 			ListViewItem[] arItems = List(frmEvents).Items.Cast<ListViewItem>().ToArray();
 			Assert.Equal(arExpected, arItems.Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()));
 			// The icon is the event type's: data logging 0, threshold 1, change of state 2, system 3.
-			Assert.Equal(new[] { 0, 1, 3, 1, 3, 2, 2, 3, 3, 0, 1, 1, 0 }, arItems.Select(i => i.ImageIndex));
+			Assert.Equal(Enumerable.Reverse(new[] { 0, 1, 3, 1, 3, 2, 2, 3, 3, 0, 1, 1, 0 }), arItems.Select(i => i.ImageIndex));
 			// Each column is as wide as its longest text.
 			ListView lsvReport = List(frmEvents);
 			using (Graphics objGraphics = lsvReport.CreateGraphics())
@@ -165,17 +166,17 @@ namespace Tests
 			BasePWObject objLevel = Object("Farm", "Farm\\Level");
 			EventsReportForm frmEvents = Generate(objLevel);
 			Func<int[]> Types = () => List(frmEvents).Items.Cast<ListViewItem>().Select(i => i.ImageIndex).ToArray();
-			Assert.Equal(new[] { 0, 1, 1, 2, 3, 3, 1, 0 }, Types());
+			Assert.Equal(new[] { 0, 1, 3, 3, 2, 1, 1, 0 }, Types());
 
 			Find<CheckBox>(frmEvents, "chkDataLoggingEvents").Checked = false;
 			Find<CheckBox>(frmEvents, "chkSystemEvents").Checked = false;
-			Assert.Equal(new[] { 1, 1, 2, 1 }, Types());
+			Assert.Equal(new[] { 1, 2, 1, 1 }, Types());
 			frmEvents.Close();
 
 			frmEvents = Generate(objLevel);
 			Assert.False(Find<CheckBox>(frmEvents, "chkDataLoggingEvents").Checked);
 			Assert.False(Find<CheckBox>(frmEvents, "chkSystemEvents").Checked);
-			Assert.Equal(new[] { 1, 1, 2, 1 }, Types());
+			Assert.Equal(new[] { 1, 2, 1, 1 }, Types());
 			Find<CheckBox>(frmEvents, "chkThresholdEvents").Checked = false;
 			Assert.Equal(new[] { 2 }, Types());
 			Find<CheckBox>(frmEvents, "chkChangeOfState").Checked = false;
@@ -197,18 +198,18 @@ namespace Tests
 			EventsReportForm frmEvents = Generate(Object("Farm", "Farm\\Level"));
 			Action<int> Click = iColumn => Raise(List(frmEvents), "OnColumnClick", new ColumnClickEventArgs(iColumn));
 
+			// Another column's first click sorts it ascending.
 			Click(2);
 			string[] arDescriptions = Column(frmEvents, 2);
-			Assert.True(arDescriptions.SequenceEqual(arDescriptions.OrderBy(s => s, StringComparer.CurrentCulture)) ||
-				arDescriptions.SequenceEqual(arDescriptions.OrderByDescending(s => s, StringComparer.CurrentCulture)));
+			Assert.Equal(arDescriptions.OrderBy(s => s, StringComparer.CurrentCulture), arDescriptions);
 			Assert.Equal(8, arDescriptions.Distinct().Count());
 			Click(2);
 			Assert.Equal(Enumerable.Reverse(arDescriptions), Column(frmEvents, 2));
 
-			// The date column sorts as dates: 12/31/2023 comes before 01/01/2024 one way or the other.
+			// The date column sorts as dates: 12/31/2023 comes before 01/01/2024.
 			Click(1);
 			DateTime[] arTimes = Column(frmEvents, 1).Select(DateTime.Parse).ToArray();
-			Assert.True(arTimes.SequenceEqual(arTimes.OrderBy(t => t)) || arTimes.SequenceEqual(arTimes.OrderByDescending(t => t)));
+			Assert.Equal(arTimes.OrderBy(t => t), arTimes);
 			Click(1);
 			Assert.Equal(Enumerable.Reverse(arTimes), Column(frmEvents, 1).Select(DateTime.Parse));
 		}
@@ -224,7 +225,7 @@ namespace Tests
 			objRemote.SelectedDataStart = Time("2024-01-01 12:00");
 			objRemote.SelectedDataEnd = Time("2024-01-01 13:00");
 			EventsReportForm frmEvents = Generate(objLevel, objRemote);
-			Assert.Equal(new[] { "High", "High cleared", "Gate opened", "Remote started", "Relay on", "Memory full", "Low", "Remote stopped" }, Column(frmEvents, 2));
+			Assert.Equal(new[] { "Remote stopped", "Low", "Memory full", "Relay on", "Remote started", "Gate opened", "High cleared", "High" }, Column(frmEvents, 2));
 			Assert.Equal(new[] { "Farm" }, Column(frmEvents, 0).Distinct());
 			Assert.Empty(Messages());
 

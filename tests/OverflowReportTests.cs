@@ -16,12 +16,13 @@ namespace Tests
 	/// </summary>
 	public class OverflowReportTests : HostTestBase
 	{
+		/// <summary>Channel 1's daily rows as the list opens, newest first.</summary>
 		private static readonly string[] CHANNEL_1_DAYS =
 		{
-			"03/02/2024 00:00:00|02:15:00|12:30:00|2",
-			"03/03/2024 00:00:00|01:50:00|22:10:00|1",
-			"03/04/2024 00:00:00|00:00:00|1.00:00:00|0",
 			"03/05/2024 00:00:00|02:20:00|14:10:00|2",
+			"03/04/2024 00:00:00|00:00:00|1.00:00:00|0",
+			"03/03/2024 00:00:00|01:50:00|22:10:00|1",
+			"03/02/2024 00:00:00|02:15:00|12:30:00|2",
 		};
 
 		/// <summary>The object is sent to the Report window (its range starting at dtStart if given), Overflow chosen and Generate pressed.</summary>
@@ -112,12 +113,12 @@ namespace Tests
 
 			string[] arRows = Rows(frmReport);
 			Assert.Equal(3 * 24 + 8, arRows.Length);
-			Assert.Equal("03/01/2024 10:00:00|00:00:00|00:45:00|0", arRows[0]);
-			Assert.Equal("03/01/2024 11:00:00|00:45:00|00:15:00|1", arRows[1]);
-			Assert.Equal("03/01/2024 23:00:00|00:30:00|00:30:00|1", arRows[13]);
-			Assert.Equal("03/02/2024 02:00:00|00:30:00|00:30:00|0", arRows[16]);
-			Assert.Equal("03/04/2024 16:00:00|01:00:00|00:00:00|1", arRows[78]);
-			Assert.Equal("03/04/2024 17:00:00|00:30:00|00:00:00|0", arRows[79]);
+			Assert.Equal("03/01/2024 10:00:00|00:00:00|00:45:00|0", arRows[79]);
+			Assert.Equal("03/01/2024 11:00:00|00:45:00|00:15:00|1", arRows[78]);
+			Assert.Equal("03/01/2024 23:00:00|00:30:00|00:30:00|1", arRows[66]);
+			Assert.Equal("03/02/2024 02:00:00|00:30:00|00:30:00|0", arRows[63]);
+			Assert.Equal("03/04/2024 16:00:00|01:00:00|00:00:00|1", arRows[1]);
+			Assert.Equal("03/04/2024 17:00:00|00:30:00|00:00:00|0", arRows[0]);
 
 			Choose(cboInterval, "24 Hours");
 			Assert.Equal(CHANNEL_1_DAYS, Rows(frmReport));
@@ -128,14 +129,14 @@ namespace Tests
 		{
 			string[] arLow =
 			{
-				"03/02/2024 00:00:00|14:45:00|00:00:00|0",
-				"03/03/2024 00:00:00|23:20:00|00:40:00|1",
-				"03/04/2024 00:00:00|21:30:00|02:30:00|1",
 				"03/05/2024 00:00:00|16:30:00|00:00:00|0",
+				"03/04/2024 00:00:00|21:30:00|02:30:00|1",
+				"03/03/2024 00:00:00|23:20:00|00:40:00|1",
+				"03/02/2024 00:00:00|14:45:00|00:00:00|0",
 			};
 			OpenHost(null);
 			OverflowReportForm frmReport = Generate("Overflow 2", ObjectType.Channel).Single();
-			Assert.Equal("03/03/2024 00:00:00|00:40:00|23:20:00|1", Rows(frmReport)[1]);
+			Assert.Equal("03/03/2024 00:00:00|00:40:00|23:20:00|1", Rows(frmReport)[2]);
 
 			Find<ComboBox>(frmReport, "cboActive").SelectedIndex = 1;
 			Assert.Equal(arLow, Rows(frmReport));

@@ -119,7 +119,7 @@ namespace Tests
 
 			AssertPageFrames(arAll, "Long Meadow", "Event Report");
 			Assert.Equal(2, arAll.Length);
-			Assert.Equal(Enumerable.Range(1, 48).Select(i => string.Format("Download {0:00}", i)), Regex.Matches(string.Join("\n", arAll), @"Download \d\d").Cast<Match>().Select(m => m.Value));
+			Assert.Equal(Enumerable.Range(1, 48).Reverse().Select(i => string.Format("Download {0:00}", i)), Regex.Matches(string.Join("\n", arAll), @"Download \d\d").Cast<Match>().Select(m => m.Value));
 			// Page one is laid out but not drawn, so page two starts where it starts in the whole report.
 			Assert.Single(arSecond);
 			Assert.Contains("Page 2 of 2", arSecond[0]);

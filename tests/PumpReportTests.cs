@@ -16,13 +16,13 @@ namespace Tests
 	/// </summary>
 	public class PumpReportTests : HostTestBase
 	{
-		/// <summary>The Pump 1 rows by day: end of day, run time, dry time, l/min, volume (l), starts.</summary>
+		/// <summary>The Pump 1 rows by day, newest first as the list opens: end of day, run time, dry time, l/min, volume (l), starts.</summary>
 		private static readonly string[] s_arPump1Days =
 		{
-			"5|01:35:00|13:05:00|9.90|14250.00|3",
-			"6|01:40:00|22:20:00|10.42|15000.00|2",
+			"8|01:25:00|13:45:00|8.85|12750.00|1",
 			"7|01:20:00|22:40:00|8.33|12000.00|2",
-			"8|01:25:00|13:45:00|8.85|12750.00|1"
+			"6|01:40:00|22:20:00|10.42|15000.00|2",
+			"5|01:35:00|13:05:00|9.90|14250.00|3"
 		};
 
 		/// <summary>Sends the objects to the Report window, as the host's context menu does, and generates the Pump format.</summary>
@@ -89,7 +89,7 @@ namespace Tests
 			Assert.Equal(DayRows(s_arPump1Days), Rows(frmPump1));
 			Assert.Equal("06:00:00 54000.00 l/h", Totals(frmPump1));
 			// A log of whole days keeps the full dry time on its first and last rows.
-			Assert.Equal(DayRows("6|01:00:00|23:00:00|8.00|11520.00|1", "7|00:20:00|23:40:00|2.67|3840.00|1"), Rows(frmPump2));
+			Assert.Equal(DayRows("7|00:20:00|23:40:00|2.67|3840.00|1", "6|01:00:00|23:00:00|8.00|11520.00|1"), Rows(frmPump2));
 			Assert.Equal("01:20:00 15360.00 l/h", Totals(frmPump2));
 			Assert.Equal("3.20", Find<TextBox>(frmPump2, "txtFlowRate").Text);
 			Assert.Empty(Messages());
@@ -98,8 +98,8 @@ namespace Tests
 			Raise(tlbPump1, "OnItemClicked", new ToolStripItemClickedEventArgs(tlbPump1.Items[0]));
 			string[] arCopied = Clipboard.GetText().Split('\n');
 			Assert.Equal("Date/Time\tRun time\tDry time\tAverage flow (l/min)\tVolume\tPump starts", arCopied[0]);
-			DateTime dtFirst = new DateTime(2024, 3, 5);
-			Assert.Equal(dtFirst.ToShortDateString() + " " + dtFirst.ToLongTimeString() + "\t01:35:00\t13:05:00\t9.90\t14250.00\t3", arCopied[1]);
+			DateTime dtFirst = new DateTime(2024, 3, 8);
+			Assert.Equal(dtFirst.ToShortDateString() + " " + dtFirst.ToLongTimeString() + "\t01:25:00\t13:45:00\t8.85\t12750.00\t1", arCopied[1]);
 			Assert.Equal(6, arCopied.Length);
 		}
 
@@ -113,8 +113,8 @@ namespace Tests
 			Assert.Equal("2.45", Find<TextBox>(frmPump, "txtFlowRate").Text);
 			// Run times come from the events, whole seconds whatever the rate; the average and
 			// the volume from the rate.
-			Assert.Equal(DayRows("5|01:35:00|13:05:00|9.70|13965.00|3", "6|01:40:00|22:20:00|10.21|14700.00|2",
-				"7|01:20:00|22:40:00|8.17|11760.00|2", "8|01:25:00|13:45:00|8.68|12495.00|1"), Rows(frmPump));
+			Assert.Equal(DayRows("8|01:25:00|13:45:00|8.68|12495.00|1", "7|01:20:00|22:40:00|8.17|11760.00|2",
+				"6|01:40:00|22:20:00|10.21|14700.00|2", "5|01:35:00|13:05:00|9.70|13965.00|3"), Rows(frmPump));
 			Assert.Equal("06:00:00 52920.00 l/h", Totals(frmPump));
 			Assert.Equal("2.45", StoredParameter("Pump 1", "FlowRate"));
 			TypeRate(frmPump, " 2.75");
@@ -147,13 +147,13 @@ namespace Tests
 			cboActive.SelectedIndex = 1;
 			// On 5 March the input was high for 01:40 h.
 			string[] arLow = DayRows("6|22:20:00|01:40:00|139.58|201000.00|2");
-			Assert.Equal(arLow, Rows(frmPump).Skip(1).Take(1));
+			Assert.Equal(arLow, Rows(frmPump).Skip(2).Take(1));
 			Assert.Equal("False", StoredParameter("Pump 1", "activeHigh"));
 
 			frmPump.Close();
 			frmPump = Generate().Single();
 			Assert.Equal(1, Find<ComboBox>(frmPump, "cboActive").SelectedIndex);
-			Assert.Equal(arLow, Rows(frmPump).Skip(1).Take(1));
+			Assert.Equal(arLow, Rows(frmPump).Skip(2).Take(1));
 		}
 
 		[Fact]
@@ -173,17 +173,17 @@ namespace Tests
 			Assert.Equal(14, arRows.Length);
 			// 06:00 to 12:00 on 4 March, logged from 09:20; the run of 23:30 on 6 March goes on
 			// after midnight.
-			Assert.Equal(Label(4, 12) + "|00:30:00|02:10:00|0.21|4500.00|1", arRows[0]);
-			Assert.Equal(Label(7, 0) + "|00:30:00|05:30:00|0.21|4500.00|1", arRows[10]);
-			Assert.Equal(Label(7, 6) + "|00:45:00|05:15:00|0.31|6750.00|0", arRows[11]);
-			Assert.Equal(Label(7, 18) + "|00:00:00|03:10:00|0.00|0.00|0", arRows[13]);
+			Assert.Equal(Label(4, 12) + "|00:30:00|02:10:00|0.21|4500.00|1", arRows[13]);
+			Assert.Equal(Label(7, 0) + "|00:30:00|05:30:00|0.21|4500.00|1", arRows[3]);
+			Assert.Equal(Label(7, 6) + "|00:45:00|05:15:00|0.31|6750.00|0", arRows[2]);
+			Assert.Equal(Label(7, 18) + "|00:00:00|03:10:00|0.00|0.00|0", arRows[0]);
 			Assert.Equal("06:00:00 54000.00 l/h", Totals(frmPump));
 
 			Raise(lsvReport, "OnColumnClick", new ColumnClickEventArgs(1));
 			string[] arByRun = Rows(frmPump).Select(s => s.Split('|')[1]).ToArray();
 			Raise(lsvReport, "OnColumnClick", new ColumnClickEventArgs(1));
 			Assert.Equal(Enumerable.Reverse(arByRun), Rows(frmPump).Select(s => s.Split('|')[1]));
-			Assert.Equal(arByRun.OrderBy(s => s), Enumerable.Reverse(arByRun));
+			Assert.Equal(arByRun.OrderBy(s => s), arByRun);
 		}
 
 		[Fact]

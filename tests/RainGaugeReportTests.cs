@@ -86,9 +86,9 @@ namespace Tests
 			RainGaugeReportForm frmRain = Window("Rain 1");
 			Assert.Equal(new[]
 			{
-				new[] { "04 00:00", "1.40", "1.40", "7" },
-				new[] { "05 00:00", "0.00", "0.00", "0" },
 				new[] { "06 00:00", "0.60", "0.60", "3" },
+				new[] { "05 00:00", "0.00", "0.00", "0" },
+				new[] { "04 00:00", "1.40", "1.40", "7" },
 			}, Rows(frmRain, 3));
 			Assert.Equal("2.00 mm", Find<TextBox>(frmRain, "txtTotalRainfall").Text);
 			Assert.Equal("0.20", Find<TextBox>(frmRain, "txtHeightPerTip").Text);
@@ -99,7 +99,7 @@ namespace Tests
 			Assert.Equal("mm/day", Find<ComboBox>(frmRain, "cboAverageUnits").Text);
 
 			RainGaugeReportForm frmRain2 = Window("Rain 2");
-			Assert.Equal(new[] { "1.00", "2.00", "0.00" }, Rows(frmRain2, 3).Select(r => r[1]));
+			Assert.Equal(new[] { "0.00", "2.00", "1.00" }, Rows(frmRain2, 3).Select(r => r[1]));
 			Assert.Equal("3.00 mm", Find<TextBox>(frmRain2, "txtTotalRainfall").Text);
 
 			// Mono's PerformClick skips ItemClicked, which a real click on the button raises.
@@ -107,9 +107,9 @@ namespace Tests
 			Raise(objToolBar, "OnItemClicked", new ToolStripItemClickedEventArgs(objToolBar.Items[0]));
 			DateTime dtDay = new DateTime(2024, 3, 4);
 			Assert.Equal("Date/Time\tRainfall (mm)\tAverage\tTips\n" +
-				string.Format("{0} {1}\t1.40\t1.40\t7\n", dtDay.ToShortDateString(), dtDay.ToLongTimeString()) +
+				string.Format("{0} {1}\t0.60\t0.60\t3\n", dtDay.AddDays(2).ToShortDateString(), dtDay.ToLongTimeString()) +
 				string.Format("{0} {1}\t0.00\t0.00\t0\n", dtDay.AddDays(1).ToShortDateString(), dtDay.ToLongTimeString()) +
-				string.Format("{0} {1}\t0.60\t0.60\t3\n", dtDay.AddDays(2).ToShortDateString(), dtDay.ToLongTimeString()),
+				string.Format("{0} {1}\t1.40\t1.40\t7\n", dtDay.ToShortDateString(), dtDay.ToLongTimeString()),
 				Clipboard.GetText());
 			Assert.Empty(Messages());
 		}
@@ -147,22 +147,22 @@ namespace Tests
 
 			ComboBox cboTimeInterval = Find<ComboBox>(frmRain, "cboTimeInterval");
 			cboTimeInterval.SelectedItem = cboTimeInterval.Items.Cast<ReadingInterval>().Single(i => i.ToString() == "6 Hours");
-			Assert.Equal(new[] { "04 06:00", "1.00", "4.00", "5" }, Rows(frmRain, 12)[1]);
+			Assert.Equal(new[] { "04 06:00", "1.00", "4.00", "5" }, Rows(frmRain, 12)[10]);
 			Find<ComboBox>(frmRain, "cboAverageUnits").SelectedIndex = 0;
 			string[][] arRows = Rows(frmRain, 12);
 			Assert.Equal("mm/hr", Find<ComboBox>(frmRain, "cboAverageUnits").Text);
-			Assert.Equal(new[] { "04 00:00", "0.00", "0.000", "0" }, arRows[0]);
-			Assert.Equal(new[] { "04 06:00", "1.00", "0.167", "5" }, arRows[1]);
-			Assert.Equal(new[] { "06 18:00", "0.20", "0.033", "1" }, arRows[11]);
+			Assert.Equal(new[] { "04 00:00", "0.00", "0.000", "0" }, arRows[11]);
+			Assert.Equal(new[] { "04 06:00", "1.00", "0.167", "5" }, arRows[10]);
+			Assert.Equal(new[] { "06 18:00", "0.20", "0.033", "1" }, arRows[0]);
 			Assert.Equal(10, arRows.Sum(r => int.Parse(r[3])));
 			Assert.Equal("2.00 mm", Find<TextBox>(frmRain, "txtTotalRainfall").Text);
 
-			// The list opens oldest first; the time header turns that round, the tips header sorts by tips.
+			// The list opens newest first; the time header turns that round, the tips header sorts by tips, ascending.
 			ListView lsvReport = Find<ListView>(frmRain, "lsvReport");
 			Raise(lsvReport, "OnColumnClick", new ColumnClickEventArgs(0));
-			Assert.Equal("06 18:00", Rows(frmRain, 12)[0][0]);
+			Assert.Equal("04 00:00", Rows(frmRain, 12)[0][0]);
 			Raise(lsvReport, "OnColumnClick", new ColumnClickEventArgs(3));
-			Assert.Equal(new[] { "5", "2" }, Rows(frmRain, 12).Take(2).Select(r => r[3]));
+			Assert.Equal(new[] { "2", "5" }, Rows(frmRain, 12).Skip(10).Select(r => r[3]));
 		}
 
 		[Fact]
@@ -174,13 +174,13 @@ namespace Tests
 			RainGaugeReportForm frmRain = Window("Rain 1");
 
 			SetHeightPerTip(frmRain, "0.25", true);
-			Assert.Equal(new[] { "1.75", "0.00", "0.75" }, Rows(frmRain, 3).Select(r => r[1]));
+			Assert.Equal(new[] { "0.75", "0.00", "1.75" }, Rows(frmRain, 3).Select(r => r[1]));
 			Assert.Equal("2.50 mm", Find<TextBox>(frmRain, "txtTotalRainfall").Text);
 			Assert.Empty(Messages());
 
 			SetHeightPerTip(frmRain, "abc", false);
 			Assert.Equal(new[] { "Invalid value" }, Messages());
-			Assert.Equal(new[] { "1.75", "0.00", "0.75" }, Rows(frmRain, 3).Select(r => r[1]));
+			Assert.Equal(new[] { "0.75", "0.00", "1.75" }, Rows(frmRain, 3).Select(r => r[1]));
 			Assert.Equal("0.25", Find<TextBox>(frmRain, "txtHeightPerTip").Text);
 
 			// Saved in the database file for the gauge's own block only, and used by the next report.
@@ -194,7 +194,7 @@ namespace Tests
 			}
 			Generate(Logger);
 			BothLoaded(3);
-			Assert.Equal(new[] { "1.75", "0.00", "0.75" }, Rows(Window("Rain 1"), 3).Select(r => r[1]));
+			Assert.Equal(new[] { "0.75", "0.00", "1.75" }, Rows(Window("Rain 1"), 3).Select(r => r[1]));
 		}
 
 		[Fact]
