@@ -34,6 +34,8 @@ namespace DalleRex.SamRange
 		{
 			m_dgvItems.Dock = DockStyle.Fill;
 			m_dgvItems.AllowUserToAddRows = false;
+			// Delete is handled below, which removes the object with its row.
+			m_dgvItems.AllowUserToDeleteRows = false;
 			m_dgvItems.AllowUserToResizeRows = false;
 			m_dgvItems.RowHeadersVisible = false;
 			m_dgvItems.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
