@@ -86,7 +86,7 @@ namespace DalleRex.Reporting
 		/// </summary>
 		private const DataUnitsEnum VOLUME_UNITS = DataUnitsEnum.HundredCubicFeet;
 
-		#region IPlugInForm formations
+		#region IPlugInForm Members
 		/// <summary>
         /// Dispose of the plug-ins resources.
         /// </summary>
@@ -412,11 +412,11 @@ namespace DalleRex.Reporting
 			m_objPrintHelpers.PageSetupEvent += new DalleRex.CommonLib.PrintHelpers.PageSetupEventHandler(m_objPrintHelpers_PageSetupEvent);
 			m_objPrintHelpers.PrintReportEvent += new DalleRex.CommonLib.PrintHelpers.PrintReportEventHandler(m_objPrintHelpers_PrintReport);
 
-			lsvReport.ListViewItemSorter = new ListViewItemComparer(1, true, true);
+			lsvReport.ListViewItemSorter = new ListViewItemComparer((int)ColumnID.Date, true, true);
 			// The sorter was just set to column 1, so this call takes the same-column path and
 			// flips its Ascending flag. The list opens sorted on the date column with Ascending
 			// false.
-			lsvReport_ColumnClick(null, new ColumnClickEventArgs(1));
+			lsvReport_ColumnClick(null, new ColumnClickEventArgs((int)ColumnID.Date));
 		}
 
 		private void m_objPrintHelpers_PageSetupEvent(object sender, ref DalleRex.CommonLib.PrintHelpers.PageSetupEventArgs e)
@@ -429,8 +429,7 @@ namespace DalleRex.Reporting
 		}
 		private void m_objPrintHelpers_PrintReport(object sender, DalleRex.CommonLib.PrintHelpers.PrintReportEventArgs e)
 		{
-			Rectangle rcReport = e.Bounds;
-			DrawReportTable(e.Graphics, rcReport, e.MeasureOnly);
+			DrawReportTable(e.Graphics, e.Bounds, e.MeasureOnly);
 		}
 
 		/// <summary>
@@ -536,7 +535,7 @@ namespace DalleRex.Reporting
 				switch ((ColumnID)column.Index)
 				{
 					case ColumnID.AvgFlow:
-						objHeaderRect = new Rectangle(iLeft, iYPos, column.Width, iRowHeight * 2);
+						objHeaderRect = new Rectangle(iLeft, iYPos, column.Width, iRowHeight * HEADER_ROWS);
 						objGraphics.DrawString(resourceManager.GetString("srAverage"), m_objPrintHelpers.ReportFont, m_objPrintHelpers.PrintBrush, objHeaderRect, objFormat);
 						break;
 					case ColumnID.MinValue:
@@ -586,7 +585,7 @@ namespace DalleRex.Reporting
 			// Rows on this page are capped by what fits and by what remains after StartItemIndex.
 			int iItemCount = Math.Min(GetChannelItemsPerPage(rcReport), lsvReport.Items.Count - m_objPrintHelpers.StartItemIndex);
 			// The two extra rows hold the two-line header.
-			rcReport.Height = iRowHeight * (iItemCount + 2);
+			rcReport.Height = iRowHeight * (iItemCount + HEADER_ROWS);
 			//
 			//  Adjust the rectangle height to fit the number of rows we are going
 			//  to print on each row.  Two rows are for the headers.
@@ -599,7 +598,7 @@ namespace DalleRex.Reporting
 				int iLeft = rcReport.Left;
 				foreach (PrintColumnInfo column in m_arPrintColumns)
 				{
-					Rectangle objColumnRect = new Rectangle(iLeft, rcReport.Top + iRowHeight * (ii + 2), column.Width, iRowHeight);
+					Rectangle objColumnRect = new Rectangle(iLeft, rcReport.Top + iRowHeight * (ii + HEADER_ROWS), column.Width, iRowHeight);
 					iLeft += column.Width;
 
 					objFormat.Alignment = column.Alignment;
@@ -618,7 +617,7 @@ namespace DalleRex.Reporting
 				}
 				// Draws a line along the top of each data row. The first one separates the header
 				// from the data, and the frame closes the last row.
-				int iYPos = rcReport.Top + iRowHeight * (ii + 2);
+				int iYPos = rcReport.Top + iRowHeight * (ii + HEADER_ROWS);
 				objGraphics.DrawLine(m_objPrintHelpers.PrintLine, rcReport.Left, iYPos, rcReport.Right, iYPos);
 			}
 			// Advances even when only measuring, so each call uses up one page of items.
@@ -630,7 +629,7 @@ namespace DalleRex.Reporting
 			int iRowHeight = m_objPrintHelpers.GetTableRowHeight();
 			// A height of 1000 and a row height of 20 give 50 - 2 = 48 rows. GetNumberOfPages
 			// divides by this value, so the bounds must hold more than two rows.
-			return rcReport.Height / iRowHeight - 2;	// two rows for header
+			return rcReport.Height / iRowHeight - HEADER_ROWS;	// two rows for header
 		}
 
 		private int GetNumberOfPages(Rectangle rcReport)
@@ -713,11 +712,11 @@ namespace DalleRex.Reporting
 		/// </summary>
 		private ReadingInfo GetReadingInfo(ArrayList a_arReadingInfo, ReadingsTypeEnum a_enReadingsTypeEnum)
 		{
-			foreach (ReadingInfo a_objReadingInfo in a_arReadingInfo)
+			foreach (ReadingInfo objReadingInfo in a_arReadingInfo)
 			{
-				if (a_objReadingInfo.CurrentLoggingFunction.ReadingsType.ReadingsTypeEnum == a_enReadingsTypeEnum)
+				if (objReadingInfo.CurrentLoggingFunction.ReadingsType.ReadingsTypeEnum == a_enReadingsTypeEnum)
 				{
-					return a_objReadingInfo;
+					return objReadingInfo;
 				}
 			}
 			return null;
@@ -732,18 +731,18 @@ namespace DalleRex.Reporting
 		{
 			DataUnitsType dutMinMax = null;
 			DataUnitsType dutMeter = null;
-			foreach (ReadingInfo a_objReadingInfo in a_arReadingInfo)
+			foreach (ReadingInfo objReadingInfo in a_arReadingInfo)
 			{
-				switch (a_objReadingInfo.CurrentLoggingFunction.ReadingsType.ReadingsTypeEnum)
+				switch (objReadingInfo.CurrentLoggingFunction.ReadingsType.ReadingsTypeEnum)
 				{
 					case ReadingsTypeEnum.Channel:
 					case ReadingsTypeEnum.Minimum:
 					case ReadingsTypeEnum.Maximum:
-						dutMinMax = a_objReadingInfo.DataUnits;
+						dutMinMax = objReadingInfo.DataUnits;
 						break;
 					case ReadingsTypeEnum.Meter:
 					case ReadingsTypeEnum.Volume:
-						dutMeter = a_objReadingInfo.DataUnits;
+						dutMeter = objReadingInfo.DataUnits;
 						break;
 				}
 				if (dutMinMax != null)
@@ -901,9 +900,9 @@ namespace DalleRex.Reporting
 			//  Only do this if a flow object was found
 			//
 			bool blnCalcRequired = false;
-			foreach (ReadingInfo a_objReadingInfo in arReadingInfo)
+			foreach (ReadingInfo objRI in arReadingInfo)
 			{
-				if (a_objReadingInfo.CurrentLoggingFunction.Type.LoggingFunctionEnum == LoggingFunctionEnum.Flow)
+				if (objRI.CurrentLoggingFunction.Type.LoggingFunctionEnum == LoggingFunctionEnum.Flow)
 				{
 					blnCalcRequired = true;
 					break;
@@ -1012,17 +1011,17 @@ namespace DalleRex.Reporting
 
 						if (blnFound)
 						{
-							DailyStatistics currentDate = new DailyStatistics(channelInfo.SiteName, channelInfo.ChannelDesc, dtCurrent, DataUnitsEnum.HundredCubicFeet);
-							bool recordedFound = CheckRecordedValues(objReportInfo, currentDate, dtCurrent, arReadingInfo, dLastMeterReading);
-							CheckMissingValues(currentDate, dtCurrent, arReadingInfo, dLastMeterReading, recordedFound);
+							DailyStatistics dsCurrent = new DailyStatistics(channelInfo.SiteName, channelInfo.ChannelDesc, dtCurrent, DataUnitsEnum.HundredCubicFeet);
+							bool recordedFound = CheckRecordedValues(objReportInfo, dsCurrent, dtCurrent, arReadingInfo, dLastMeterReading);
+							CheckMissingValues(dsCurrent, dtCurrent, arReadingInfo, dLastMeterReading, recordedFound);
 							//
 							// Remember last VALID meter reading
 							//
-							if (currentDate.MeterReading != LoggingFunction.NO_VALUE)
+							if (dsCurrent.MeterReading != LoggingFunction.NO_VALUE)
 							{
-								dLastMeterReading = currentDate.MeterReading;
+								dLastMeterReading = dsCurrent.MeterReading;
 							}
-							arList.Add(CreateDayList(currentDate));
+							arList.Add(CreateDayList(dsCurrent));
 						}
 						dtCurrent = dtCurrent.AddDays(1);
 					}
@@ -1070,7 +1069,7 @@ namespace DalleRex.Reporting
 				{
 					// Values come from the DailyStatistics in ColumnID order, not from the
 					// displayed sub-items. Only the header row uses the list view's text.
-					string strOut = (string)((DailyStatistics)item.Tag).GetColumnValue(column);
+					string strOut = ((DailyStatistics)item.Tag).GetColumnValue(column);
 					// Relies on SiteName being the first ColumnID value, so every other column
 					// gets a leading tab.
 					if (column > (int)ColumnID.SiteName)
@@ -1104,7 +1103,7 @@ namespace DalleRex.Reporting
 
 			// Clicking the sorted column again reverses the direction, and any other column starts
 			// ascending. The third argument is true only for column 1, the date column.
-			lsvReport.ListViewItemSorter = new ListViewItemComparer(e.Column, blnAsc, (lsvReport.Columns[e.Column].Index == 1));
+			lsvReport.ListViewItemSorter = new ListViewItemComparer(e.Column, blnAsc, (lsvReport.Columns[e.Column].Index == (int)ColumnID.Date));
 		}
 
 		private void ToolStripButtonClick(object sender, ToolStripItemClickedEventArgs e)
