@@ -254,8 +254,7 @@ namespace DalleRex.Reporting
 				if(a_objEventData == null)
 					return;
 
-				EventInfo objEventInfo = new EventInfo(a_objEventData,a_objEventData.StartDate,a_objEventData.EndDate);
-				this.Events.Add(objEventInfo);
+				this.Events.Add(new EventInfo(a_objEventData,a_objEventData.StartDate,a_objEventData.EndDate));
 			}
 		}
 
