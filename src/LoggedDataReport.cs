@@ -193,12 +193,12 @@ namespace DalleRex.Reporting
         /// </summary>
         private PWObject InitLoggingFunction(
             PWObject pw,
-            object objReportInfo,
+            object objState,
             bool bPWObjectStart)
         {
             // A null or wrong-typed state object leaves the report untouched.
-            ReportInfo ReportInfo = objReportInfo as ReportInfo;
-            if (ReportInfo == null)
+            ReportInfo objReportInfo = objState as ReportInfo;
+            if (objReportInfo == null)
                 return null;
 
             if (pw.DataObjectType == ObjectType.Function)
@@ -207,7 +207,7 @@ namespace DalleRex.Reporting
 
                 // The returned function may be null; LoadLogData then skips it.
                 lf = m_objDatabase.GetLoggedData(pw);
-                LoadLogData(lf, ReportInfo,pw.SelectedDataStart, pw.SelectedDataEnd);
+                LoadLogData(lf, objReportInfo,pw.SelectedDataStart, pw.SelectedDataEnd);
             }
 
             return null;

@@ -327,7 +327,7 @@ namespace DalleRex.Reporting
 		/// </summary>
 		private int GetBlockHeight()
 		{
-			return (m_objPrintHelpers.GetTableRowHeight() + (int)(m_objPrintHelpers.ReportFont.Height * NUM_READINGS_PER_BLOCK) + BLOCK_GAP_Y);
+			return (m_objPrintHelpers.GetTableRowHeight() + m_objPrintHelpers.ReportFont.Height * NUM_READINGS_PER_BLOCK + BLOCK_GAP_Y);
 		}
 
 		private int GetBlockWidth(Graphics objGraphics, Rectangle rcBounds)
@@ -456,7 +456,7 @@ namespace DalleRex.Reporting
 				for (int iLine = 0; iLine < NUM_READINGS_PER_BLOCK; iLine++) 
 				{
 					r = new Rectangle(
-						rcBounds.Left, rcBounds.Top + m_objPrintHelpers.GetTableRowHeight() + (int)(m_objPrintHelpers.ReportFont.Height * iLine), m_arColumnWidths[0], m_objPrintHelpers.ReportFont.Height);
+						rcBounds.Left, rcBounds.Top + m_objPrintHelpers.GetTableRowHeight() + m_objPrintHelpers.ReportFont.Height * iLine, m_arColumnWidths[0], m_objPrintHelpers.ReportFont.Height);
 					// The last block may be partly filled; drawing stops at the final row.
 					if (iStartItem + iLine >= m_DataTable.Rows.Count)
 					{
@@ -496,7 +496,7 @@ namespace DalleRex.Reporting
 
             // This value is a count of readings per page. On page one rcBounds already leaves
             // room for the legend.
-            int iBlocksPerPage = GetBlocksPerPage(objGraphics, rcBounds, false) * NUM_READINGS_PER_BLOCK;
+            int iNumReadingsPerPage = GetBlocksPerPage(objGraphics, rcBounds, false) * NUM_READINGS_PER_BLOCK;
 
 			// The first reading on the current page is the first one the pages before it left.
 			// For example, page 3 after pages of 48 and 72 readings starts at 120.
@@ -530,7 +530,7 @@ namespace DalleRex.Reporting
 			}
 
 			// StartItemIndex advances on measure-only passes as well.
-			m_objPrintHelpers.StartItemIndex += iBlocksPerPage;
+			m_objPrintHelpers.StartItemIndex += iNumReadingsPerPage;
 		}
 
 		private int DrawLegend(Graphics objGraphics, Rectangle rcBounds, bool bMeasureOnly)
@@ -763,7 +763,7 @@ namespace DalleRex.Reporting
 					double dValue;
 
 					DateTime objReadingTime = objReportInfo.MinDate;
-					DateTime objLastMidnight = objReadingTime;
+					DateTime objStepTime = objReadingTime;
 
 					DataUnitsType objUnits = null;
 					if (objLoggingFunction.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Logged)
@@ -784,14 +784,14 @@ namespace DalleRex.Reporting
 
 					    for (int iRowIndex = 0; iRowIndex < iMaxRows; iRowIndex++)
 					    {
-						    DataRow dataRow = objRowTable[objLastMidnight.Ticks] as DataRow;
+						    DataRow dataRow = objRowTable[objStepTime.Ticks] as DataRow;
 							if (dataRow == null)
 							{
 								dataRow = m_DataTable.NewRow();
-								dataRow[0] = objLastMidnight;
+								dataRow[0] = objStepTime;
 
 								m_DataTable.Rows.Add(dataRow);
-								objRowTable[objLastMidnight.Ticks] = dataRow;
+								objRowTable[objStepTime.Ticks] = dataRow;
 							}
 
 							// Set Cell Value
@@ -800,7 +800,7 @@ namespace DalleRex.Reporting
 						    // reading's time, so earlier steps stay empty. The reader advances
 						    // only after a reading is used, so each reading fills at most one
 						    // cell.
-						    if (objLastMidnight >= objReadingTime)
+						    if (objStepTime >= objReadingTime)
 						    {
                                 // Values above Int64.MaxValue are replaced by NO_VALUE before
                                 // formatting.
@@ -827,7 +827,7 @@ namespace DalleRex.Reporting
 						    }
 
 						    // Step One Reading Interval
-						    objLastMidnight = objLastMidnight.AddMilliseconds(objReportInfo.ReadingInterval.GetTimeSpan().TotalMilliseconds);
+						    objStepTime = objStepTime.AddMilliseconds(objReportInfo.ReadingInterval.GetTimeSpan().TotalMilliseconds);
 					    } // for (int iRowIndex = 0; iRowIndex < iMaxRows; iRowIndex++)
 				    } // if (objLoggingFunction.GetFirstReading())
 
