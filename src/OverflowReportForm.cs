@@ -86,7 +86,7 @@ namespace DalleRex.Reporting
 			// The site label is set only when PWObj is a PWObject.
 			if(objReportInfo.PWObj is PWObject)
 			{
-				lblSiteName.Text = String.Format("{0} {1}",((BasePWObject)DataBase.GetAssociatedSite((PWObject)objReportInfo.PWObj)).Name,m_strChannel);
+				lblSiteName.Text = String.Format("{0} {1}",DataBase.GetAssociatedSite((PWObject)objReportInfo.PWObj).Name,m_strChannel);
 			}
 
 			// A missing "activeHigh" entry defaults to active high. Index 0 means high and index 1
@@ -508,21 +508,21 @@ namespace DalleRex.Reporting
 			// This gives the rows for this page: the per-page count, or fewer on the last page.
 			// StartItemIndex advances at the end of every call, including measure-only calls, so
 			// the calls must come once per page and in page order.
-			int intBlanksRequired = Math.Min(ChannelItemsPerPage, lsvReport.Items.Count - m_objPrintHelpers.StartItemIndex);
+			int intRowsOnPage = Math.Min(ChannelItemsPerPage, lsvReport.Items.Count - m_objPrintHelpers.StartItemIndex);
 
 			// Fit the height to the number of rows instead of the page
-			rcReport.Height = intRowHeight*(intBlanksRequired+1);
+			rcReport.Height = intRowHeight*(intRowsOnPage+HEADER_ROWS);
 			DrawColumnsAndTable(objGraphics, ref rcReport);
 
 			StringFormat objStringFormat = new StringFormat();
 			objStringFormat.LineAlignment = StringAlignment.Center;
 
-			for(int j = 0; j < intBlanksRequired; ++j)
+			for(int j = 0; j < intRowsOnPage; ++j)
 			{
 				int left = rcReport.Left;
 				foreach(PrintColumnInfo objPrintColumnInfo in m_arPrintColumns)
 				{
-					Rectangle rcItem = new Rectangle(left, rcReport.Top + (intRowHeight * (j+1)), objPrintColumnInfo.Width, intRowHeight);
+					Rectangle rcItem = new Rectangle(left, rcReport.Top + (intRowHeight * (j+HEADER_ROWS)), objPrintColumnInfo.Width, intRowHeight);
 					left += objPrintColumnInfo.Width;
 					
 					switch(objPrintColumnInfo.Alignment)
@@ -551,11 +551,11 @@ namespace DalleRex.Reporting
 				}
 				
 				// Draws the line above row j, between it and the header or the previous row.
-				int Row = rcReport.Top + (intRowHeight * (j + 1));
+				int Row = rcReport.Top + (intRowHeight * (j + HEADER_ROWS));
 				objGraphics.DrawLine(m_objPrintHelpers.PrintLine, rcReport.Left, Row, rcReport.Right, Row);
 			}//for(int j = 0; j < )
 			objStringFormat.Dispose();
-			m_objPrintHelpers.StartItemIndex += intBlanksRequired;
+			m_objPrintHelpers.StartItemIndex += intRowsOnPage;
 		}//DrawReportTable
 		#region Populate event log report
 
@@ -585,7 +585,7 @@ namespace DalleRex.Reporting
 
 				LoggingFunction objLoggingFunction = null;
 				
-				objLoggingFunction = objReportInfo.EventData.CreateDerivedLoggingFunction(tsInterval, EventDataBlockTypes.Overflow, m_strChannel) as LoggingFunction;
+				objLoggingFunction = objReportInfo.EventData.CreateDerivedLoggingFunction(tsInterval, EventDataBlockTypes.Overflow, m_strChannel);
 
 				m_objStatusBarProgressBar.Text = resourceManager.GetString("srReportProgress");
 				m_objStatusBarProgressBar.Minimum = 0;
@@ -626,9 +626,9 @@ namespace DalleRex.Reporting
 							// the event count and the lower 32 bits are the active seconds. For
 							// example, 3 * 2^32 + 120 = 12884902008 gives 3 events and 120 s
 							// active.
-							uint val1 = ((uint)((ulong)dblValue>>32));
-							uint val2 = ((uint)((ulong)dblValue&0x00000000FFFFFFFF));
-							TimeSpan tsActive = new TimeSpan(0, 0, (int)val2);
+							uint uiEventCount = ((uint)((ulong)dblValue>>32));
+							uint uiActiveSeconds = ((uint)((ulong)dblValue&0x00000000FFFFFFFF));
+							TimeSpan tsActive = new TimeSpan(0, 0, (int)uiActiveSeconds);
 							// Inactive time is the rest of the interval. With a 1 hour interval
 							// and 120 s active, this gives 00:58:00.
 							TimeSpan tsInactive = tsInterval - tsActive;
@@ -636,7 +636,7 @@ namespace DalleRex.Reporting
 							lviReadingItem.SubItems.Add(new ListViewItem.ListViewSubItem(lviReadingItem,tsInactive.ToString()));
 							++iCount;
 							
-							lviReadingItem.SubItems.Add(new ListViewItem.ListViewSubItem(lviReadingItem,(val1).ToString()));
+							lviReadingItem.SubItems.Add(new ListViewItem.ListViewSubItem(lviReadingItem,(uiEventCount).ToString()));
 						}
 
 						objReportItems.Add(lviReadingItem);
@@ -673,9 +673,9 @@ namespace DalleRex.Reporting
 					// The first row's inactive time only counts from the logging start. For
 					// example, with a 10:00 label, a 09:15 logging start and 00:10:00 active,
 					// inactive becomes 00:35:00.
-					TimeSpan dtD = startDate.Subtract(CompareTime);
+					TimeSpan tsLoggedSpan = startDate.Subtract(CompareTime);
 					TimeSpan tsActive =TimeSpan.Parse(lvi.SubItems[iActive].Text);
-					TimeSpan tsInactive = dtD - tsActive;
+					TimeSpan tsInactive = tsLoggedSpan - tsActive;
 					lvi.SubItems[iInactive].Text = tsInactive.ToString();
 					lvi = (ListViewItem)objReportItems[objReportItems.Count-1];
 					startDate= DateTime.Parse(lvi.SubItems[0].Text);
@@ -683,9 +683,9 @@ namespace DalleRex.Reporting
 					CompareTime = (DateTime)objLoggingFunction.CustomValues["LoggingEndTime"];
 					// The last row counts from its interval start (label minus interval) up to the
 					// logging end, shown as TimeSpan text like the other rows.
-					dtD = CompareTime.Subtract(startDate);
+					tsLoggedSpan = CompareTime.Subtract(startDate);
 					tsActive = TimeSpan.Parse(lvi.SubItems[iActive].Text);
-					tsInactive = dtD - tsActive;
+					tsInactive = tsLoggedSpan - tsActive;
 					lvi.SubItems[iInactive].Text = tsInactive.ToString();
 
 					m_objStatusBarProgressBar.Clear();
@@ -707,9 +707,7 @@ namespace DalleRex.Reporting
 				else
 				{
 					// display a message when there is no data
-					string msg= string.Format("{0} {1}",resourceManager.GetString("srNoDataToDisplay"),m_strChannel);
-					
-					ModelessMessageBox.Show(msg);
+					ModelessMessageBox.Show(string.Format("{0} {1}",resourceManager.GetString("srNoDataToDisplay"),m_strChannel));
 					this.m_blnNoData = true;
 				}//else if(objReportItems.Count==0)
 			}
@@ -720,33 +718,33 @@ namespace DalleRex.Reporting
 		/// </summary>
 		private int GetTimeMulitplier(TimeSpan a_tsInterval)
 		{
-			int intINTERVAL = 1;
+			int intIntervalsPerDay = 1;
 			if (a_tsInterval< m_tsOneDay)
 			{
 				switch (a_tsInterval.Hours)
 				{
 					case 1:
-						intINTERVAL = 24;
+						intIntervalsPerDay = 24;
 						break;
 					case 2:
-						intINTERVAL = 12;
+						intIntervalsPerDay = 12;
 						break;
 					case 3:
-						intINTERVAL = 8;
+						intIntervalsPerDay = 8;
 						break;
 					case 4:
-						intINTERVAL = 6;
+						intIntervalsPerDay = 6;
 						break;
 					case 6:
-						intINTERVAL = 4;
+						intIntervalsPerDay = 4;
 						break;
 					case 12:
-						intINTERVAL = 2;
+						intIntervalsPerDay = 2;
 						break;
 				}
 			}
 			
-			return intINTERVAL;
+			return intIntervalsPerDay;
 		}
 		#endregion
 
@@ -774,20 +772,20 @@ namespace DalleRex.Reporting
 			{
 				this.cboTimeInterval.Items.Clear();
 
-				DalleRex.CommonData.ReadingInterval intTotalPeriodREADINGINTERVAL = null;
+				DalleRex.CommonData.ReadingInterval objDefaultInterval = null;
 
-				foreach(ReadingIntervalEnum enum_int in DalleRex.CommonData.ReadingInterval.GetAvailableReadingIntervals(ReadingIntervalEnum.Minutes1440))
-					if (enum_int > ReadingIntervalEnum.Seconds30)
+				foreach(ReadingIntervalEnum eReadingInterval in DalleRex.CommonData.ReadingInterval.GetAvailableReadingIntervals(ReadingIntervalEnum.Minutes1440))
+					if (eReadingInterval > ReadingIntervalEnum.Seconds30)
 					{
-						int intIndex = this.cboTimeInterval.Items.Add(new DalleRex.CommonData.ReadingInterval(enum_int));
-						if (intTotalPeriodREADINGINTERVAL == null && enum_int == ReadingIntervalEnum.Minutes1440)
-							intTotalPeriodREADINGINTERVAL = this.cboTimeInterval.Items[intIndex] as DalleRex.CommonData.ReadingInterval;
+						int intIndex = this.cboTimeInterval.Items.Add(new DalleRex.CommonData.ReadingInterval(eReadingInterval));
+						if (objDefaultInterval == null && eReadingInterval == ReadingIntervalEnum.Minutes1440)
+							objDefaultInterval = this.cboTimeInterval.Items[intIndex] as DalleRex.CommonData.ReadingInterval;
 					}
 
 				// Setting the selection raises cboTimeInterval_SelectedIndexChanged, which fills
 				// the list. The selection is null when Minutes1440 is not among the available
 				// intervals.
-				cboTimeInterval.SelectedItem = intTotalPeriodREADINGINTERVAL;
+				cboTimeInterval.SelectedItem = objDefaultInterval;
 				
 				if (m_blnNoData)
 				{
