@@ -177,7 +177,7 @@ namespace DalleRex.Reporting
 				using( StatusBar objFontMeasureStatusBar = new StatusBar( ) )
 				using( Graphics objGraphics = objFontMeasureStatusBar.CreateGraphics() )
 				{
-					m_objStatusBarPanel.Width = (int)objGraphics.MeasureString( "W" + resourceManager.GetString( "srReportProgress" ), objFontMeasureStatusBar.Font ).Width + (int)4;
+					m_objStatusBarPanel.Width = (int)objGraphics.MeasureString( "W" + resourceManager.GetString( "srReportProgress" ), objFontMeasureStatusBar.Font ).Width + 4;
 				}
 				m_objStatusBarProgressBar = new PWStatusBarProgressBar( m_objStatusBarPanel, ref this.m_objPWStatusBarProgressBarProperties );
 				return new PWStatusBarPanel[]{m_objStatusBarPanel};
@@ -551,7 +551,7 @@ namespace DalleRex.Reporting
 				// Center the table on the page if it is small enough to do so.
 				if( iTableWidth < rcReport.Width )
 				{
-					int iExtra = ((int)rcReport.Width - iTableWidth) / 2;
+					int iExtra = (rcReport.Width - iTableWidth) / 2;
 					rcReport.Width = iTableWidth;
 					rcReport.X += iExtra;
 				}
@@ -610,8 +610,8 @@ namespace DalleRex.Reporting
 			DrawColumnsAndTable(objGraphics, ref rcReport);
 
 			// Create a StringFormat to draw the items vertically centred.
-			StringFormat objText = new StringFormat( );
-			objText.LineAlignment = StringAlignment.Center;
+			StringFormat objStringFormat = new StringFormat( );
+			objStringFormat.LineAlignment = StringAlignment.Center;
 
 			// Loop through the items and draw them.
 			for( int y = 0; y < iNumItemsToDraw; y++ )
@@ -625,15 +625,15 @@ namespace DalleRex.Reporting
 
 					// Left maps to Near, Right to Far. Near cells get a 5-pixel inset from the
 					// column line.
-					objText.Alignment = colInfo.Alignment == HorizontalAlignment.Right ? StringAlignment.Far : colInfo.Alignment == HorizontalAlignment.Center ? StringAlignment.Center : StringAlignment.Near;
-					if( objText.Alignment == StringAlignment.Near)
+					objStringFormat.Alignment = colInfo.Alignment == HorizontalAlignment.Right ? StringAlignment.Far : colInfo.Alignment == HorizontalAlignment.Center ? StringAlignment.Center : StringAlignment.Near;
+					if( objStringFormat.Alignment == StringAlignment.Near)
 					{
 						rcText.X +=5;
 						rcText.Width -= 5;
 					}
 					if( ! bMeasureOnly )
 					{
-						objGraphics.DrawString( lsvReport.Items[m_objPrintHelpers.StartItemIndex + y].SubItems[colInfo.Index].Text, m_objPrintHelpers.ReportFont, m_objPrintHelpers.PrintBrush, rcText, objText );
+						objGraphics.DrawString( lsvReport.Items[m_objPrintHelpers.StartItemIndex + y].SubItems[colInfo.Index].Text, m_objPrintHelpers.ReportFont, m_objPrintHelpers.PrintBrush, rcText, objStringFormat );
 					}
 				}
 
@@ -741,14 +741,14 @@ namespace DalleRex.Reporting
 			this.m_objStatusBarProgressBar.Maximum = (int)((loggingFunction.DataFinish - loggingFunction.DataStart).TotalSeconds / timeSpan.TotalSeconds);
 			this.m_objStatusBarProgressBar.Value = 0;
 
-			LanguageConversion g_objLanguageConversion = new LanguageConversion();
+			LanguageConversion objLanguageConversion = new LanguageConversion();
 
 			// NaN means the flow rate has not been read yet, so the stored FlowRate is loaded only
 			// on the first fill; later fills keep the edited value. A missing FlowRate gives 0.0.
 			// The number format matches the one used when saving in UpdateParameters.
 			if( double.IsNaN( this.m_dFlowRate ) ) 
 			{
-				this.m_dOriginalFlowRate = m_dFlowRate = this.m_objEventDataBlock.ExtraParameters.ContainsKey( "FlowRate" ) ? double.Parse( this.m_objEventDataBlock.ExtraParameters["FlowRate"], g_objLanguageConversion.NumberFormat ) : 0.0;
+				this.m_dOriginalFlowRate = m_dFlowRate = this.m_objEventDataBlock.ExtraParameters.ContainsKey( "FlowRate" ) ? double.Parse( this.m_objEventDataBlock.ExtraParameters["FlowRate"], objLanguageConversion.NumberFormat ) : 0.0;
 			}
 			txtFlowRate.Text = this.m_dFlowRate.ToString( "F2" );
 
@@ -757,13 +757,13 @@ namespace DalleRex.Reporting
 			DateTime dtStartRange = Valmebex.Utilities.DateTimeUtilities.RoundDateTimeDown(objReportInfo.PWObj.SelectedDataStart, timeSpan);
 			DateTime dtStart = Valmebex.Utilities.DateTimeUtilities.RoundDateTimeDown(objReportInfo.PWObj.SelectedDataStart, timeSpan) + timeSpan;
 			
-			double d; DateTime dt; 
-			if (loggingFunction.GetFirstReading(out d, out dt, dtStartRange))
+			double dValue; DateTime dtReading; 
+			if (loggingFunction.GetFirstReading(out dValue, out dtReading, dtStartRange))
 			{
-				DateTime time = dt;
+				DateTime time = dtReading;
 				do
 				{
-					if(!LoggingFunction.IsNoValueReading( d ))
+					if(!LoggingFunction.IsNoValueReading( dValue ))
 					{
 						DateTime nextTime = time + timeSpan;
 
@@ -776,17 +776,17 @@ namespace DalleRex.Reporting
 						// so we divide by the amount of readings/intervals per hour
 						// The reading is in l/s, and 1 l/s is 3.6 m3/h, so this is the volume in m3
 						// that the volume column and the total convert to litres.
-						double flowRatePerHour = (double)(d / (3600.0 / timeSpan.TotalSeconds));
-						flowRatePerHour *= 3.6;
+						double intervalVolume = dValue / (3600.0 / timeSpan.TotalSeconds);
+						intervalVolume *= 3.6;
 
-						flowVolume = flowVolume + flowRatePerHour;
+						flowVolume = flowVolume + intervalVolume;
 
 						// Run time is the period's mean flow times the interval length, divided by
 						// the pump's flow rate. For example, a reading of 2 over 3600 s at a flow
 						// rate of 8 gives 900 s, shown as 00:15:00. The seconds are rounded to
 						// whole seconds before the TimeSpan is built. A zero rate (none stored)
 						// gives no run time.
-						TimeSpan reportRunTime = new TimeSpan(0, 0, m_dFlowRate == 0.0 ? 0 : (int)Math.Round((d * timeSpan.TotalSeconds) / m_dFlowRate));
+						TimeSpan reportRunTime = new TimeSpan(0, 0, m_dFlowRate == 0.0 ? 0 : (int)Math.Round((dValue * timeSpan.TotalSeconds) / m_dFlowRate));
 						totalRunTime = totalRunTime + reportRunTime; // add to running total
 
 
@@ -800,8 +800,8 @@ namespace DalleRex.Reporting
 
 
 						{
-							objListViewItem.SubItems.Add(new ListViewItem.ListViewSubItem(objListViewItem, DalleRex.CommonData.DataUnitsType.ConvertUnits(d, DataUnitsEnum.litres_per_second, (DataUnitsEnum)(cboAverageUnits.SelectedItem as DataUnitsType)).ToString("F2")));
-							objListViewItem.SubItems.Add(new ListViewItem.ListViewSubItem(objListViewItem, DalleRex.CommonData.DataUnitsType.ConvertUnits(flowRatePerHour, DataUnitsEnum.m3_per_hour, DataUnitsEnum.litres_per_hour).ToString("F2")));
+							objListViewItem.SubItems.Add(new ListViewItem.ListViewSubItem(objListViewItem, DalleRex.CommonData.DataUnitsType.ConvertUnits(dValue, DataUnitsEnum.litres_per_second, (DataUnitsEnum)(cboAverageUnits.SelectedItem as DataUnitsType)).ToString("F2")));
+							objListViewItem.SubItems.Add(new ListViewItem.ListViewSubItem(objListViewItem, DalleRex.CommonData.DataUnitsType.ConvertUnits(intervalVolume, DataUnitsEnum.m3_per_hour, DataUnitsEnum.litres_per_hour).ToString("F2")));
 							// Activate events are counted from the period start up to the period
 							// end.
 							int iEventCount = objReportInfo.EventData.GetEventCountForInterval( EventDataBlockTypes.PumpedFlow, ChangeOfStateEventState.Activate, time, time + timeSpan, objReportInfo.Channel );
@@ -832,7 +832,7 @@ namespace DalleRex.Reporting
 					{
 						time = time.Add(timeSpan);
 					}
-				} while (loggingFunction.GetNextReading(out d, out dt, objReportInfo.PWObj.SelectedDataEnd.AddSeconds(-1.0)) || time < dtStart);
+				} while (loggingFunction.GetNextReading(out dValue, out dtReading, objReportInfo.PWObj.SelectedDataEnd.AddSeconds(-1.0)) || time < dtStart);
 			}
 
 			// Have a fudge for start and end data to make up the needed runtime so we can match with site details
@@ -908,14 +908,14 @@ namespace DalleRex.Reporting
 		{
 			try 
 			{
-				LanguageConversion g_objLanguageConversion = new LanguageConversion( );
-				// If parsing or saving throws, the catch shows the error and 838 restores the text
-				// from m_dFlowRate. A failed parse leaves the previous rate in place. A failed
-				// save after a good parse keeps the new rate.
+				LanguageConversion objLanguageConversion = new LanguageConversion( );
+				// If parsing or saving throws, the catch shows the error and the last line
+				// restores the text from m_dFlowRate. A failed parse leaves the previous rate in
+				// place. A failed save after a good parse keeps the new rate.
 				m_dFlowRate = LanguageConversion.NumberSeparatorDouble( this.txtFlowRate.Text );
 				// The rate is stored with two decimals in the LanguageConversion number format, so
-				// the load at 704 can parse it back.
-				m_objEventDataBlock.ExtraParameters[ "FlowRate" ] = m_dFlowRate.ToString( "F2", g_objLanguageConversion.NumberFormat );
+				// the load in PopulateReportList can parse it back.
+				m_objEventDataBlock.ExtraParameters[ "FlowRate" ] = m_dFlowRate.ToString( "F2", objLanguageConversion.NumberFormat );
 				this.m_objReportInfo.EventData.SetEventDataBlock( m_objEventDataBlock );
 				((IPlugInForm)this).SourcePlugIn.Host.Execute( new PlugCmd( ((IPlugInForm)this).SourcePlugIn, "", "saveeventparameters", this.m_objReportInfo.EventData ) );
 				PopulateReportList( this.m_objReportInfo, false, m_strChannel );
@@ -955,7 +955,7 @@ namespace DalleRex.Reporting
 			ReadingInterval selectedInterval = null;
 			foreach( ReadingIntervalEnum readingInterval in ReadingInterval.GetAvailableReadingIntervals( ReadingIntervalEnum.Minutes1440 ) )
 			{
-				// Only intervals above _30_seconds are listed, and the first day entry is
+				// Only intervals above Seconds30 are listed, and the first day entry is
 				// preselected.
 				if( (int)readingInterval > (int)ReadingIntervalEnum.Seconds30 )
 				{
