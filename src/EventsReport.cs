@@ -162,7 +162,7 @@ namespace DalleRex.Reporting
 			// Returning the channel gives RecurseObjects a non-null result, which ContainsData
 			// reads as "has data".
 			if(a_objPWObject.DataObjectType == ObjectType.Channel)
-				return this.m_objDatabase.GetEventData(a_objPWObject,0) != null ? a_objPWObject : null;
+				return this.m_objDatabase.GetEventData(a_objPWObject,EventDataBlockTypes.none) != null ? a_objPWObject : null;
 			else
 				return null;
 		}

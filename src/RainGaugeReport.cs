@@ -87,8 +87,7 @@ namespace DalleRex.Reporting
 				ReportInfo objReportInfo = objData as ReportInfo;
 				if (objReportInfo != null)
 				{
-					string strSiteName = objReportInfo.SiteName;
-					objPlugInForm = new RainGaugeReportForm(strSiteName, this, objReportInfo);
+					objPlugInForm = new RainGaugeReportForm(objReportInfo.SiteName, this, objReportInfo);
 				}
 			}
 			return objPlugInForm;
@@ -186,17 +185,17 @@ namespace DalleRex.Reporting
 							{
 								if (entry.EventType == EventType.ChangeOfStateEvent)
 								{
-									string strChannel2 = (entry as ChangeOfStateEventEntry).Channel;
+									string strEntryChannel = (entry as ChangeOfStateEventEntry).Channel;
 									foreach (object objChannel in aryChannels)
 									{
-										if (((string)objChannel).ToUpper() == strChannel2.ToUpper())
+										if (((string)objChannel).ToUpper() == strEntryChannel.ToUpper())
 										{
 											bFound = true;
 											break;
 										}
 									}
 									if (!bFound)
-										aryChannels.Add(strChannel2);
+										aryChannels.Add(strEntryChannel);
 									// Resets the flag for the next entry; without this, every
 									// channel after the first match would be treated as already
 									// listed.
@@ -245,17 +244,17 @@ namespace DalleRex.Reporting
 						{
 							if (entry.EventType == EventType.ChangeOfStateEvent)
 							{
-								string strChannel2 = (entry as ChangeOfStateEventEntry).Channel;
+								string strEntryChannel = (entry as ChangeOfStateEventEntry).Channel;
 								foreach (object objChannel in aryChannels)
 								{
-									if (((string)objChannel).ToUpper() == strChannel2.ToUpper())
+									if (((string)objChannel).ToUpper() == strEntryChannel.ToUpper())
 									{
 										bFound = true;
 										break;
 									}
 								}
 								if (!bFound)
-									aryChannels.Add(strChannel2);
+									aryChannels.Add(strEntryChannel);
 								bFound = false;
 							}
 						}

@@ -410,22 +410,22 @@ namespace DalleRex.Reporting
 		{
 			// Column 2 is the average column. The units are appended only for printing, then the
 			// old title is restored so repeated prints don't stack the suffix.
-			string strBackup = this.m_arPrintColumns[2].Title;
-			this.m_arPrintColumns[2].Title += string.Format(" ({0})", (this.cboAverageUnits.SelectedItem as DataUnitsType).ToString());
+			string strBackup = this.m_arPrintColumns[AVERAGE_COLUMN_INDEX].Title;
+			this.m_arPrintColumns[AVERAGE_COLUMN_INDEX].Title += string.Format(" ({0})", (this.cboAverageUnits.SelectedItem as DataUnitsType).ToString());
 
 			((IPlugInFormPrinting)this).PrinterSettings = m_objPrintHelpers.PrintReport(((IPlugInFormPrinting)this).PrinterSettings, false, this.Icon);
 			
-			this.m_arPrintColumns[2].Title = strBackup;
+			this.m_arPrintColumns[AVERAGE_COLUMN_INDEX].Title = strBackup;
 		}
 
 		void IPlugInFormPrinting.PrintPreview()
 		{
-			string strBackup = this.m_arPrintColumns[2].Title;
-			this.m_arPrintColumns[2].Title += string.Format(" ({0})", (this.cboAverageUnits.SelectedItem as DataUnitsType).ToString());
+			string strBackup = this.m_arPrintColumns[AVERAGE_COLUMN_INDEX].Title;
+			this.m_arPrintColumns[AVERAGE_COLUMN_INDEX].Title += string.Format(" ({0})", (this.cboAverageUnits.SelectedItem as DataUnitsType).ToString());
 			
 			m_objPrintHelpers.PrintReport(((IPlugInFormPrinting)this).PrinterSettings, true, this.Icon);
 
-			this.m_arPrintColumns[2].Title = strBackup;
+			this.m_arPrintColumns[AVERAGE_COLUMN_INDEX].Title = strBackup;
 		}
 
 		PageSettings IPlugInFormPrinting.PrinterSettings
@@ -482,15 +482,15 @@ namespace DalleRex.Reporting
 				foreach(ListViewItem itemLoggedData in this.lsvReport.Items)
 				{
 					bFirst = true;
-					foreach(ListViewItem.ListViewSubItem columnHeader in itemLoggedData.SubItems)
+					foreach(ListViewItem.ListViewSubItem subItem in itemLoggedData.SubItems)
 					{
-						string strData = columnHeader.Text;
+						string strData = subItem.Text;
 						if (bFirst)
 						{
 							// The first sub-item is the interval start written with
 							// DateTime.ToString(). It is parsed back and rewritten with the long
 							// time so seconds are kept.
-							DateTime dtDate = DateTime.Parse(columnHeader.Text);
+							DateTime dtDate = DateTime.Parse(subItem.Text);
 							strData = string.Format("{0} {1}", dtDate.ToShortDateString(), dtDate.ToLongTimeString());
 						}
 						else
@@ -673,14 +673,14 @@ namespace DalleRex.Reporting
 			int left = rcReport.Left;
 			foreach (PrintColumnInfo columnInfo in this.m_arPrintColumns)
 			{
-				Rectangle receiverColumn		= new Rectangle(left, rcReport.Top, columnInfo.Width, rowHeight);
+				Rectangle rcText		= new Rectangle(left, rcReport.Top, columnInfo.Width, rowHeight);
 				left							+= columnInfo.Width;
 
 				// Draw a line after the column
 				objGraphics.DrawLine(this.m_objPrintHelpers.PrintLine, left, rcReport.Top, left, rcReport.Bottom);
 
 				// Draw the title
-				objGraphics.DrawString(columnInfo.Title, this.m_objPrintHelpers.ReportFont, this.m_objPrintHelpers.PrintBrush, receiverColumn, fmtCenterAlign);
+				objGraphics.DrawString(columnInfo.Title, this.m_objPrintHelpers.ReportFont, this.m_objPrintHelpers.PrintBrush, rcText, fmtCenterAlign);
 			}
 		}
 
@@ -689,22 +689,22 @@ namespace DalleRex.Reporting
 			int rowHeight			= this.m_objPrintHelpers.GetTableRowHeight();
 			// This is the rows left for this page. For example, with 120 items, 49 per page and a
 			// start of 98, it gives 22.
-			int iPrintDevices		= Math.Min(this.GetChannelItemsPerPage(rcReport), this.lsvReport.Items.Count - this.m_objPrintHelpers.StartItemIndex);
+			int iItemsToPrint		= Math.Min(this.GetChannelItemsPerPage(rcReport), this.lsvReport.Items.Count - this.m_objPrintHelpers.StartItemIndex);
 			
 			// The table height is one title row plus the data rows.
-			rcReport.Height			= (1 + iPrintDevices) * rowHeight;
+			rcReport.Height			= (HEADER_ROWS + iItemsToPrint) * rowHeight;
 
 			this.DrawColumnsAndTable(objGraphics, ref rcReport);
 
 			// Draw the report
 			StringFormat fmtVerticalCenterAlign = new StringFormat();
 			fmtVerticalCenterAlign.LineAlignment= StringAlignment.Center;
-			for (int index = 0; index < iPrintDevices; index++)
+			for (int index = 0; index < iItemsToPrint; index++)
 			{
 				int left				= rcReport.Left;
 				foreach (PrintColumnInfo columnInfo in this.m_arPrintColumns)
 				{
-					Rectangle receiverColumn		= new Rectangle(left, rcReport.Top + (rowHeight * (index + 1)), columnInfo.Width, rowHeight);
+					Rectangle rcText		= new Rectangle(left, rcReport.Top + (rowHeight * (index + HEADER_ROWS)), columnInfo.Width, rowHeight);
 					left							+= columnInfo.Width;
 					switch (columnInfo.Alignment)
 					{
@@ -721,22 +721,22 @@ namespace DalleRex.Reporting
 					if (fmtVerticalCenterAlign.Alignment == StringAlignment.Near)
 					{
 						// Left-aligned text is inset 5 pixels from the column line.
-						receiverColumn.X += 5;
-						receiverColumn.Width -= 5;
+						rcText.X += 5;
+						rcText.Width -= 5;
 					}
 					// In measure-only mode the text is skipped, but the lines are still drawn and
 					// the start index still advances.
 					if (!bMeasureOnly)
-						objGraphics.DrawString(this.lsvReport.Items[this.m_objPrintHelpers.StartItemIndex + index].SubItems[columnInfo.Index].Text, this.m_objPrintHelpers.ReportFont, this.m_objPrintHelpers.PrintBrush, receiverColumn, fmtVerticalCenterAlign);
+						objGraphics.DrawString(this.lsvReport.Items[this.m_objPrintHelpers.StartItemIndex + index].SubItems[columnInfo.Index].Text, this.m_objPrintHelpers.ReportFont, this.m_objPrintHelpers.PrintBrush, rcText, fmtVerticalCenterAlign);
 				}
 
 				// Draw the horizontal line under a row
-				int ypos = rcReport.Top + (rowHeight * (index + 1));
+				int ypos = rcReport.Top + (rowHeight * (index + HEADER_ROWS));
 				objGraphics.DrawLine(this.m_objPrintHelpers.PrintLine, rcReport.Left, ypos, rcReport.Right, ypos);
 			}
 
 			// Move Start Pointer
-			this.m_objPrintHelpers.StartItemIndex	+= iPrintDevices;
+			this.m_objPrintHelpers.StartItemIndex	+= iItemsToPrint;
 		}
 		#endregion
 
@@ -755,11 +755,11 @@ namespace DalleRex.Reporting
 					int width = (int)objListView.CreateGraphics().MeasureString(objListView.Columns[index].Text, objListView.Font).Width;;
 					// Measuring starts at the top visible item. When only visible rows are
 					// checked, it stops at the first item whose label lies outside the bounds.
-					for (int index2 = objListView.TopItem.Index; index2 < objListView.Items.Count; index2++)
+					for (int itemIndex = objListView.TopItem.Index; itemIndex < objListView.Items.Count; itemIndex++)
 					{
-						if (objListView.Bounds.Contains(objListView.Items[index2].GetBounds(ItemBoundsPortion.Label)))
+						if (objListView.Bounds.Contains(objListView.Items[itemIndex].GetBounds(ItemBoundsPortion.Label)))
 						{
-							ListViewItem.ListViewSubItem subitem	= objListView.Items[index2].SubItems[index];
+							ListViewItem.ListViewSubItem subitem	= objListView.Items[itemIndex].SubItems[index];
 							if (subitem != null)
 							{
                                 width = Math.Max(width, (int)objListView.CreateGraphics().MeasureString(subitem.Text, objListView.Font).Width);
@@ -875,14 +875,14 @@ namespace DalleRex.Reporting
 			Application.DoEvents();
 		}
 
-		private List<List<EventEntry>> GroupEventsByInterval(TimeSpan tsInterval, EventDataBlock newBlock, DateTime selectedStartDate, DateTime selectedEndDate, int intProgress)
+		private List<List<EventEntry>> GroupEventsByInterval(TimeSpan tsInterval, EventDataBlock readingDataBlock, DateTime selectedStartDate, DateTime selectedEndDate, int intProgress)
 		{
 			List<List<EventEntry>> listResults = new List<List<EventEntry>>();
 
-			if (newBlock.EventDataEntries.Count > 0) 
+			if (readingDataBlock.EventDataEntries.Count > 0) 
 			{
 				List<EventEntry> remainingEvents = new List<EventEntry>();
-				remainingEvents.AddRange((EventEntry[])newBlock.EventDataEntries.ToArray(typeof(EventEntry)));
+				remainingEvents.AddRange((EventEntry[])readingDataBlock.EventDataEntries.ToArray(typeof(EventEntry)));
 
 
 				// Trim result set to within report range
