@@ -645,10 +645,10 @@ namespace DalleRex.Reporting
 			return iPageCount;
 		}
 
-		private int AdjustListViewColumnWidths(ListView objListView, bool bOnlyCheckVisibleColumns)
+		private int AdjustListViewColumnWidths(ListView objListView, bool bOnlyCheckVisibleItems)
 		{
 			int iWidth = 0;
-			// Measuring starts at the first visible item. With bOnlyCheckVisibleColumns set, it
+			// Measuring starts at the first visible item. With bOnlyCheckVisibleItems set, it
 			// stops at the first item whose label lies outside the control.
 			int iFirstItem = objListView.TopItem != null ? objListView.TopItem.Index : 0;
 			Graphics objGraphics = objListView.CreateGraphics();
@@ -666,7 +666,7 @@ namespace DalleRex.Reporting
 							iColumnWidth = Math.Max(iColumnWidth, (int)objGraphics.MeasureString(objSubItem.Text, objListView.Font).Width + 3);
 						}
 					}
-					else if (bOnlyCheckVisibleColumns)
+					else if (bOnlyCheckVisibleItems)
 					{
 						break;
 					}

@@ -531,7 +531,7 @@ namespace DalleRex.Reporting
 			m_objPrintHelpers.StartItemIndex += iVisibleItems;
 		}
 
-		private int AdjustListViewColumnWidths(ListView objListView, bool bOnlyCheckVisibleColumns)
+		private int AdjustListViewColumnWidths(ListView objListView, bool bOnlyCheckVisibleItems)
 		{
 			int iTotal = 0;
 
@@ -542,7 +542,7 @@ namespace DalleRex.Reporting
 				{
 					int iMaxSize = (int)objGraphics.MeasureString(objListView.Columns[iColumn].Text ,objListView.Font).Width;
 					
-					// This starts at the first visible row. With bOnlyCheckVisibleColumns, it
+					// This starts at the first visible row. With bOnlyCheckVisibleItems, it
 					// stops at the first row whose label is not inside the control's client area.
 					for (int iRow = objListView.TopItem.Index; iRow < objListView.Items.Count; iRow++)
 					{
@@ -553,7 +553,7 @@ namespace DalleRex.Reporting
 							if (objSubItem != null)
 								iMaxSize = Math.Max(iMaxSize, (int)objGraphics.MeasureString(objSubItem.Text, objListView.Font).Width);
 						}
-						else if (bOnlyCheckVisibleColumns)
+						else if (bOnlyCheckVisibleItems)
 						{
 							break;
 						}

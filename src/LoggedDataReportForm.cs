@@ -589,7 +589,7 @@ namespace DalleRex.Reporting
 		/// the checks are ended after we find an item not displayed in the view (View=Details only).
 		/// the methods returns the total width of the list including any extra space for a vertical scrollbar.
 		/// </summary>
-		private int AdjustColumnWidths(ListView objListView, bool bOnlyCheckVisibleColumns)
+		private int AdjustColumnWidths(ListView objListView, bool bOnlyCheckVisibleItems)
 		{
 			int iTotalWidth = 0;
 			for (int i = 0; i < objListView.Columns.Count; i++)
@@ -605,7 +605,7 @@ namespace DalleRex.Reporting
 							iMaxSize = Math.Max(iMaxSize, (int)objListView.CreateGraphics().MeasureString(objListViewSubItem.Text, objListView.Font).Width);
 						}
 					}
-					else if (bOnlyCheckVisibleColumns)
+					else if (bOnlyCheckVisibleItems)
 					{
 						break;
 					}

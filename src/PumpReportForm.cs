@@ -659,9 +659,9 @@ namespace DalleRex.Reporting
 		/// returning the total width of the columns.
 		/// </summary>
 		/// <param name="objListView"></param>
-		/// <param name="bOnlyCheckVisibleColumns"></param>
+		/// <param name="bOnlyCheckVisibleItems"></param>
 		/// <returns></returns>
-		private int AdjustListViewColumnWidths(ListView objListView, bool bOnlyCheckVisibleColumns)
+		private int AdjustListViewColumnWidths(ListView objListView, bool bOnlyCheckVisibleItems)
 		{
 			int iTotalWidth = 0; // to return so we can resize the parent dialog
 
@@ -691,7 +691,7 @@ namespace DalleRex.Reporting
 						{
 							// When only visible rows are checked, the scan stops at the first row
 							// whose label lies outside the control.
-							if( bOnlyCheckVisibleColumns ) break;
+							if( bOnlyCheckVisibleItems ) break;
 						}
 					}
 					// The first column gets 20 extra pixels when a small image list is set.

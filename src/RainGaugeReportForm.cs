@@ -744,7 +744,7 @@ namespace DalleRex.Reporting
 		/// Sizes each column to its widest text and returns the total width. With no items it
 		/// changes nothing and returns 0.
 		/// </summary>
-		private int AdjustListViewColumnWidths(ListView objListView, bool bOnlyCheckVisibleColumns)
+		private int AdjustListViewColumnWidths(ListView objListView, bool bOnlyCheckVisibleItems)
 		{
 			// Adjust each column wide enough to display the largest string in that column
 			int totalWidth = 0;
@@ -765,7 +765,7 @@ namespace DalleRex.Reporting
                                 width = Math.Max(width, (int)objListView.CreateGraphics().MeasureString(subitem.Text, objListView.Font).Width);
 							}
 						}
-						else if (bOnlyCheckVisibleColumns)
+						else if (bOnlyCheckVisibleItems)
 							break;
 					}
 
