@@ -158,8 +158,8 @@ namespace DalleRex.Reporting
 		{
 			// Each new row is placed relative to the sensor name row and offset by the row count,
 			// so rows stack in the order they are added.
-			TextBox txtLastTextBox = txtSensorName;
-			Label lblLastTextBox = lblSensorName;
+			TextBox txtReference = txtSensorName;
+			Label lblReference = lblSensorName;
 
 			TextBox txtDynamicTextBox = new TextBox();
 			m_arCustomTextBoxes.Add(txtDynamicTextBox);
@@ -168,11 +168,11 @@ namespace DalleRex.Reporting
 			txtDynamicTextBox.Anchor = AnchorStyles.Right | AnchorStyles.Top | AnchorStyles.Left;
 			// With a text box height of 20, the nth box sits 28 × n below the sensor name box.
 			// Labels use 30 × n.
-			txtDynamicTextBox.Location = new Point(txtLastTextBox.Left, txtLastTextBox.Top + (txtLastTextBox.Height + 10 - GROUPBOX_OFFSET) * m_arCustomTextBoxes.Count);
+			txtDynamicTextBox.Location = new Point(txtReference.Left, txtReference.Top + (txtReference.Height + 10 - GROUPBOX_OFFSET) * m_arCustomTextBoxes.Count);
 			txtDynamicTextBox.Name = strTextBoxID;
 			txtDynamicTextBox.ReadOnly = true;
-			txtDynamicTextBox.Size = txtLastTextBox.Size;
-			txtDynamicTextBox.TabIndex = txtLastTextBox.TabIndex + m_arCustomTextBoxes.Count;
+			txtDynamicTextBox.Size = txtReference.Size;
+			txtDynamicTextBox.TabIndex = txtReference.TabIndex + m_arCustomTextBoxes.Count;
 
 			if (txtDynamicTextBox.Name.ToLower() == "txtflowtotalindex")
 			{
@@ -185,15 +185,15 @@ namespace DalleRex.Reporting
 			pnlInfo.Controls.Add(lblDynamicLabel);
 
 			m_arCustomLabels.Add(lblDynamicLabel);
-			lblDynamicLabel.Location = new Point(lblLastTextBox.Left, lblLastTextBox.Top + (lblLastTextBox.Height + 10) * m_arCustomLabels.Count);
+			lblDynamicLabel.Location = new Point(lblReference.Left, lblReference.Top + (lblReference.Height + 10) * m_arCustomLabels.Count);
 			lblDynamicLabel.Name = strLabelID;
-			lblDynamicLabel.Size = lblLastTextBox.Size;
+			lblDynamicLabel.Size = lblReference.Size;
 			lblDynamicLabel.Width += 50;
 			lblDynamicLabel.TabIndex = 3;
 			lblDynamicLabel.Text = strLabel;
 
 			// The control grows by one row height for each added field.
-			this.Height += txtLastTextBox.Height + 10;
+			this.Height += txtReference.Height + 10;
 		}
 	}
 }

@@ -62,14 +62,14 @@ namespace DalleRex.Reporting
 			{
 				for(int iControl = 0;iControl < arCustomInfo.Count;iControl+=2)
 				{
-					string strLabel = "";
+					string strIdentifier = "";
 					// Only letters are kept for the control names, e.g. "Flow Rate (m3/h)" gives
 					// "lblFlowRatemh" and "txtFlowRatemh". The shown label keeps the full text.
 					for(int iString = 0;iString < ((string)arCustomInfo[iControl]).Length;iString++)
 						if(Char.IsLetter((string)arCustomInfo[iControl],iString))
-							strLabel += ((string)arCustomInfo[iControl])[iString].ToString();
+							strIdentifier += ((string)arCustomInfo[iControl])[iString].ToString();
 
-					AddCustomTextBox("lbl"+strLabel,(string)arCustomInfo[iControl],"txt"+strLabel,(string)arCustomInfo[iControl+1]);
+					AddCustomTextBox("lbl"+strIdentifier,(string)arCustomInfo[iControl],"txt"+strIdentifier,(string)arCustomInfo[iControl+1]);
 				}
 			}
 		}
@@ -225,8 +225,6 @@ namespace DalleRex.Reporting
 
 		public void AddCustomTextBox(string strLabelID,string strLabel,string strTextBoxID,string strValue)
 		{
-			TextBox txtDeadband = this.txtDeadband;
-			Label lblDeadband = this.lblDeadband;
 			// Rows start below the alarm check box, not directly under the deadband box.
 			int iOffset = this.chkAlarm.Bottom - txtDeadband.Bottom;
 
@@ -237,8 +235,8 @@ namespace DalleRex.Reporting
 			this.m_arCustomTextBoxes.Add(txtBox);
 			this.grpEventDetails.Controls.Add(txtBox);
 
-			txtBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-				| System.Windows.Forms.AnchorStyles.Right)));
+			txtBox.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+				| System.Windows.Forms.AnchorStyles.Right;
 			txtBox.Location = new System.Drawing.Point(txtDeadband.Left, txtDeadband.Top+((txtDeadband.Height+4) * this.m_arCustomTextBoxes.Count) + iOffset);
 			txtBox.Name = strTextBoxID;
 			txtBox.ReadOnly = true;

@@ -150,7 +150,7 @@ namespace DalleRex.Reporting
 		m_arCustomTextBoxes.Add(txtNew);
 		pnlInfo.Controls.Add(txtNew);
 
-		txtNew.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+		txtNew.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 		// The count already includes the new box and the description box added in the constructor,
 		// so each row sits Count rows below the reference. With Height 20 the first custom box
 		// lands at Top + 56.

@@ -53,23 +53,23 @@ namespace DalleRex.Reporting
 			txtDataType.Text = objLoggingFunctionConfig.ReadingsType.ToString();
 			txtLoggingInterval.Text = strInterval;
 
-            System.Collections.ArrayList custom_logging_controls = new System.Collections.ArrayList();
+            System.Collections.ArrayList arCustomFields = new System.Collections.ArrayList();
 
             // Custom rows are added only when this call returns true. The list is read as
             // alternating name and value, so it must hold an even number of items.
-            if (objLoggingFunctionConfig.GetCustomLoggingFunctionInfo("getreportcontrols", ref custom_logging_controls))
+            if (objLoggingFunctionConfig.GetCustomLoggingFunctionInfo("getreportcontrols", ref arCustomFields))
             {            
-                for (int i = 0; i < custom_logging_controls.Count; i += 2)
+                for (int i = 0; i < arCustomFields.Count; i += 2)
                 {
                     string name = "";
 
                     // Builds the control IDs from the letters of the name alone, so two names that
                     // differ only in other characters get the same ID.
-                    for (int j = 0; j < ((string)custom_logging_controls[i]).Length; j++)
-                        if (char.IsLetter((string)custom_logging_controls[i], j))
-                            name += ((string)custom_logging_controls[i])[j];
+                    for (int j = 0; j < ((string)arCustomFields[i]).Length; j++)
+                        if (char.IsLetter((string)arCustomFields[i], j))
+                            name += ((string)arCustomFields[i])[j];
 
-                    AddCustomTextBox("lbl" + name, (string)custom_logging_controls[i], "txt" + name, (string)custom_logging_controls[i + 1]);
+                    AddCustomTextBox("lbl" + name, (string)arCustomFields[i], "txt" + name, (string)arCustomFields[i + 1]);
                 }
             }
 		}
@@ -213,7 +213,7 @@ namespace DalleRex.Reporting
 			m_arCustomTextBoxes.Add(txtNew);
 			pnlInfo.Controls.Add(txtNew);
 
-			txtNew.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+			txtNew.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			// Unlike LoggerInformation, the count here covers only the custom boxes, so the first
 			// one sits one row below the interval box. Text boxes are spaced by the data-type box
 			// height plus 4, while labels are spaced by the interval label height plus 8.

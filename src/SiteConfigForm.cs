@@ -152,9 +152,9 @@ namespace DalleRex.Reporting
 					TreeNode objChannelCatergory = propertiesControl1.AddCategory(objChannel.GetFullDescription());
 					propertiesControl1.AddPage(objChannelCatergory,new ChannelDetailsControl(((IPlugInForm)this).SourcePlugIn,objChannel));
 					
-					foreach (Object objItem2 in objChannel.LoggingFunctions)
+					foreach (Object objFunctionItem in objChannel.LoggingFunctions)
 					{
-						LoggingFunctionConfig objConfig = objItem2 as LoggingFunctionConfig;
+						LoggingFunctionConfig objConfig = objFunctionItem as LoggingFunctionConfig;
 						// A function with a zero logging interval is skipped together with its
 						// events.
 						if (objConfig.DataInterval.TotalSeconds > 0)
@@ -403,12 +403,12 @@ namespace DalleRex.Reporting
 			objSiteDetailsRect.Height = m_objPrintHelpers.ReportFont.Height * 5;
 			
 			TreeNode objSiteNode = propertiesControl1.GetCategoryNode(resourceManager.GetString("srGeneral"));
-			ArrayList ar = propertiesControl1.GetCategoryPages(resourceManager.GetString("srLoggerInfo"), objSiteNode);
+			ArrayList arGeneralPages = propertiesControl1.GetCategoryPages(resourceManager.GetString("srLoggerInfo"), objSiteNode);
 			LoggerInformation objInfo = null;
 			// Under General, index 0 is the site details page and index 1 is the optional logger
 			// information page, which only exists when the logger returned custom info.
-			if (ar.Count > 1) {
-				objInfo = ar[1] as LoggerInformation;
+			if (arGeneralPages.Count > 1) {
+				objInfo = arGeneralPages[1] as LoggerInformation;
 			}
 			if (objInfo != null) {
 				objSiteDetailsRect.Height += m_objPrintHelpers.ReportFont.Height * objInfo.m_arCustomLabels.Count;
@@ -448,8 +448,8 @@ namespace DalleRex.Reporting
 				objGraphics.DrawString(FormatPrintString(objGraphics,objSiteControl.txtPhoneNumber.Text,fltColWidth),m_objPrintHelpers.ReportFont,m_objPrintHelpers.PrintBrush,iX,iY + m_objPrintHelpers.ReportFont.Height);
 				objGraphics.DrawString(FormatPrintString(objGraphics,objSiteControl.txtSerialNumber.Text,fltColWidth),m_objPrintHelpers.ReportFont,m_objPrintHelpers.PrintBrush,iX,iY + (m_objPrintHelpers.ReportFont.Height * 2));
 
-				if (ar.Count > 1) {
-					objInfo = ar[1] as LoggerInformation;
+				if (arGeneralPages.Count > 1) {
+					objInfo = arGeneralPages[1] as LoggerInformation;
 				}
 				if (objInfo != null) 
 				{
@@ -489,8 +489,8 @@ namespace DalleRex.Reporting
 				// own pages. This is how channels with more than one event get their events
 				// printed too.
 				ArrayList eventPages = propertiesControl1.GetCategoryPages(resourceManager.GetString("srEventDetails"), objEvents);
-				foreach (Control objC in eventPages) {
-					arChannelPages.Add(objC);
+				foreach (Control objEventPage in eventPages) {
+					arChannelPages.Add(objEventPage);
 				}
 			}
 
@@ -655,7 +655,7 @@ namespace DalleRex.Reporting
 
 			string strReturn = a_strInput;
 			SizeF objSize;
-			bool bAbbreviated = false;
+			bool bTruncated = false;
 			while (!bFormatted)
 			{
 				// Shrinks the text until it measures narrower than the column. A known long label
@@ -667,7 +667,7 @@ namespace DalleRex.Reporting
 					if (!StringToBeAbbreviated(ref strReturn))
 					{
 						strReturn = strReturn.Substring(0,strReturn.Length - 1);
-						bAbbreviated = true;
+						bTruncated = true;
 					}
 				}
 				else
@@ -677,7 +677,7 @@ namespace DalleRex.Reporting
 			}
 
 
-			if (bAbbreviated)
+			if (bTruncated)
 			{
 				// After any cut, the last three remaining characters become "...", so the result
 				// stays within the measured width. This is only reached from drawing paths,

@@ -331,29 +331,29 @@ namespace DalleRex.Reporting
 			{
 				// Create a file save dialog to allow the user to save the site
 				// file in the location of their choice.
-				SaveFileDialog o = new SaveFileDialog();
+				SaveFileDialog objSaveDialog = new SaveFileDialog();
 				// Builds "<description>|*<ext>|<all files>|*.*", where the description is
 				// formatted with the pattern, e.g. "*.setup.xml".
-				o.Filter = string.Format("{0}|*{1}|{2}|*.*", string.Format(resourceManager.GetString("srSiteConfigFiles"), "*" + strExt), strExt, resourceManager.GetString("srAllFiles"));
-				o.FilterIndex = 1;
-				o.DefaultExt = strExt;
-				o.SupportMultiDottedExtensions = true;
+				objSaveDialog.Filter = string.Format("{0}|*{1}|{2}|*.*", string.Format(resourceManager.GetString("srSiteConfigFiles"), "*" + strExt), strExt, resourceManager.GetString("srAllFiles"));
+				objSaveDialog.FilterIndex = 1;
+				objSaveDialog.DefaultExt = strExt;
+				objSaveDialog.SupportMultiDottedExtensions = true;
 				// Suggests the site name as the file name; DefaultExt adds the extension when the
 				// user types none.
-				o.FileName = m_objLoggerConfig.SiteName;
-				o.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-				o.RestoreDirectory = true;
+				objSaveDialog.FileName = m_objLoggerConfig.SiteName;
+				objSaveDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+				objSaveDialog.RestoreDirectory = true;
 
 				// Save the file, if possible.
-				if(o.ShowDialog() == DialogResult.OK)
+				if(objSaveDialog.ShowDialog() == DialogResult.OK)
 				{
 					// Overwrite is allowed because the dialog has already asked the user about
 					// replacing an existing file.
 					File.Copy(strSetupFile, 
-								o.FileName, 
+								objSaveDialog.FileName, 
 								true);
 				}
-				o.Dispose();
+				objSaveDialog.Dispose();
 
 			}
 			else
